@@ -1,0 +1,49 @@
+using System;
+using Avalonia.Controls;
+using RPSoft.Framework.Shared;
+using RPSoft.Utils;
+
+public sealed partial class ActivationWindow : Window
+{
+    public ActivationWindow()
+    {
+        InitializeComponent();
+        LocalizeHelper.LanguageChanged += HandleLanguageChanged;
+        KeyDown += HandleKeyDown;
+        UpdateTexts();
+    }
+
+    private async void ActivateFlow()
+    {
+        string licenseKey = LicenseKeyBox.Text;
+        if (string.IsNullOrWhiteSpace(licenseKey))
+        {
+            await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127926442), LabelCache.amx(1127926505)), LocalizeHelper.GetText(LabelCache.amx(1127880103), LabelCache.amx(1127880119)), MessageButtons.Ok, this);
+            return;
+        }
+
+        var confirm = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127927048) + licenseKey + LabelCache.amx(1127904185), LabelCache.amx(1127927193) + licenseKey + LabelCache.amx(1127904185)), LocalizeHelper.GetText(LabelCache.amx(1127879334), LabelCache.amx(1127879359)), MessageButtons.OkCancel, this);
+        if (confirm != DialogResult.Ok) return;
+
+        var captcha = await CaptchaWindow.cnb(this);
+        if (string.IsNullOrEmpty(captcha)) return;
+
+        try
+        {
+            var result = await ServerGateway.auw(licenseKey, captcha);
+
+            if (result.C != RslCode.Success)
+            {
+                await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127927266) + result.D, LabelCache.amx(1127926807) + result.D), null, MessageButtons.None, this);
+                return;
+            }
+
+            await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127926828), LabelCache.amx(1127926953)), null, MessageButtons.None, this);
+            Close();
+        }
+        catch (Exception ex)
+        {
+            await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127882576) + ex.Message, LabelCache.amx(1127882595) + ex.Message), null, MessageButtons.None, this);
+        }
+    }
+}

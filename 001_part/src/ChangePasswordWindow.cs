@@ -1,0 +1,76 @@
+using System;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
+using WelreTro.Framework.Shared;
+using WelreTro.Utils;
+
+public sealed partial class ChangePasswordWindow : Avalonia.Controls.Window
+{
+	public ChangePasswordWindow()
+	{
+		InitializeComponent(true);
+		LocalizeHelper.LanguageChanged += OnLanguageChanged;
+		Closed += OnClosed;
+		KeyDown += OnKeyDown;
+		Avalonia.Controls.Border border = Avalonia.Controls.ControlExtensions.FindControl<Avalonia.Controls.Border>(this, LabelCache.Get(1127882609));
+		if (border != null)
+		{
+			border.PointerPressed += OnBorderPointerPressed;
+		}
+		ApplyLanguage();
+	}
+
+	private async void Submit()
+	{
+		string first;
+		string second;
+		string third;
+		if (string.IsNullOrWhiteSpace(first = FirstInput.Text))
+		{
+			await ResultDialog.ShowAsync(LocalizeHelper.GetText("往来单位确认", "Confirm Contact Unit"), null, MessageButtons.Ok, this);
+		}
+		else if (string.IsNullOrWhiteSpace(second = SecondInput.Text))
+		{
+			await ResultDialog.ShowAsync(LocalizeHelper.GetText("请输入名称", "Please enter a name"), null, MessageButtons.Ok, this);
+		}
+		else if (second != (third = ThirdInput.Text))
+		{
+			// The comparison is exact, so entries differing only in whitespace or case are
+			// rejected. The third needs no blank check, since it must equal the non-blank second.
+			await ResultDialog.ShowAsync(LocalizeHelper.GetText("两次输入的相应不一致", "The corresponding inputs are inconsistent"), null, MessageButtons.Ok, this);
+		}
+		else
+		{
+			string text = await CaptchaWindow.PromptAsync(this);
+			string pwd = text;
+			// A null or empty code from the prompt ends the submit with no dialog and no server
+			// call.
+			if (!string.IsNullOrEmpty(pwd))
+			{
+				try
+				{
+					ActRsl result = await ServerGateway.ChangePasswordAsync(first, second, pwd);
+					// Any code other than the default RslCode counts as failure, and D is appended
+					// to the shown message.
+					if (result.C != default(RslCode))
+					{
+						await ResultDialog.ShowAsync(LocalizeHelper.GetText("提交失败！" + result.D, "Submission failed!" + result.D), null, MessageButtons.Ok, this);
+					}
+					else
+					{
+						await ResultDialog.ShowAsync(LocalizeHelper.GetText("提交成功！", "Submitted Successfully!"), null, MessageButtons.Ok, this);
+						Close();
+					}
+				}
+				catch (Exception ex)
+				{
+					await ResultDialog.ShowAsync(LocalizeHelper.GetText("提交失败！" + ex.Message, "Submission failed!" + ex.Message), null, MessageButtons.Ok, this);
+				}
+			}
+		}
+	}
+}

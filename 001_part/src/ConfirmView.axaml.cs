@@ -1,0 +1,21 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Markup.Xaml;
+using WelreTro.Utils;
+
+public sealed partial class ResultDialog : Window
+{
+    public ResultDialog()
+    {
+        InitializeComponent(true);
+        LocalizeHelper.LanguageChanged += OnLanguageChanged;
+        KeyDown += OnWindowKeyDown;
+        InitializeComponent();        
+    }
+
+    /// <summary>
+    /// Starts as No, so a dialog closed without a choice reports No.
+    /// </summary>
+    public DialogResult Result { get; private set; } = DialogResult.No;
+}

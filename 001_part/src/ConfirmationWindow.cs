@@ -1,0 +1,127 @@
+using System;
+using System.ComponentModel;
+using Avalonia.Controls;
+using RPSoft.Utils;
+using RPSoft.Framework.Shared;
+
+public sealed partial class ConfirmationWindow : Window
+{
+    private bool _closeByUserClick = false;
+    private bool _pressedLogin = false;
+    private bool _haveNotLoggedInB;
+
+    private string _ServerUrlA = string.Empty;
+    private string _UsernameA = string.Empty;
+    private string _PasswordConfirmA = string.Empty;
+    private string _PasswordConfirmB = string.Empty;
+
+    public ConfirmationWindow()
+    {
+        // Apply current language
+        this.ReloadTexts(true);
+        LocalizeHelper.LanguageChanged += this.ReloadTexts;
+
+        // Add key event handlers
+        this.KeyDown += this.OnWindowKeyDown;
+
+        this.Closing += this.OnWindowClosing;
+
+        InitializeLayout();
+        LoadSettings();
+        this.RefreshView();
+    }
+
+    /// <summary>
+    /// Runs as async void, so Closing returns at the first await; e.Cancel must be set before
+    /// awaiting or the window closes anyway.
+    /// </summary>
+    private async void OnWindowClosing(object? sender, CancelEventArgs e)
+    {
+        // Only intercepts when both flags are set; any other close proceeds without a prompt.
+        if (_pressedLogin && _closeByUserClick)
+        {
+            // Prevent the default closing behavior
+            e.Cancel = true;
+
+            var btnU = await ResultDialog.ShowAsync(
+                LocalizeHelper.GetText(LabelCache.Get(1127879648), LabelCache.Get(1127879267)),
+                LocalizeHelper.GetText(LabelCache.Get(1127879334), LabelCache.Get(1127879359)),
+                MessageButtons.YesNo,
+                this);
+            if (btnU == DialogResult.Yes)
+            {
+                // Cleared before Close so the re-raised Closing event passes through instead of
+                // asking again.
+                _pressedLogin = false;
+                Close();
+            }
+        }
+    }
+
+    private async void Submit()
+    {
+        // Blank or whitespace-only input stops here, before any captcha is requested.
+        if (string.IsNullOrWhiteSpace(SearchBox.Text))
+        {
+            await ResultDialog.ShowAsync(
+                LocalizeHelper.GetText(LabelCache.Get(1127880021), LabelCache.Get(1127880072)),
+                LocalizeHelper.GetText(LabelCache.Get(1127880103), LabelCache.Get(1127880119)),
+                MessageButtons.OkCancel,
+                this);
+            return;
+        }
+
+        var captcha = await CaptchaWindow.ShowAsync(this);
+        // A null or empty captcha counts as cancelled and nothing is sent.
+        if (string.IsNullOrEmpty(captcha))
+        {
+            return;
+        }
+
+        ActRsl result = await ServerGateway.VerifyAsync(SearchBox.Text, captcha);
+        // Any code other than the default value is a failure, and its D detail is appended to the
+        // message.
+        if (result.C != default(RslCode))
+        {
+            await ResultDialog.ShowAsync(
+                LocalizeHelper.GetText(LabelCache.Get(1127880130) + result.D, LabelCache.Get(1127880177) + result.D),
+                null,
+                MessageButtons.Ok,
+                this);
+            return;
+        }
+
+        _pressedLogin = false;
+        CloseDialog();
+        await ResultDialog.ShowAsync(
+            LocalizeHelper.GetText(LabelCache.Get(1127879687), LabelCache.Get(1127879768)),
+            null,
+            MessageButtons.Ok,
+            this);
+    }
+
+    private async void ChangePassword()
+    {
+        await ChangePasswordWindow.ShowAsync(this);
+    }
+
+    private async void PromptClose()
+    {
+        // When _pressedLogin is false the dialog closes without asking.
+        if (_pressedLogin)
+        {
+            var btnU = await ResultDialog.ShowAsync(
+                LocalizeHelper.GetText(LabelCache.Get(1127879373), LabelCache.Get(1127879968)),
+                LocalizeHelper.GetText(LabelCache.Get(1127879334), LabelCache.Get(1127879359)),
+                MessageButtons.YesNo,
+                this);
+            if (btnU != DialogResult.Yes)
+            {
+                return;
+            }
+        }
+
+        RestoreValues();
+        CloseDialog();
+    }
+}

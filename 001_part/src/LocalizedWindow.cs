@@ -1,0 +1,29 @@
+using System;
+using System.Threading.Tasks;
+using Avalonia.Controls;
+using WelreTro.Utils;
+
+public sealed partial class LocalizedWindow : Window
+{
+    private static Action<object>? _callback;
+
+    public LocalizedWindow()
+    {
+        // 初始化元件
+        InitializeComponent(true);
+
+        // 訂閱語系變更事件
+        LocalizeHelper.LanguageChanged += Localize;
+        // Apply the current language now rather than waiting for the first change event.
+        Localize();
+
+        // 訂閱鍵盤事件
+        KeyDown += OnKeyDown;
+    }
+
+    // 以對話框方式顯示視窗
+    public static async Task ShowAsync(Window owner)
+    {
+        await new LocalizedWindow().ShowDialog(owner);
+    }
+}

@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Threading.Tasks;
+using RPSoft.Utils;
+
+public static class PackageUpdater
+{
+    private static readonly Avalonia.Media.IBrush AccentBrush = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse(LabelCache.amx(1127875777)), 1.0);
+
+    public static async Task DownloadFlow(string destinationPath, string sourceUrl)
+    {
+        if (File.Exists(destinationPath)) File.Delete(destinationPath);
+
+        using var client = new HttpClient(new HttpClientHandler { Proxy = ServerGateway.crg(), UseProxy = true })
+        {
+            Timeout = TimeSpan.FromSeconds(30)
+        };
+
+        // 增加时间戳防缓存
+        string url = LabelCache.amx(1127875707) + sourceUrl;
+        url += (url.Contains(LabelCache.amx(1127904185)) ? LabelCache.amx(1127904203) : LabelCache.amx(1127904193)) + DateTime.UtcNow.ToString(LabelCache.amx(1127897816));
+
+        using var response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
+        response.EnsureSuccessStatusCode();
+
+        await using var source = await response.Content.ReadAsStreamAsync();
+        await using var target = File.Create(destinationPath);
+        var buffer = new byte[10240];
+        int read;
+        while ((read = await source.ReadAsync(buffer, 0, 10240)) > 0) await target.WriteAsync(buffer, 0, read);
+    }
+
+    public static async Task ExtractFlow(string archivePath, bool deleteAfterExtract = true)
+    {
+        try
+        {
+            await using var zip = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(File.OpenRead(archivePath));
+            ICSharpCode.SharpZipLib.Zip.ZipEntry entry;
+            while ((entry = zip.GetNextEntry()) != null)
+            {
+                if (entry.IsDirectory) continue;
+                var baseDir = MarketDataSync.bgq();
+                var baseFull = Path.GetFullPath(string.IsNullOrEmpty(baseDir) ? "." : baseDir);
+                var basePrefix = Path.EndsInDirectorySeparator(baseFull) ? baseFull : baseFull + Path.DirectorySeparatorChar;
+                var outputPath = Path.GetFullPath(Path.Combine(baseFull, entry.Name));
+                var comparison = OperatingSystem.IsWindows() || OperatingSystem.IsMacOS() ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+                if (!outputPath.StartsWith(basePrefix, comparison)) continue;
+                using var output = File.Create(outputPath);
+                var buffer = new byte[20480];
+                int read;
+                while ((read = await zip.ReadAsync(buffer, 0, buffer.Length)) > 0) await output.WriteAsync(buffer, 0, read);
+            }
+            if (deleteAfterExtract) File.Delete(archivePath);
+        }
+        catch (Exception ex)
+        {
+            Log.Write(LogType.Error, LabelCache.amx(1127875744) + ex.Message + (DebugHelper.Level != 0 ? LabelCache.amx(1127898432) + ex.StackTrace : string.Empty));
+        }
+    }
+}

@@ -1,0 +1,75 @@
+using AlnoVio.Crypto.Shared;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+internal sealed class QuoteService : DataSyncManager
+{
+    public QuoteService() : base(DataTypeEnum.Quote)
+    {
+        Store = new QuoteStore(this);
+    }
+
+    private QuoteStore Store { get; set; }
+
+    /// <summary>
+    /// Returns without sending while disconnected, and otherwise waits for the ready event so
+    /// nothing is sent early.
+    /// </summary>
+    public async Task SendMessageAsync(Msg message)
+    {
+        if (IsDisconnected())
+        {
+            return;
+        }
+        await GetReadyEvent().WaitAsync();
+        Store.Send(message);
+    }
+
+    public async Task<string> FetchPriceAsync(string key, long start, long end)
+    {
+        return await Store.GetPriceAsync(key, start, end);
+    }
+
+    /// <summary>
+    /// The new store is registered before loading and started only after LoadAsync finishes. Each
+    /// call adds another store, and stores from earlier calls are never removed here.
+    /// </summary>
+    public async Task ConnectAsync()
+    {
+        SetStatus(1);
+        Store = new QuoteStore(this);
+        GetStores().Add(Store);
+        await Store.LoadAsync(false);
+        Store.Start();
+    }
+
+    public async Task<List<QuoteInfo>> FetchQuotesAsync(string symbol)
+    {
+        return await Store.GetQuotesAsync(symbol);
+    }
+
+    public async Task<long> FetchVolumeAsync(string key)
+    {
+        // -1 marks a key absent from MarketDataSync.Quotes; the store is not queried.
+        if (!MarketDataSync.Quotes.TryGetValue(key, out _))
+        {
+            return -1;
+        }
+        return await Store.GetVolumeAsync(key);
+    }
+
+    public async Task<List<(string, long)>> FetchCountsAsync()
+    {
+        return await Store.GetCountsAsync();
+    }
+
+    public async Task<List<HistInfo>> FetchHistoryAsync(string symbol, int from, int count)
+    {
+        return await Store.GetHistoryAsync(symbol, from, count);
+    }
+
+    public async Task<string> FetchNameAsync(string key)
+    {
+        return await Store.GetNameAsync(key);
+    }
+}

@@ -1,0 +1,170 @@
+using System;
+using System.Data;
+using System.Threading.Tasks;
+using Avalonia.Animation;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Interactivity;
+using Avalonia.Styling;
+using AlnoVio.Crypto.Shared;
+using WelreTro.Framework.Shared;
+using WelreTro.Utils;
+
+public sealed partial class RecordWindow : Window
+{
+    /// <summary>
+    /// The code of the record to show
+    /// </summary>
+    private string recordCode = string.Empty;
+    /// <summary>
+    /// The code read from the record
+    /// </summary>
+    private string itemCode = string.Empty;
+
+    /// <summary>
+    /// Opens the window for the specified record.
+    /// </summary>
+    /// <param name="recordCode">The record code.</param>
+    /// <param name="owner">The owner.</param>
+    public static async Task OpenRecordAsync(string recordCode, Window owner)
+    {
+        RecordWindow w = new() { recordCode = recordCode };
+        // The dialog opens only when the load succeeded, so a missing record or a failed request
+        // never shows an empty window.
+        if (await w.LoadRecordAsync()) await w.ShowDialog(owner);
+    }
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="RecordWindow" /> class.
+    /// </summary>
+    public RecordWindow()
+    {
+        ard(true);
+        LocalizeHelper.LanguageChanged += ard;
+        Closed += ard;
+        KeyDown += ard;
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// Loads the record.
+    /// </summary>
+    /// <returns>
+    ///   <c>true</c> if success; otherwise <c>false</c>.
+    /// </returns>
+    private async Task<bool> LoadRecordAsync()
+    {
+        try
+        {
+            DataTable? data = await ServerGateway.cru(recordCode);
+            // A null table and a table with no rows are both treated as "not found".
+            if (data is not { Rows.Count: > 0 })
+            {
+                // When called from OpenRecordAsync the window is not shown yet, so IsVisible is
+                // false and the message uses NotificationWindow2.con as its owner instead.
+                _ = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127889568), LabelCache.amx(1127889625)), null, MessageButtons.Ok, IsVisible ? this : NotificationWindow2.con);
+                return false;
+            }
+            // Only the first row is read; any further rows are ignored.
+            DataRow row = data.Rows[0];
+            itemCode = row[LabelCache.amx(1127889646)]?.ToString() ?? string.Empty;
+            CodeValue.Text = row[LabelCache.amx(1127890176)]?.ToString() ?? string.Empty;
+            CodeDisplay.Text = itemCode;
+            // Without Vietnamese, the second column is used, and the first one only when the
+            // second yields null.
+            NameValue.Text = LocalizeHelper.Vietnamese ? row[LabelCache.amx(1127890195)]?.ToString() ?? string.Empty : row[LabelCache.amx(1127890208)]?.ToString() ?? row[LabelCache.amx(1127890195)]?.ToString() ?? string.Empty;
+            StatusValue.Text = row[LabelCache.amx(1127890226)]?.ToString() ?? string.Empty;
+            // A value that does not parse leaves the field's text unchanged rather than clearing
+            // it.
+            if (int.TryParse(row[LabelCache.amx(1127890249)]?.ToString(), out int maxServer)) QuantityValue.Text = maxServer.ToString(LabelCache.amx(1127888204), LocalizeHelper.CultureInfo);
+            if (decimal.TryParse(row[LabelCache.amx(1127890264)]?.ToString(), out decimal cost)) PriceValue.Text = cost.ToString(LabelCache.amx(1127888204), LocalizeHelper.CultureInfo);
+            if (decimal.TryParse(row[LabelCache.amx(1127890282)]?.ToString(), out decimal renewalCost)) TotalValue.Text = renewalCost.ToString(LabelCache.amx(1127888204), LocalizeHelper.CultureInfo);
+            CreatedValue.Text = RecordWindow.ard(row[LabelCache.amx(1127890304)]);
+            UpdatedValue.Text = RecordWindow.ard(row[LabelCache.amx(1127890324)]);
+            ExpiryValue.Text = RecordWindow.ard(row[LabelCache.amx(1127890345)]);
+            NoteValue.Text = RecordWindow.ard(row[LabelCache.amx(1127890370)]);
+            // Activation is offered only for these two item codes; any other code hides the
+            // button.
+            ApproveButton.IsVisible = itemCode == LabelCache.amx(1127890394) || itemCode == LabelCache.amx(1127890408);
+            return true;
+        }
+        catch (Exception ex)
+        {
+            _ = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127882576) + ex.Message, LabelCache.amx(1127882595) + ex.Message), null, MessageButtons.Ok, this);
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Asks for confirmation, then activates the record on the server.
+    /// </summary>
+    /// <param name="sender">The sender.</param>
+    /// <param name="e">The event arguments.</param>
+    private async void ActivateRecord(object? sender, RoutedEventArgs e)
+    {
+        // Any answer other than Yes, including closing the dialog, cancels without contacting the
+        // server.
+        if (await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127889685), LabelCache.amx(1127889758)), LocalizeHelper.GetText(LabelCache.amx(1127879334), LabelCache.amx(1127879359)), MessageButtons.YesNo, this) != DialogResult.Yes) return;
+        try
+        {
+            ActRsl result = await ServerGateway.crt(recordCode);
+            // Any code other than the default counts as failure, and the server's text in D is
+            // appended to the message.
+            if (result.C != default(RslCode))
+            {
+                _ = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127889808) + result.D, LabelCache.amx(1127889863) + result.D), null, MessageButtons.Ok, this);
+                return;
+            }
+            _ = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127889891), LabelCache.amx(1127889426)), null, MessageButtons.Ok, this);
+            // The window closes only after a successful activation; on failure it stays open.
+            Close();
+        }
+        catch (Exception ex)
+        {
+            _ = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127882576) + ex.Message, LabelCache.amx(1127882595) + ex.Message), null, MessageButtons.Ok, this);
+        }
+    }
+
+    /// <summary>
+    /// Shows the notification that belongs to the record, if there is one.
+    /// </summary>
+    /// <param name="sender">The sender.</param>
+    /// <param name="e">The event arguments.</param>
+    private async void ProcessNotification(object? sender, RoutedEventArgs e)
+    {
+        try
+        {
+            int notificationId = await ServerGateway.auv(recordCode);
+            // An id of zero or less means there is no notification, and it falls through to the
+            // "not found" message.
+            if (notificationId > 0)
+            {
+                Ntf? notification = await ServerGateway.crp(notificationId);
+                if (notification is not null)
+                {
+                    await NotificationWindow.bzp(this, notification);
+                    // Returning here skips the "not found" message.
+                    return;
+                }
+            }
+            _ = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127889458), LabelCache.amx(1127889539)), null, MessageButtons.Ok, this);
+        }
+        catch (Exception ex)
+        {
+            _ = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127882576) + ex.Message, LabelCache.amx(1127882595) + ex.Message), null, MessageButtons.Ok, this);
+        }
+    }
+}
+
+public sealed class CodedException(int code, int subCode, string message) : Exception(message)
+{
+    /// <summary>
+    /// The sub code
+    /// </summary>
+    private readonly int subCode = subCode;
+
+    /// <summary>
+    /// The code
+    /// </summary>
+    private readonly int code = code;
+}

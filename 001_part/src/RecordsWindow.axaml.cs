@@ -1,0 +1,161 @@
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using AlnoVio.Crypto.Shared;
+using WelreTro.Framework.Shared;
+using WelreTro.Utils;
+using System.Data;
+
+public partial class RecordsWindow : Window
+{
+    private DataTable? _subscriptionData;
+
+    public RecordsWindow()
+    {
+        UpdateLocalization(true);
+        LocalizeHelper.LanguageChanged += UpdateLocalization;
+        Closed += OnClosed;
+        KeyDown += UpdateLocalization;
+        Opened += UpdateLocalization;
+        RefreshAsync();
+    }
+
+    /// <summary>
+    /// Runs from the constructor without being awaited. If the server reports an active record, the
+    /// record window replaces this one; otherwise the plan list is loaded.
+    /// </summary>
+    private async void RefreshAsync()
+    {
+        string activeRecord = await ServerGateway.GetActiveRecordAsync();
+
+        if (!string.IsNullOrEmpty(activeRecord))
+        {
+            await ReopenAsync(activeRecord);
+        }
+        else
+        {
+            await LoadSubscriptionInfoAsync();
+        }
+    }
+
+    private async Task LoadSubscriptionInfoAsync()
+    {
+        try
+        {
+            _subscriptionData = await ServerGateway.GetSubscribeInfoAsync();
+            
+            if (_subscriptionData != null && _subscriptionData.Rows.Count > 0)
+            {
+                // Items are built in table order, so Index is the row position that submit uses to
+                // reach the same DataRow. Missing cells become empty strings.
+                RecordComboBox.ItemsSource = _subscriptionData.AsEnumerable().Select((row, index) => new RecordItem
+                {
+                    Name = row[LabelCache.GetString(1127927819)]?.ToString() ?? string.Empty,
+                    Days = row[LabelCache.GetString(1127927725)]?.ToString() ?? string.Empty,
+                    Amount = row[LabelCache.GetString(1127926447)]?.ToString() ?? string.Empty,
+                    Index = index
+                }).ToList();
+                RecordComboBox.SelectedIndex = 0;
+            }
+        }
+        catch (Exception ex)
+        {
+            await ResultDialog.ShowDialog(
+                LocalizeHelper.GetText($"{LabelCache.GetString(1127927919)}{ex.Message}", $"{LabelCache.GetString(1127882595)}{ex.Message}"),
+                null,
+                MessageButtons.Ok,
+                this);
+        }
+    }
+
+    private async void _Submit_OnClick(object? sender, RoutedEventArgs e)
+    {
+        // Null when loading failed or has not finished. An empty table is not null, but it leaves
+        // the combo box without items, and the next check catches that.
+        if (_subscriptionData == null)
+        {
+            await ResultDialog.ShowDialog(
+                LocalizeHelper.GetText($"{LabelCache.GetString(1127928233)}", LabelCache.GetString(1127928290)),
+                null,
+                MessageButtons.Ok,
+                this);
+            return;
+        }
+
+        if (RecordComboBox.SelectedItem is not RecordItem selectedOrder)
+        {
+            await ResultDialog.ShowDialog(
+                LocalizeHelper.GetText($"{LabelCache.GetString(1127928233)}", LabelCache.GetString(1127928290)),
+                null,
+                MessageButtons.Ok,
+                this);
+            return;
+        }
+
+        DataRow selectedRow = _subscriptionData.Rows[selectedOrder.Index];
+        string subCode = selectedRow[LabelCache.GetString(1127927819)]?.ToString() ?? string.Empty;
+
+        string email = await CaptchaWindow.GetEmailAccount(this);
+
+        // An empty address ends the submit without a message.
+        if (string.IsNullOrEmpty(email))
+        {
+            return;
+        }
+
+        try
+        {
+            ActRsl? rslAct = await ServerGateway.GetCryptoSubAsync(subCode, NoteTextBox.Text ?? string.Empty, AmountTextBox.Text ?? string.Empty, email);
+
+            if (rslAct!.C != RslCode.Success)
+            {
+                _ = await ResultDialog.ShowDialog(
+                    LocalizeHelper.GetText(
+                        $"{LabelCache.GetString(1127927836)}{rslAct.D}",
+                        $"{LabelCache.GetString(1127927891)}{rslAct.D}"),
+                    null,
+                    MessageButtons.Ok,
+                    this);
+                return;
+            }
+
+            // On success, D holds the title for the record window.
+            await ReopenAsync(rslAct.D);
+        }
+        catch (Exception ex)
+        {
+            await ResultDialog.ShowDialog(
+                LocalizeHelper.GetText(
+                    $"{LabelCache.GetString(1127882576)}{ex.Message}",
+                    $"{LabelCache.GetString(1127882595)}{ex.Message}"),
+                null,
+                MessageButtons.Ok,
+                this);
+        }
+    }
+
+    private async Task ReopenAsync(string windowTitle)
+    {
+        // This window closes first, which runs OnClosed. The record window is then shown over
+        // NotificationWindow2.Current, not over this one.
+        Close();
+        await RecordWindow.ShowAsync(NotificationWindow2.Current, windowTitle);
+    }
+
+    private void OnClosed(object? sender, EventArgs e)
+    {
+        // Detaching from the static event stops it from holding the closed window and updating it
+        // after close.
+        LocalizeHelper.LanguageChanged -= UpdateLocalization;
+        Closed -= OnClosed;
+        KeyDown -= UpdateLocalization;
+        Opened -= UpdateLocalization;
+    }
+
+    private sealed class RecordItem
+    {
+        public string Name { get; set; } = string.Empty;
+        public string Days { get; set; } = string.Empty;
+        public string Amount { get; set; } = string.Empty;
+        public int Index { get; set; }
+    }
+}

@@ -1,0 +1,177 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Http;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using Avalonia.Threading;
+using WelreTro.Utils;
+
+public static partial class UpdateService
+{
+    private static bool isLoopRunning = false;
+
+    private static async Task RunInstallerAsync(string installerPath)
+    {
+        if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            await bdx(installerPath);
+        else csl(installerPath);
+    }
+
+    private static async Task DownloadAndInstallAsync(string downloadUrl)
+    {
+        var installerPath = Path.Combine(MarketDataSync.bgq(), LabelCache.amx(1127874725));
+
+        try
+        {
+            using var client = new HttpClient();
+            client.Timeout = TimeSpan.FromMinutes(10);
+
+            var response = await client.GetAsync(downloadUrl, HttpCompletionOption.ResponseHeadersRead);
+
+            try
+            {
+                response.EnsureSuccessStatusCode();
+
+                var bytesTotal = response.Content.Headers.ContentLength ?? 0;
+
+                await Dispatcher.UIThread.InvokeAsync(delegate { NotificationWindow2.con.TransferProgressBar.Maximum = bytesTotal; });
+
+                var buffer = new byte[32768];
+                var bytesRead = 0;
+                var bytesReceived = 0;
+                var stream = await response.Content.ReadAsStreamAsync();
+
+                try
+                {
+                    using (var fileStream = new FileStream(installerPath, FileMode.Create, FileAccess.Write, FileShare.None))
+                    {
+                        while (!ShutdownSignal.NeedToStop && (bytesRead = await stream.ReadAsync(buffer, 0, 32768)) > 0)
+                        {
+                            await fileStream.WriteAsync(buffer, 0, bytesRead);
+                            bytesReceived += bytesRead;
+                            SplashScreen.bdk(bytesReceived);
+                        }
+                    }
+                }
+                finally
+                {
+                    stream.Dispose();
+                }
+
+                SplashScreen.csa();
+                MarketDataSync.bgq(false);
+
+                await ServerGateway.crl();
+
+                Process.Start(new ProcessStartInfo
+                {
+                    FileName = installerPath,
+                    UseShellExecute = true
+                });
+
+                await Dispatcher.UIThread.InvokeAsync(delegate
+                {
+                    if (NotificationWindow2.con is not null) NotificationWindow2.con.Close();
+                });
+            }
+            finally
+            {
+                response.Dispose();
+            }
+        }
+        catch (Exception ex)
+        {
+            Log.Write(LogType.Error, LabelCache.amx(1127874740) + ex.Message);
+
+            SplashScreen.csa();
+
+            await Dispatcher.UIThread.InvokeAsync(async () =>
+            {
+                var message = LocalizeHelper.GetText(LabelCache.amx(1127874899), LabelCache.amx(1127875014));
+
+                await ResultDialog.aph(message, null, MessageButtons.Ok, NotificationWindow2.con);
+            });
+        }
+    }
+
+    public static async Task PromptUpdateAsync(TextHolder info)
+    {
+        var message = LocalizeHelper.GetText(LabelCache.amx(1127875451) + info.aia() + LabelCache.amx(1127875484) + info.aic() + LabelCache.amx(1127875519),
+            LabelCache.amx(1127875096) + info.aia() + LabelCache.amx(1127875117) + info.aic() + LabelCache.amx(1127875138));
+        var title = LocalizeHelper.GetText(LabelCache.amx(1127875175), LabelCache.amx(1127875214));
+
+        var result = await ResultDialog.aph(message, title, MessageButtons.YesNo, NotificationWindow2.con);
+
+        if (result == DialogResult.Yes)
+            await DownloadAndInstallAsync(info.aib());
+    }
+
+    public static async Task<bool> IsUpdateAvailableAsync()
+    {
+        var info = await FetchUpdateInfoAsync();
+
+        if (info == null)
+            return false;
+
+        var currentVersion = csj();
+        var latestVersion = bdw(info.aia());
+
+        if (latestVersion is not null && currentVersion is not null && latestVersion > currentVersion)
+        {
+            await Dispatcher.UIThread.InvokeAsync(async () => await PromptUpdateAsync(info));
+            return true;
+        }
+
+        return false;
+    }
+
+    public static async Task UpdateLoopAsync()
+    {
+        while (isLoopRunning && !ShutdownSignal.NeedToStop)
+        {
+            try
+            {
+                if (await IsUpdateAvailableAsync()) break;
+            }
+            catch (Exception ex)
+            {
+                Log.Write(LogType.Error, LabelCache.amx(1127874678) + ex.Message);
+            }
+
+            if (!await ShutdownSignal.WaitAsync(15 * 60 * 1000)) break;
+        }
+
+        isLoopRunning = false;
+    }
+
+    private static async Task<TextHolder> FetchUpdateInfoAsync()
+    {
+        try
+        {
+            using var client = new HttpClient();
+            client.Timeout = TimeSpan.FromSeconds(30);
+
+            var content = await client.GetStringAsync(LabelCache.amx(1127874796));
+            var root = XDocument.Parse(content).Root;
+
+            if (root == null)
+                return null;
+
+            var info = new TextHolder();
+            info.aia(root.Element(LabelCache.amx(1127898312))?.Value ?? string.Empty);
+            info.aib(root.Element(LabelCache.amx(1127875364))?.Value ?? string.Empty);
+            info.aic(root.Element(LabelCache.amx(1127875381))?.Value ?? string.Empty);
+
+            return info;
+        }
+        catch (Exception ex)
+        {
+            Log.Write(LogType.Warning, LabelCache.amx(1127875398) + ex.Message);
+
+            return null;
+        }
+    }
+}

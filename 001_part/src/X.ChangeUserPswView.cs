@@ -1,0 +1,133 @@
+using System;
+using System.Text.RegularExpressions;
+using Avalonia.Controls;
+using WelreTro.Framework.Shared;
+using WelreTro.Utils;
+
+public sealed partial class RegisterWindow : Window
+{
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal TitleBarControl LanguageChooser;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.TextBlock EmailLabel;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.TextBox EmailBox;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.TextBlock DisplayNameLabel;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.TextBox CompanyBox;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.TextBlock PhoneLabel;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.TextBox DisplayNameBox;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.TextBlock NicknameLabel;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.TextBox NicknameBox;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.TextBlock PasswordHintLabel;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.TextBox PasswordBox;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.Button SubmitButton;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.TextBlock ConfirmLabel;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.TextBox ConfirmPasswordBox;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.Button CancelButton;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.TextBlock ErrorLabel;
+    [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
+    internal Avalonia.Controls.TextBlock NoticeLabel;
+
+    public RegisterWindow()
+    {
+        InitializeComponent();
+
+        LocalizeHelper.LanguageChanged += LocalizeHelper_LanguageChanged;
+        KeyDown += RegisterWindow_KeyDown;
+        LanguageChooser.cox += LanguageChooser_Changed;
+        UpdateLocalizedText();
+    }
+
+    private async void SubmitRegistration()
+    {
+        string strLoginId = EmailBox.Text;
+        string strApplyId = DisplayNameBox.Text;
+        string reason = NicknameBox.Text;
+        var pwd = CompanyBox.Text;
+        string newPsw = PasswordBox.Text;
+        string cfmPsw = ConfirmPasswordBox.Text;
+
+        if (string.IsNullOrWhiteSpace(strLoginId) || string.IsNullOrWhiteSpace(strApplyId)
+                                                  || string.IsNullOrWhiteSpace(reason) || string.IsNullOrWhiteSpace(pwd)
+                                                  || string.IsNullOrWhiteSpace(newPsw) || string.IsNullOrWhiteSpace(cfmPsw))
+        {
+            await
+                ResultDialog.aph(LocalizeHelper.GetText("change_psw_warn", "修改密码，请完整填写相关内容"),
+                    LocalizeHelper.GetText("notice_title", "提示"), MessageButtons.OkCancel, this);
+            return;
+        }
+        strLoginId = strLoginId.ToLowerInvariant();
+        // 验证账号
+        if (!Regex.IsMatch(strLoginId, @"^(?=.*?[a-z])(?=.*?[0-9])[a-z0-9]{6,}$"))
+        {
+            await
+                ResultDialog.aph(LocalizeHelper.GetText("psw_format_test3", @"用户账号由英文+数字+符号组成，最少：6位"),
+                    LocalizeHelper.GetText("notice_title", "提示"), MessageButtons.OkCancel, this);
+            return;
+        }
+
+        if (!PackageUpdater.ug(strApplyId))
+        {
+            await
+                ResultDialog.aph(LocalizeHelper.GetText("psw_warn_info3", @"密码为英数组合，8位以上且符合以下规则其中三类：大小写字母、数字、特殊符号!@#$%^&*()+,-./:;<=>?@[\]^_`{|}、汉字、英文，其中至少一个是特殊符号（空格计入特殊符号）。"),
+                    LocalizeHelper.GetText("notice_title", "提示"), MessageButtons.OkCancel, this);
+            return;
+        }
+
+        if (newPsw != cfmPsw)
+        {
+            await
+                ResultDialog.aph(LocalizeHelper.GetText("entry_userpsw_notequal", "用户密码与确认密码不一致！"),
+                    LocalizeHelper.GetText("notice_title", "提示"), MessageButtons.OkCancel, this);
+            return;
+        }
+
+        string captcha = await CaptchaWindow.cnb(this);
+        if (string.IsNullOrEmpty(captcha))
+        {
+            return;
+        }
+
+        try
+        {
+            var xRslContent =
+                await ServerGateway.auv(strLoginId, strApplyId, pwd, newPsw, reason, captcha);
+
+            if (xRslContent.C == RslCode.H)
+            {
+                await
+                    ResultDialog.aph(
+                        LocalizeHelper.GetText(
+                            "entry_userpsw_change_suc", "修改用户密码成功，请点击确定关闭本窗口！"),
+                        null, MessageButtons.Ok, this);
+                Close();
+                return;
+            }
+
+            await
+                ResultDialog.aph(
+                    LocalizeHelper.GetText("entry_userpsw_change_fail" + xRslContent.D, "修改用户密码，" + xRslContent.D),
+                    null, MessageButtons.Ok, this);
+        }
+        catch (Exception ex)
+        {
+            await
+                ResultDialog.aph(
+                    LocalizeHelper.GetText("entry_userpsw_change_fail" + ex.Message, "修改用户密码" + ex.Message),
+                    null, MessageButtons.Ok, this);
+        }
+    }
+}
