@@ -3,6 +3,8 @@ using Avalonia.Controls;
 using RPSoft.Framework.Shared;
 using RPSoft.Utils;
 
+namespace BackEnd;
+
 public sealed partial class ActivationWindow : Window
 {
     public ActivationWindow()
@@ -18,14 +20,14 @@ public sealed partial class ActivationWindow : Window
         string licenseKey = LicenseKeyBox.Text;
         if (string.IsNullOrWhiteSpace(licenseKey))
         {
-            await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127926442), LabelCache.amx(1127926505)), LocalizeHelper.GetText(LabelCache.amx(1127880103), LabelCache.amx(1127880119)), MessageButtons.Ok, this);
+            await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127926442), LabelCache.Get(1127926505)), LocalizeHelper.GetText(LabelCache.Get(1127880103), LabelCache.Get(1127880119)), MessageButtons.Ok, this);
             return;
         }
 
-        var confirm = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127927048) + licenseKey + LabelCache.amx(1127904185), LabelCache.amx(1127927193) + licenseKey + LabelCache.amx(1127904185)), LocalizeHelper.GetText(LabelCache.amx(1127879334), LabelCache.amx(1127879359)), MessageButtons.OkCancel, this);
+        var confirm = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127927048) + licenseKey + LabelCache.Get(1127904185), LabelCache.Get(1127927193) + licenseKey + LabelCache.Get(1127904185)), LocalizeHelper.GetText(LabelCache.Get(1127879334), LabelCache.Get(1127879359)), MessageButtons.OkCancel, this);
         if (confirm != DialogResult.Ok) return;
 
-        var captcha = await CaptchaWindow.cnb(this);
+        var captcha = await CaptchaWindow.ShowAsync(this);
         if (string.IsNullOrEmpty(captcha)) return;
 
         try
@@ -34,16 +36,16 @@ public sealed partial class ActivationWindow : Window
 
             if (result.C != RslCode.Success)
             {
-                await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127927266) + result.D, LabelCache.amx(1127926807) + result.D), null, MessageButtons.None, this);
+                await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127927266) + result.D, LabelCache.Get(1127926807) + result.D), null, MessageButtons.None, this);
                 return;
             }
 
-            await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127926828), LabelCache.amx(1127926953)), null, MessageButtons.None, this);
+            await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127926828), LabelCache.Get(1127926953)), null, MessageButtons.None, this);
             Close();
         }
         catch (Exception ex)
         {
-            await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127882576) + ex.Message, LabelCache.amx(1127882595) + ex.Message), null, MessageButtons.None, this);
+            await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127882576) + ex.Message, LabelCache.Get(1127882595) + ex.Message), null, MessageButtons.None, this);
         }
     }
 }

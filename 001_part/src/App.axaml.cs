@@ -2,7 +2,9 @@ using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
 
-using WelreTro.Utils;
+using RPSoft.Utils;
+
+namespace BackEnd;
 
 /// <summary>
 /// Setup runs only under a classic desktop lifetime. The language flag is set before the main

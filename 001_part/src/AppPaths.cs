@@ -3,6 +3,8 @@ using Avalonia.Data;
 using Avalonia.Platform;
 using Microsoft.Win32;
 
+namespace BackEnd;
+
 public static class AppPaths
 {
     /// <summary>

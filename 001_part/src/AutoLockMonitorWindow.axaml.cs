@@ -9,6 +9,8 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 
+namespace BackEnd;
+
 /// <summary>
 /// 启动画面窗口
 /// </summary>
@@ -51,20 +53,20 @@ public sealed partial class SplashScreen : Window
         _lastResetTime = DateTime.Now;
 
         // 设置标题文本
-        titleText.Text = LocalizeHelper.GetText(LabelCache.GetString(1127924258), LabelCache.GetString(1127924287));
-        statusText.Text = LocalizeHelper.GetText(LabelCache.GetString(1127924296), LabelCache.GetString(1127924319));
+        titleText.Text = LocalizeHelper.GetText(LabelCache.Get(1127924258), LabelCache.Get(1127924287));
+        statusText.Text = LocalizeHelper.GetText(LabelCache.Get(1127924296), LabelCache.Get(1127924319));
 
         // 添加语言切换事件监听
         LocalizeHelper.LanguageChanged += ( _, _ ) => {
-            titleText.Text = LocalizeHelper.GetText(LabelCache.GetString(1127924258), LabelCache.GetString(1127924287));
-            statusText.Text = LocalizeHelper.GetText(LabelCache.GetString(1127924296), LabelCache.GetString(1127924319));
+            titleText.Text = LocalizeHelper.GetText(LabelCache.Get(1127924258), LabelCache.Get(1127924287));
+            statusText.Text = LocalizeHelper.GetText(LabelCache.Get(1127924296), LabelCache.Get(1127924319));
         };
 
         // 添加关闭事件
         this.Closed += OnSplashClosed;
 
         // 添加点击事件处理拖动
-        var titleBar = this.FindControl<Border>(LabelCache.GetString(1127882609));
+        var titleBar = this.FindControl<Border>(LabelCache.Get(1127882609));
         if (titleBar != null)
         {
             titleBar.PointerPressed += (_, e) => {

@@ -5,8 +5,10 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
-using WelreTro.Framework.Shared;
-using WelreTro.Utils;
+using RPSoft.Framework.Shared;
+using RPSoft.Utils;
+
+namespace BackEnd;
 
 public sealed partial class ChangePasswordWindow : Avalonia.Controls.Window
 {
@@ -45,7 +47,7 @@ public sealed partial class ChangePasswordWindow : Avalonia.Controls.Window
 		}
 		else
 		{
-			string text = await CaptchaWindow.PromptAsync(this);
+			string text = await CaptchaWindow.ShowAsync(this);
 			string pwd = text;
 			// A null or empty code from the prompt ends the submit with no dialog and no server
 			// call.

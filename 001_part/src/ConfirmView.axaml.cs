@@ -2,7 +2,9 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Markup.Xaml;
-using WelreTro.Utils;
+using RPSoft.Utils;
+
+namespace BackEnd;
 
 public sealed partial class ResultDialog : Window
 {
@@ -18,4 +20,6 @@ public sealed partial class ResultDialog : Window
     /// Starts as No, so a dialog closed without a choice reports No.
     /// </summary>
     public DialogResult Result { get; private set; } = DialogResult.No;
+
+    public static Task<DialogResult> ShowAsync(string message, string? title, MessageButtons buttons, Window owner) => throw new NotImplementedException();
 }

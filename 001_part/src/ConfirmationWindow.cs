@@ -4,6 +4,8 @@ using Avalonia.Controls;
 using RPSoft.Utils;
 using RPSoft.Framework.Shared;
 
+namespace BackEnd;
+
 public sealed partial class ConfirmationWindow : Window
 {
     private bool _closeByUserClick = false;

@@ -7,6 +7,8 @@ using Avalonia.Threading;
 using AlnoVio.Crypto.Shared;
 using Microsoft.Win32;
 
+namespace BackEnd;
+
 public sealed partial class DataTypeDialog : Window
 {
     public DataTypeEnum? SelectedType { get; private set; }

@@ -4,6 +4,8 @@ using System;
 using Avalonia.Media;
 using Avalonia.VisualTree;
 
+namespace BackEnd;
+
 public sealed partial class TitleBarControl : UserControl
 {
     /// <summary>
@@ -58,6 +60,11 @@ public sealed partial class TitleBarControl : UserControl
         nameof(Title), string.Empty);
 
     private EventHandler? _handler;
+
+    /// <summary>
+    /// Raised after the language button switched the language.
+    /// </summary>
+    public event EventHandler? cox;
 
     private Button _button = new Button();
 

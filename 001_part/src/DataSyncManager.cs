@@ -1,10 +1,12 @@
-using WelreTro.Framework.Shared;
+using RPSoft.Framework.Shared;
 using System;
 using System.Threading.Tasks;
 using AlnoVio.Crypto.Shared;
 using System.Collections.Generic;
 using System.Linq;
 using Nito.AsyncEx;
+
+namespace BackEnd;
 
 internal partial class DataSyncManager
 {

@@ -4,7 +4,9 @@ using Avalonia.Media;
 
 using AlnoVio.Crypto.Shared;
 
-using WelreTro.Utils;
+using RPSoft.Utils;
+
+namespace BackEnd;
 
 public sealed class HistInfoViewModel
 {

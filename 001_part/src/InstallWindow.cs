@@ -15,6 +15,8 @@ using Avalonia.Threading;
 using System.ComponentModel;
 using Avalonia.Input;
 
+namespace BackEnd;
+
 /// <summary>
 /// Окно настроек
 /// </summary>
@@ -70,7 +72,7 @@ public sealed partial class InstallWindow : Window
             // handler yields, so setting it after the dialog would be too late to keep the window
             // open.
             e.Cancel = true;
-            if (await ResultDialog.Show(LocalizeHelper.GetText(LabelCache.Get(1127879648), LabelCache.Get(1127879267)), LocalizeHelper.GetText(LabelCache.Get(1127879334), LabelCache.Get(1127879359)), MessageButtons.YesNo, this) == DialogResult.Yes)
+            if (await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127879648), LabelCache.Get(1127879267)), LocalizeHelper.GetText(LabelCache.Get(1127879334), LabelCache.Get(1127879359)), MessageButtons.YesNo, this) == DialogResult.Yes)
             {
                 // Cleared before Close() so that the closing this call starts passes through the
                 // handler without asking again.
@@ -91,7 +93,7 @@ public sealed partial class InstallWindow : Window
         // process with this name is running.
         if (Process.GetProcessesByName("AlnoVio_Crypto_Client").Length != 0)
         {
-            _ = await ResultDialog.Show(LocalizeHelper.GetText("Будет запущен файл обновления", "Перед обновлением закройте все запущенные объекты приложения"), LocalizeHelper.GetText(LabelCache.Get(1127930203), LabelCache.Get(1127930214)), MessageButtons.Close, this);
+            _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText("Будет запущен файл обновления", "Перед обновлением закройте все запущенные объекты приложения"), LocalizeHelper.GetText(LabelCache.Get(1127930203), LabelCache.Get(1127930214)), MessageButtons.Close, this);
         }
         else
         {
@@ -102,22 +104,22 @@ public sealed partial class InstallWindow : Window
             try
             {
                 // ConfigureAwait(true) keeps the following dialogs on the UI thread.
-                await PackageUpdater.UpdateAsync(updaterfile, updaterfilepath).ConfigureAwait(true);
+                await PackageUpdater.DownloadFlow(updaterfilepath, updaterfile).ConfigureAwait(true);
                 if (!string.IsNullOrEmpty(DataFolderPicker.GetUpdatePath()) && System.IO.Directory.Exists(DataFolderPicker.GetUpdatePath()))
                 {
-                    await PackageUpdater.UpdateAsync(updaterfilepath, false).ConfigureAwait(true);
+                    await PackageUpdater.ExtractFlow(updaterfilepath, false).ConfigureAwait(true);
                     // If copying output.txt or finishing the update fails, the updater is started
                     // directly instead.
                     try
                     {
                         System.IO.File.Copy(System.IO.Path.Combine(MarketDataSync.GetAppDirectory(), "output.txt"), System.IO.Path.Combine(DataFolderPicker.GetUpdatePath(), "output.txt"), true);
                         await MarketDataSync.FinishUpdateAsync().ConfigureAwait(true);
-                        _ = await ResultDialog.Show(LocalizeHelper.GetText(LabelCache.Get(1127930251), LabelCache.Get(1127930328)), null, MessageButtons.Ok, this).ConfigureAwait(true);
+                        _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127930251), LabelCache.Get(1127930328)), null, MessageButtons.Ok, this).ConfigureAwait(true);
                     }
                     catch (Exception ex)
                     {
                         Log.Write(LogType.Error, "Failed copy updater path:\n" + ex.Message + (DebugHelper.Level != DebugLevel.None ? "\nStackTrace:\n" + ex.StackTrace : string.Empty));
-                        _ = await ResultDialog.Show(LocalizeHelper.GetText(LabelCache.Get(1127929905) + updatername + LabelCache.Get(1127930090), LabelCache.Get(1127930103) + updatername + LabelCache.Get(1127930699)), LocalizeHelper.GetText(LabelCache.Get(1127930727), LabelCache.Get(1127930738)), MessageButtons.Close, this).ConfigureAwait(true);
+                        _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127929905) + updatername + LabelCache.Get(1127930090), LabelCache.Get(1127930103) + updatername + LabelCache.Get(1127930699)), LocalizeHelper.GetText(LabelCache.Get(1127930727), LabelCache.Get(1127930738)), MessageButtons.Close, this).ConfigureAwait(true);
                         // If this throws, the exception leaves the catch block and is handled by
                         // the outer catch, which shows the update error dialog.
                         _ = Process.Start(updaterfilepath);
@@ -127,23 +129,23 @@ public sealed partial class InstallWindow : Window
             catch (Exception ex)
             {
                 Log.Write(LogType.Error, "Update error:\n" + ex.Message + (DebugHelper.Level != DebugLevel.None ? "\nStackTrace:\n" + ex.StackTrace : string.Empty));
-                _ = await ResultDialog.Show(LocalizeHelper.GetText(LabelCache.Get(1127930803) + ex.Message, LabelCache.Get(1127930878) + ex.Message), LocalizeHelper.GetText(LabelCache.Get(1127930203), LabelCache.Get(1127930214)), MessageButtons.Close, this).ConfigureAwait(true);
+                _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127930803) + ex.Message, LabelCache.Get(1127930878) + ex.Message), LocalizeHelper.GetText(LabelCache.Get(1127930203), LabelCache.Get(1127930214)), MessageButtons.Close, this).ConfigureAwait(true);
             }
         }
     }
 
     private async void OnResetBtnClick(object sender, RoutedEventArgs e)
     {
-        if (await ResultDialog.Show(LocalizeHelper.GetText(LabelCache.Get(1127928920), LabelCache.Get(1127929085)), LocalizeHelper.GetText(LabelCache.Get(1127879334), LabelCache.Get(1127879359)), MessageButtons.YesNo, this) == DialogResult.Yes)
+        if (await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127928920), LabelCache.Get(1127929085)), LocalizeHelper.GetText(LabelCache.Get(1127879334), LabelCache.Get(1127879359)), MessageButtons.YesNo, this) == DialogResult.Yes)
         {
             MarketDataSync.Reset();
-            _ = await ResultDialog.Show(LocalizeHelper.GetText(LabelCache.Get(1127929678), LabelCache.Get(1127929739)), null, MessageButtons.Ok, this);
+            _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127929678), LabelCache.Get(1127929739)), null, MessageButtons.Ok, this);
         }
     }
 
     private async void OnShutdownBtnClick(object sender, RoutedEventArgs e)
     {
-        var (confirmed, dataType) = await DataTypeDialog.ShowAsync(this);
+        var (confirmed, dataType) = await DataTypeDialog.ShowDialogAsync(this);
         if (confirmed)
         {
             await MarketDataSync.ShutdownAsync(dataType);
@@ -171,7 +173,7 @@ public sealed partial class InstallWindow : Window
         // port at 0, but nothing is saved because the method returns.
         if (portEnabled && (!int.TryParse(portText, out port) || port < 1 || port > 65535))
         {
-            _ = await ResultDialog.Show(LocalizeHelper.GetText(LabelCache.Get(1127929770), LabelCache.Get(1127929377)), null, MessageButtons.Ok, this);
+            _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127929770), LabelCache.Get(1127929377)), null, MessageButtons.Ok, this);
             return;
         }
         DataFolderPicker.SetPortEnabled(portEnabled);
@@ -200,7 +202,7 @@ public sealed partial class InstallWindow : Window
                 await HttpServer.RestartAsync();
             }
         }
-        _ = await ResultDialog.Show(LocalizeHelper.GetText(LabelCache.Get(1127929442), LabelCache.Get(1127929513)), null, MessageButtons.Ok, this);
+        _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127929442), LabelCache.Get(1127929513)), null, MessageButtons.Ok, this);
         Close();
     }
 

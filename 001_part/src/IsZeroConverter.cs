@@ -4,6 +4,8 @@ using Avalonia.Data.Converters;
 using Avalonia.Media;
 using Avalonia.Styling;
 
+namespace BackEnd;
+
 /// <summary>
 /// 零值转换器 - 将0转换为true，其他值转换为false
 /// </summary>

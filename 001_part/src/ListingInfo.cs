@@ -1,5 +1,7 @@
 using Avalonia.Media;
 
+namespace BackEnd;
+
 /// <summary>
 /// Setters raise no change notice, so bound badge colours do not refresh on their own when Status
 /// changes.
@@ -41,17 +43,17 @@ public sealed class ListingInfo {
     public IBrush StatusBadgeColor {
         // Each read builds a new brush; one colour for the matching Status, the other for any
         // other value.
-        get => Status == LabelCache.GetString(1127877801)
-            ? new SolidColorBrush(Color.Parse(LabelCache.GetString(1127877829)))
-            : new SolidColorBrush(Color.Parse(LabelCache.GetString(1127877815)));
+        get => Status == LabelCache.Get(1127877801)
+            ? new SolidColorBrush(Color.Parse(LabelCache.Get(1127877829)))
+            : new SolidColorBrush(Color.Parse(LabelCache.Get(1127877815)));
     }
     
     /// <summary>
     /// Same Status test as StatusBadgeColor, so text and badge colours switch together.
     /// </summary>
     public IBrush StatusTextColor {
-        get => Status == LabelCache.GetString(1127877801)
-            ? new SolidColorBrush(Color.Parse(LabelCache.GetString(1127877857)))
-            : new SolidColorBrush(Color.Parse(LabelCache.GetString(1127877843)));
+        get => Status == LabelCache.Get(1127877801)
+            ? new SolidColorBrush(Color.Parse(LabelCache.Get(1127877857)))
+            : new SolidColorBrush(Color.Parse(LabelCache.Get(1127877843)));
     }
 }

@@ -6,6 +6,8 @@ using RPSoft.Utils;
 using System;
 using System.Threading.Tasks;
 
+namespace BackEnd;
+
 public sealed partial class LocalizedDialogWindow : Window
 {
     public LocalizedDialogWindow()

@@ -1,7 +1,9 @@
 using System;
 using System.Threading.Tasks;
 using Avalonia.Controls;
-using WelreTro.Utils;
+using RPSoft.Utils;
+
+namespace BackEnd;
 
 public sealed partial class LocalizedWindow : Window
 {

@@ -1,5 +1,5 @@
 using AlnoVio.Crypto.Shared;
-using WelreTro.Utils;
+using RPSoft.Utils;
 using System;
 using System.Collections.Concurrent;
 using Avalonia;
@@ -11,6 +11,8 @@ using Avalonia.Media;
 using Avalonia.Data.Converters;
 using System.Globalization;
 using System.Security.Principal;
+
+namespace BackEnd;
 
 /// <summary>
 /// Dims an item to half opacity when the bound value is the int 1. Null, other ints and non-int

@@ -9,6 +9,8 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Avalonia.Media.Imaging;
 
+namespace BackEnd;
+
 public sealed partial class CachedImageControl : UserControl
 {
     private static Bitmap? LogoCached;

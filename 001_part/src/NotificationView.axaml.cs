@@ -7,6 +7,8 @@ using Avalonia.Threading;
 using AlnoVio.Crypto.Shared;
 using RPSoft.Utils;
 
+namespace BackEnd;
+
 public sealed partial class MainView : UserControl {
     private string selectedSymbol = string.Empty;
     private int days = 1;
@@ -57,7 +59,7 @@ public sealed partial class MainView : UserControl {
     }
     
     private async void OnNotificationClicked(object? sender, RoutedEventArgs e) {
-        if (sender is Border border && border.DataContext is Ntf notification) {
+        if (sender is Border border && border.DataContext is Notification notification) {
             if (TopLevel.GetTopLevel(this) is Window window) {
                 await NotificationWindow.ShowNotification(window, notification);
             }

@@ -9,7 +9,9 @@ using System.Text.Json.Serialization;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using AlnoVio.Crypto.Shared;
-using WelreTro.Utils;
+using RPSoft.Utils;
+
+namespace BackEnd;
 
 public sealed partial class NotificationWindow : Avalonia.Controls.Window
 {
@@ -19,7 +21,7 @@ public sealed partial class NotificationWindow : Avalonia.Controls.Window
 		KeyDown += OnKeyDown;
 	}
 
-	public static async Task ShowNotification(Ntf notification, Avalonia.Controls.Window owner)
+	public static async Task ShowNotification(Avalonia.Controls.Window owner, Notification notification)
 	{
 		string content = await ServerGateway.GetNotificationContentAsync(notification.NtfId);
 		// Null content means no window is shown at all.

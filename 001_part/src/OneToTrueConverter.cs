@@ -2,6 +2,8 @@ using Avalonia.Data.Converters;
 using System;
 using System.Globalization;
 
+namespace BackEnd;
+
 public sealed class OneToTrueConverter : IValueConverter
 {        
     public OneToTrueConverter() { }

@@ -4,9 +4,11 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using RPSoft.Utils;
 
+namespace BackEnd;
+
 public static class PackageUpdater
 {
-    private static readonly Avalonia.Media.IBrush AccentBrush = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse(LabelCache.amx(1127875777)), 1.0);
+    private static readonly Avalonia.Media.IBrush AccentBrush = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse(LabelCache.Get(1127875777)), 1.0);
 
     public static async Task DownloadFlow(string destinationPath, string sourceUrl)
     {
@@ -18,8 +20,8 @@ public static class PackageUpdater
         };
 
         // 增加时间戳防缓存
-        string url = LabelCache.amx(1127875707) + sourceUrl;
-        url += (url.Contains(LabelCache.amx(1127904185)) ? LabelCache.amx(1127904203) : LabelCache.amx(1127904193)) + DateTime.UtcNow.ToString(LabelCache.amx(1127897816));
+        string url = LabelCache.Get(1127875707) + sourceUrl;
+        url += (url.Contains(LabelCache.Get(1127904185)) ? LabelCache.Get(1127904203) : LabelCache.Get(1127904193)) + DateTime.UtcNow.ToString(LabelCache.Get(1127897816));
 
         using var response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead);
         response.EnsureSuccessStatusCode();
@@ -40,7 +42,7 @@ public static class PackageUpdater
             while ((entry = zip.GetNextEntry()) != null)
             {
                 if (entry.IsDirectory) continue;
-                var baseDir = MarketDataSync.bgq();
+                var baseDir = MarketDataSync.GetAppDirectory();
                 var baseFull = Path.GetFullPath(string.IsNullOrEmpty(baseDir) ? "." : baseDir);
                 var basePrefix = Path.EndsInDirectorySeparator(baseFull) ? baseFull : baseFull + Path.DirectorySeparatorChar;
                 var outputPath = Path.GetFullPath(Path.Combine(baseFull, entry.Name));
@@ -55,7 +57,7 @@ public static class PackageUpdater
         }
         catch (Exception ex)
         {
-            Log.Write(LogType.Error, LabelCache.amx(1127875744) + ex.Message + (DebugHelper.Level != 0 ? LabelCache.amx(1127898432) + ex.StackTrace : string.Empty));
+            Log.Write(LogType.Error, LabelCache.Get(1127875744) + ex.Message + (DebugHelper.Level != 0 ? LabelCache.Get(1127898432) + ex.StackTrace : string.Empty));
         }
     }
 }

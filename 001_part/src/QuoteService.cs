@@ -2,6 +2,8 @@ using AlnoVio.Crypto.Shared;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
+namespace BackEnd;
+
 internal sealed class QuoteService : DataSyncManager
 {
     public QuoteService() : base(DataTypeEnum.Quote)
@@ -17,17 +19,17 @@ internal sealed class QuoteService : DataSyncManager
     /// </summary>
     public async Task SendMessageAsync(Msg message)
     {
-        if (IsDisconnected())
+        if (IsCancelled())
         {
             return;
         }
-        await GetReadyEvent().WaitAsync();
-        Store.Send(message);
+        await GetLoadedSignal().WaitAsync();
+        Store.Push(message);
     }
 
     public async Task<string> FetchPriceAsync(string key, long start, long end)
     {
-        return await Store.GetPriceAsync(key, start, end);
+        return await Store.FetchValue(key, start, end);
     }
 
     /// <summary>
@@ -36,10 +38,10 @@ internal sealed class QuoteService : DataSyncManager
     /// </summary>
     public async Task ConnectAsync()
     {
-        SetStatus(1);
+        SetConnectionCount(1);
         Store = new QuoteStore(this);
-        GetStores().Add(Store);
-        await Store.LoadAsync(false);
+        GetWorkers().Add(Store);
+        await Store.Connect(false);
         Store.Start();
     }
 
@@ -55,17 +57,17 @@ internal sealed class QuoteService : DataSyncManager
         {
             return -1;
         }
-        return await Store.GetVolumeAsync(key);
+        return await Store.GetQuoteId(key);
     }
 
     public async Task<List<(string, long)>> FetchCountsAsync()
     {
-        return await Store.GetCountsAsync();
+        return await Store.GetCounts();
     }
 
     public async Task<List<HistInfo>> FetchHistoryAsync(string symbol, int from, int count)
     {
-        return await Store.GetHistoryAsync(symbol, from, count);
+        return await Store.GetHistory(symbol, from, count);
     }
 
     public async Task<string> FetchNameAsync(string key)

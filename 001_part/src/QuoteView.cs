@@ -7,7 +7,9 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using AlnoVio.Crypto.Shared;
-using WelreTro.Utils;
+using RPSoft.Utils;
+
+namespace BackEnd;
 
 public sealed partial class QuoteView : UserControl
 {
@@ -64,17 +66,12 @@ public sealed partial class QuoteView : UserControl
             {
                 foreach (var item in quotes)
                 {
-                    displayedQuotes.Add(new QuoteViewModel
-                    {
-                        Symbol = item.Symbol,
-                        BestAsk = item.BestAsk,
-                        BestBid = item.BestBid
-                    });
+                    displayedQuotes.Add(new QuoteViewModel(item));
                 }
 
                 if (statusText != null)
                 {
-                    statusText.Text = ((Func<QuoteViewModel, string>)((QuoteViewModel a) => LocalizeHelper.ymx("TotalQuote", "뫘劤다narket鑒앴", "뫘劤다narket鑒앴", false)))(displayedQuotes.FirstOrDefault());
+                    statusText.Text = ((Func<QuoteViewModel, string>)((QuoteViewModel a) => LocalizeHelper.GetText("뫘劤다narket鑒앴", "뫘劤다narket鑒앴")))(displayedQuotes.FirstOrDefault());
                 }
             }
         });

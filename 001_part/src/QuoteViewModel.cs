@@ -1,9 +1,11 @@
 using AlnoVio.Crypto.Shared;
-using WelreTro.Utils;
+using RPSoft.Utils;
 
 using System;
 using System.ComponentModel;
 using Avalonia.Media;
+
+namespace BackEnd;
 
 
 /// <summary>
@@ -111,12 +113,12 @@ public sealed class QuoteViewModel : INotifyPropertyChanged
     /// Each price is coloured by comparing it with RefPx, while ChangeColor passes only the
     /// difference.
     /// </summary>
-    public IBrush SymbolColor => PackageUpdater.GetPricePercentageColor(_Info.ClosePx, _Info.RefPx);
-    public IBrush OpenPxColor => PackageUpdater.GetPricePercentageColor(_Info.OpenPx, _Info.RefPx);
-    public IBrush HighPxColor => PackageUpdater.GetPricePercentageColor(_Info.HighPx, _Info.RefPx);
-    public IBrush LowPxColor => PackageUpdater.GetPricePercentageColor(_Info.LowPx, _Info.RefPx);
-    public IBrush ClosePxColor => PackageUpdater.GetPricePercentageColor(_Info.ClosePx, _Info.RefPx);
-    public IBrush BidPxColor => PackageUpdater.GetPricePercentageColor(_Info.BidPx, _Info.RefPx);
-    public IBrush AskPxColor => PackageUpdater.GetPricePercentageColor(_Info.AskPx, _Info.RefPx);
-    public IBrush ChangeColor => PackageUpdater.GetPricePercentageColor(_Info.ClosePx - _Info.RefPx);
+    public IBrush SymbolColor => PackageUpdater.GetPriceBrush(_Info.ClosePx, _Info.RefPx);
+    public IBrush OpenPxColor => PackageUpdater.GetPriceBrush(_Info.OpenPx, _Info.RefPx);
+    public IBrush HighPxColor => PackageUpdater.GetPriceBrush(_Info.HighPx, _Info.RefPx);
+    public IBrush LowPxColor => PackageUpdater.GetPriceBrush(_Info.LowPx, _Info.RefPx);
+    public IBrush ClosePxColor => PackageUpdater.GetPriceBrush(_Info.ClosePx, _Info.RefPx);
+    public IBrush BidPxColor => PackageUpdater.GetPriceBrush(_Info.BidPx, _Info.RefPx);
+    public IBrush AskPxColor => PackageUpdater.GetPriceBrush(_Info.AskPx, _Info.RefPx);
+    public IBrush ChangeColor => PackageUpdater.GetPriceBrush(_Info.ClosePx - _Info.RefPx);
 }

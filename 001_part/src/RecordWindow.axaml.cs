@@ -7,8 +7,10 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using Avalonia.Styling;
 using AlnoVio.Crypto.Shared;
-using WelreTro.Framework.Shared;
-using WelreTro.Utils;
+using RPSoft.Framework.Shared;
+using RPSoft.Utils;
+
+namespace BackEnd;
 
 public sealed partial class RecordWindow : Window
 {
@@ -61,36 +63,36 @@ public sealed partial class RecordWindow : Window
             if (data is not { Rows.Count: > 0 })
             {
                 // When called from OpenRecordAsync the window is not shown yet, so IsVisible is
-                // false and the message uses NotificationWindow2.con as its owner instead.
-                _ = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127889568), LabelCache.amx(1127889625)), null, MessageButtons.Ok, IsVisible ? this : NotificationWindow2.con);
+                // false and the message uses NotificationWindow2.Current as its owner instead.
+                _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127889568), LabelCache.Get(1127889625)), null, MessageButtons.Ok, IsVisible ? this : NotificationWindow2.Current);
                 return false;
             }
             // Only the first row is read; any further rows are ignored.
             DataRow row = data.Rows[0];
-            itemCode = row[LabelCache.amx(1127889646)]?.ToString() ?? string.Empty;
-            CodeValue.Text = row[LabelCache.amx(1127890176)]?.ToString() ?? string.Empty;
+            itemCode = row[LabelCache.Get(1127889646)]?.ToString() ?? string.Empty;
+            CodeValue.Text = row[LabelCache.Get(1127890176)]?.ToString() ?? string.Empty;
             CodeDisplay.Text = itemCode;
             // Without Vietnamese, the second column is used, and the first one only when the
             // second yields null.
-            NameValue.Text = LocalizeHelper.Vietnamese ? row[LabelCache.amx(1127890195)]?.ToString() ?? string.Empty : row[LabelCache.amx(1127890208)]?.ToString() ?? row[LabelCache.amx(1127890195)]?.ToString() ?? string.Empty;
-            StatusValue.Text = row[LabelCache.amx(1127890226)]?.ToString() ?? string.Empty;
+            NameValue.Text = LocalizeHelper.Vietnamese ? row[LabelCache.Get(1127890195)]?.ToString() ?? string.Empty : row[LabelCache.Get(1127890208)]?.ToString() ?? row[LabelCache.Get(1127890195)]?.ToString() ?? string.Empty;
+            StatusValue.Text = row[LabelCache.Get(1127890226)]?.ToString() ?? string.Empty;
             // A value that does not parse leaves the field's text unchanged rather than clearing
             // it.
-            if (int.TryParse(row[LabelCache.amx(1127890249)]?.ToString(), out int maxServer)) QuantityValue.Text = maxServer.ToString(LabelCache.amx(1127888204), LocalizeHelper.CultureInfo);
-            if (decimal.TryParse(row[LabelCache.amx(1127890264)]?.ToString(), out decimal cost)) PriceValue.Text = cost.ToString(LabelCache.amx(1127888204), LocalizeHelper.CultureInfo);
-            if (decimal.TryParse(row[LabelCache.amx(1127890282)]?.ToString(), out decimal renewalCost)) TotalValue.Text = renewalCost.ToString(LabelCache.amx(1127888204), LocalizeHelper.CultureInfo);
-            CreatedValue.Text = RecordWindow.ard(row[LabelCache.amx(1127890304)]);
-            UpdatedValue.Text = RecordWindow.ard(row[LabelCache.amx(1127890324)]);
-            ExpiryValue.Text = RecordWindow.ard(row[LabelCache.amx(1127890345)]);
-            NoteValue.Text = RecordWindow.ard(row[LabelCache.amx(1127890370)]);
+            if (int.TryParse(row[LabelCache.Get(1127890249)]?.ToString(), out int maxServer)) QuantityValue.Text = maxServer.ToString(LabelCache.Get(1127888204), LocalizeHelper.CultureInfo);
+            if (decimal.TryParse(row[LabelCache.Get(1127890264)]?.ToString(), out decimal cost)) PriceValue.Text = cost.ToString(LabelCache.Get(1127888204), LocalizeHelper.CultureInfo);
+            if (decimal.TryParse(row[LabelCache.Get(1127890282)]?.ToString(), out decimal renewalCost)) TotalValue.Text = renewalCost.ToString(LabelCache.Get(1127888204), LocalizeHelper.CultureInfo);
+            CreatedValue.Text = RecordWindow.ard(row[LabelCache.Get(1127890304)]);
+            UpdatedValue.Text = RecordWindow.ard(row[LabelCache.Get(1127890324)]);
+            ExpiryValue.Text = RecordWindow.ard(row[LabelCache.Get(1127890345)]);
+            NoteValue.Text = RecordWindow.ard(row[LabelCache.Get(1127890370)]);
             // Activation is offered only for these two item codes; any other code hides the
             // button.
-            ApproveButton.IsVisible = itemCode == LabelCache.amx(1127890394) || itemCode == LabelCache.amx(1127890408);
+            ApproveButton.IsVisible = itemCode == LabelCache.Get(1127890394) || itemCode == LabelCache.Get(1127890408);
             return true;
         }
         catch (Exception ex)
         {
-            _ = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127882576) + ex.Message, LabelCache.amx(1127882595) + ex.Message), null, MessageButtons.Ok, this);
+            _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127882576) + ex.Message, LabelCache.Get(1127882595) + ex.Message), null, MessageButtons.Ok, this);
             return false;
         }
     }
@@ -104,7 +106,7 @@ public sealed partial class RecordWindow : Window
     {
         // Any answer other than Yes, including closing the dialog, cancels without contacting the
         // server.
-        if (await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127889685), LabelCache.amx(1127889758)), LocalizeHelper.GetText(LabelCache.amx(1127879334), LabelCache.amx(1127879359)), MessageButtons.YesNo, this) != DialogResult.Yes) return;
+        if (await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127889685), LabelCache.Get(1127889758)), LocalizeHelper.GetText(LabelCache.Get(1127879334), LabelCache.Get(1127879359)), MessageButtons.YesNo, this) != DialogResult.Yes) return;
         try
         {
             ActRsl result = await ServerGateway.crt(recordCode);
@@ -112,16 +114,16 @@ public sealed partial class RecordWindow : Window
             // appended to the message.
             if (result.C != default(RslCode))
             {
-                _ = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127889808) + result.D, LabelCache.amx(1127889863) + result.D), null, MessageButtons.Ok, this);
+                _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127889808) + result.D, LabelCache.Get(1127889863) + result.D), null, MessageButtons.Ok, this);
                 return;
             }
-            _ = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127889891), LabelCache.amx(1127889426)), null, MessageButtons.Ok, this);
+            _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127889891), LabelCache.Get(1127889426)), null, MessageButtons.Ok, this);
             // The window closes only after a successful activation; on failure it stays open.
             Close();
         }
         catch (Exception ex)
         {
-            _ = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127882576) + ex.Message, LabelCache.amx(1127882595) + ex.Message), null, MessageButtons.Ok, this);
+            _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127882576) + ex.Message, LabelCache.Get(1127882595) + ex.Message), null, MessageButtons.Ok, this);
         }
     }
 
@@ -139,19 +141,19 @@ public sealed partial class RecordWindow : Window
             // "not found" message.
             if (notificationId > 0)
             {
-                Ntf? notification = await ServerGateway.crp(notificationId);
+                Notification? notification = await ServerGateway.crp(notificationId);
                 if (notification is not null)
                 {
-                    await NotificationWindow.bzp(this, notification);
+                    await NotificationWindow.ShowNotification(this, notification);
                     // Returning here skips the "not found" message.
                     return;
                 }
             }
-            _ = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127889458), LabelCache.amx(1127889539)), null, MessageButtons.Ok, this);
+            _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127889458), LabelCache.Get(1127889539)), null, MessageButtons.Ok, this);
         }
         catch (Exception ex)
         {
-            _ = await ResultDialog.aph(LocalizeHelper.GetText(LabelCache.amx(1127882576) + ex.Message, LabelCache.amx(1127882595) + ex.Message), null, MessageButtons.Ok, this);
+            _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127882576) + ex.Message, LabelCache.Get(1127882595) + ex.Message), null, MessageButtons.Ok, this);
         }
     }
 }

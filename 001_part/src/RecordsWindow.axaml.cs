@@ -1,9 +1,11 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using AlnoVio.Crypto.Shared;
-using WelreTro.Framework.Shared;
-using WelreTro.Utils;
+using RPSoft.Framework.Shared;
+using RPSoft.Utils;
 using System.Data;
+
+namespace BackEnd;
 
 public partial class RecordsWindow : Window
 {
@@ -49,9 +51,9 @@ public partial class RecordsWindow : Window
                 // reach the same DataRow. Missing cells become empty strings.
                 RecordComboBox.ItemsSource = _subscriptionData.AsEnumerable().Select((row, index) => new RecordItem
                 {
-                    Name = row[LabelCache.GetString(1127927819)]?.ToString() ?? string.Empty,
-                    Days = row[LabelCache.GetString(1127927725)]?.ToString() ?? string.Empty,
-                    Amount = row[LabelCache.GetString(1127926447)]?.ToString() ?? string.Empty,
+                    Name = row[LabelCache.Get(1127927819)]?.ToString() ?? string.Empty,
+                    Days = row[LabelCache.Get(1127927725)]?.ToString() ?? string.Empty,
+                    Amount = row[LabelCache.Get(1127926447)]?.ToString() ?? string.Empty,
                     Index = index
                 }).ToList();
                 RecordComboBox.SelectedIndex = 0;
@@ -59,8 +61,8 @@ public partial class RecordsWindow : Window
         }
         catch (Exception ex)
         {
-            await ResultDialog.ShowDialog(
-                LocalizeHelper.GetText($"{LabelCache.GetString(1127927919)}{ex.Message}", $"{LabelCache.GetString(1127882595)}{ex.Message}"),
+            await ResultDialog.ShowAsync(
+                LocalizeHelper.GetText($"{LabelCache.Get(1127927919)}{ex.Message}", $"{LabelCache.Get(1127882595)}{ex.Message}"),
                 null,
                 MessageButtons.Ok,
                 this);
@@ -73,8 +75,8 @@ public partial class RecordsWindow : Window
         // the combo box without items, and the next check catches that.
         if (_subscriptionData == null)
         {
-            await ResultDialog.ShowDialog(
-                LocalizeHelper.GetText($"{LabelCache.GetString(1127928233)}", LabelCache.GetString(1127928290)),
+            await ResultDialog.ShowAsync(
+                LocalizeHelper.GetText($"{LabelCache.Get(1127928233)}", LabelCache.Get(1127928290)),
                 null,
                 MessageButtons.Ok,
                 this);
@@ -83,8 +85,8 @@ public partial class RecordsWindow : Window
 
         if (RecordComboBox.SelectedItem is not RecordItem selectedOrder)
         {
-            await ResultDialog.ShowDialog(
-                LocalizeHelper.GetText($"{LabelCache.GetString(1127928233)}", LabelCache.GetString(1127928290)),
+            await ResultDialog.ShowAsync(
+                LocalizeHelper.GetText($"{LabelCache.Get(1127928233)}", LabelCache.Get(1127928290)),
                 null,
                 MessageButtons.Ok,
                 this);
@@ -92,7 +94,7 @@ public partial class RecordsWindow : Window
         }
 
         DataRow selectedRow = _subscriptionData.Rows[selectedOrder.Index];
-        string subCode = selectedRow[LabelCache.GetString(1127927819)]?.ToString() ?? string.Empty;
+        string subCode = selectedRow[LabelCache.Get(1127927819)]?.ToString() ?? string.Empty;
 
         string email = await CaptchaWindow.GetEmailAccount(this);
 
@@ -108,10 +110,10 @@ public partial class RecordsWindow : Window
 
             if (rslAct!.C != RslCode.Success)
             {
-                _ = await ResultDialog.ShowDialog(
+                _ = await ResultDialog.ShowAsync(
                     LocalizeHelper.GetText(
-                        $"{LabelCache.GetString(1127927836)}{rslAct.D}",
-                        $"{LabelCache.GetString(1127927891)}{rslAct.D}"),
+                        $"{LabelCache.Get(1127927836)}{rslAct.D}",
+                        $"{LabelCache.Get(1127927891)}{rslAct.D}"),
                     null,
                     MessageButtons.Ok,
                     this);
@@ -123,10 +125,10 @@ public partial class RecordsWindow : Window
         }
         catch (Exception ex)
         {
-            await ResultDialog.ShowDialog(
+            await ResultDialog.ShowAsync(
                 LocalizeHelper.GetText(
-                    $"{LabelCache.GetString(1127882576)}{ex.Message}",
-                    $"{LabelCache.GetString(1127882595)}{ex.Message}"),
+                    $"{LabelCache.Get(1127882576)}{ex.Message}",
+                    $"{LabelCache.Get(1127882595)}{ex.Message}"),
                 null,
                 MessageButtons.Ok,
                 this);
@@ -138,7 +140,7 @@ public partial class RecordsWindow : Window
         // This window closes first, which runs OnClosed. The record window is then shown over
         // NotificationWindow2.Current, not over this one.
         Close();
-        await RecordWindow.ShowAsync(NotificationWindow2.Current, windowTitle);
+        await RecordWindow.OpenRecordAsync(windowTitle, NotificationWindow2.Current);
     }
 
     private void OnClosed(object? sender, EventArgs e)

@@ -1,6 +1,8 @@
 using System;
 using RPSoft.Utils;
 
+namespace BackEnd;
+
 public static class SharedState {
     private static DisplayMode displayMode = default;
     private static int currentIndex = 0;
@@ -20,4 +22,22 @@ public static class SharedState {
     /// </summary>
     private static SpeedStats primaryStats = new SpeedStats();
     private static SpeedStats secondaryStats = new SpeedStats();
+    private static int connectionCount;
+    private static long droppedCount;
+
+    public static void Initialize()
+    {
+        connectionCount = DataFolderPicker.GetConnectionCount();
+        droppedCount = 0;
+    }
+
+    /// <summary>
+    /// How many data stores the server serves, numbered from 1.
+    /// </summary>
+    public static int GetConnectionCount() => connectionCount;
+
+    /// <summary>
+    /// Counts pushed messages that named no known store.
+    /// </summary>
+    public static void AddDropped(long count) => Interlocked.Add(ref droppedCount, count);
 }

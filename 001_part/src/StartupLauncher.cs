@@ -1,6 +1,8 @@
 using System;
 using RPSoft.Utils;
 
+namespace BackEnd;
+
 public sealed class TextHolder
 {
     private string _serverUrl = string.Empty;

@@ -1,8 +1,10 @@
 using Avalonia.Controls;
 using Avalonia.Threading;
 using AlnoVio.Crypto.Shared;
-using WelreTro.Utils;
+using RPSoft.Utils;
 using System.Collections.ObjectModel;
+
+namespace BackEnd;
 
 public partial class SymbolHistoryView : UserControl
 {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 
+namespace BackEnd;
+
 internal sealed class TypeListPair<T0, T1>
 {
     public TypeListPair(T0 type, T1 list)
@@ -25,5 +27,5 @@ internal sealed class TypeListPair<T0, T1>
         hash = hash * -1521134295 + EqualityComparer<T1>.Default.GetHashCode(Items);
         return hash;
     }
-    public override string ToString() => string.Format(null, LabelCache.amx(1127891205), Key?.ToString(), Items?.ToString());
+    public override string ToString() => string.Format(null, LabelCache.Get(1127891205), Key?.ToString(), Items?.ToString());
 }

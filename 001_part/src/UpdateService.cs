@@ -7,7 +7,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Avalonia.Threading;
-using WelreTro.Utils;
+using RPSoft.Utils;
+
+namespace BackEnd;
 
 public static partial class UpdateService
 {
@@ -22,7 +24,7 @@ public static partial class UpdateService
 
     private static async Task DownloadAndInstallAsync(string downloadUrl)
     {
-        var installerPath = Path.Combine(MarketDataSync.bgq(), LabelCache.amx(1127874725));
+        var installerPath = Path.Combine(MarketDataSync.GetAppDirectory(), LabelCache.Get(1127874725));
 
         try
         {
@@ -37,7 +39,7 @@ public static partial class UpdateService
 
                 var bytesTotal = response.Content.Headers.ContentLength ?? 0;
 
-                await Dispatcher.UIThread.InvokeAsync(delegate { NotificationWindow2.con.TransferProgressBar.Maximum = bytesTotal; });
+                await Dispatcher.UIThread.InvokeAsync(delegate { NotificationWindow2.Current.TransferProgressBar.Maximum = bytesTotal; });
 
                 var buffer = new byte[32768];
                 var bytesRead = 0;
@@ -74,7 +76,7 @@ public static partial class UpdateService
 
                 await Dispatcher.UIThread.InvokeAsync(delegate
                 {
-                    if (NotificationWindow2.con is not null) NotificationWindow2.con.Close();
+                    if (NotificationWindow2.Current is not null) NotificationWindow2.Current.Close();
                 });
             }
             finally
@@ -84,26 +86,26 @@ public static partial class UpdateService
         }
         catch (Exception ex)
         {
-            Log.Write(LogType.Error, LabelCache.amx(1127874740) + ex.Message);
+            Log.Write(LogType.Error, LabelCache.Get(1127874740) + ex.Message);
 
             SplashScreen.csa();
 
             await Dispatcher.UIThread.InvokeAsync(async () =>
             {
-                var message = LocalizeHelper.GetText(LabelCache.amx(1127874899), LabelCache.amx(1127875014));
+                var message = LocalizeHelper.GetText(LabelCache.Get(1127874899), LabelCache.Get(1127875014));
 
-                await ResultDialog.aph(message, null, MessageButtons.Ok, NotificationWindow2.con);
+                await ResultDialog.ShowAsync(message, null, MessageButtons.Ok, NotificationWindow2.Current);
             });
         }
     }
 
     public static async Task PromptUpdateAsync(TextHolder info)
     {
-        var message = LocalizeHelper.GetText(LabelCache.amx(1127875451) + info.aia() + LabelCache.amx(1127875484) + info.aic() + LabelCache.amx(1127875519),
-            LabelCache.amx(1127875096) + info.aia() + LabelCache.amx(1127875117) + info.aic() + LabelCache.amx(1127875138));
-        var title = LocalizeHelper.GetText(LabelCache.amx(1127875175), LabelCache.amx(1127875214));
+        var message = LocalizeHelper.GetText(LabelCache.Get(1127875451) + info.aia() + LabelCache.Get(1127875484) + info.aic() + LabelCache.Get(1127875519),
+            LabelCache.Get(1127875096) + info.aia() + LabelCache.Get(1127875117) + info.aic() + LabelCache.Get(1127875138));
+        var title = LocalizeHelper.GetText(LabelCache.Get(1127875175), LabelCache.Get(1127875214));
 
-        var result = await ResultDialog.aph(message, title, MessageButtons.YesNo, NotificationWindow2.con);
+        var result = await ResultDialog.ShowAsync(message, title, MessageButtons.YesNo, NotificationWindow2.Current);
 
         if (result == DialogResult.Yes)
             await DownloadAndInstallAsync(info.aib());
@@ -138,7 +140,7 @@ public static partial class UpdateService
             }
             catch (Exception ex)
             {
-                Log.Write(LogType.Error, LabelCache.amx(1127874678) + ex.Message);
+                Log.Write(LogType.Error, LabelCache.Get(1127874678) + ex.Message);
             }
 
             if (!await ShutdownSignal.WaitAsync(15 * 60 * 1000)) break;
@@ -154,22 +156,22 @@ public static partial class UpdateService
             using var client = new HttpClient();
             client.Timeout = TimeSpan.FromSeconds(30);
 
-            var content = await client.GetStringAsync(LabelCache.amx(1127874796));
+            var content = await client.GetStringAsync(LabelCache.Get(1127874796));
             var root = XDocument.Parse(content).Root;
 
             if (root == null)
                 return null;
 
             var info = new TextHolder();
-            info.aia(root.Element(LabelCache.amx(1127898312))?.Value ?? string.Empty);
-            info.aib(root.Element(LabelCache.amx(1127875364))?.Value ?? string.Empty);
-            info.aic(root.Element(LabelCache.amx(1127875381))?.Value ?? string.Empty);
+            info.aia(root.Element(LabelCache.Get(1127898312))?.Value ?? string.Empty);
+            info.aib(root.Element(LabelCache.Get(1127875364))?.Value ?? string.Empty);
+            info.aic(root.Element(LabelCache.Get(1127875381))?.Value ?? string.Empty);
 
             return info;
         }
         catch (Exception ex)
         {
-            Log.Write(LogType.Warning, LabelCache.amx(1127875398) + ex.Message);
+            Log.Write(LogType.Warning, LabelCache.Get(1127875398) + ex.Message);
 
             return null;
         }

@@ -1,8 +1,10 @@
 using System;
 using System.Text.RegularExpressions;
 using Avalonia.Controls;
-using WelreTro.Framework.Shared;
-using WelreTro.Utils;
+using RPSoft.Framework.Shared;
+using RPSoft.Utils;
+
+namespace BackEnd;
 
 public sealed partial class RegisterWindow : Window
 {
@@ -65,7 +67,7 @@ public sealed partial class RegisterWindow : Window
                                                   || string.IsNullOrWhiteSpace(newPsw) || string.IsNullOrWhiteSpace(cfmPsw))
         {
             await
-                ResultDialog.aph(LocalizeHelper.GetText("change_psw_warn", "修改密码，请完整填写相关内容"),
+                ResultDialog.ShowAsync(LocalizeHelper.GetText("change_psw_warn", "修改密码，请完整填写相关内容"),
                     LocalizeHelper.GetText("notice_title", "提示"), MessageButtons.OkCancel, this);
             return;
         }
@@ -74,7 +76,7 @@ public sealed partial class RegisterWindow : Window
         if (!Regex.IsMatch(strLoginId, @"^(?=.*?[a-z])(?=.*?[0-9])[a-z0-9]{6,}$"))
         {
             await
-                ResultDialog.aph(LocalizeHelper.GetText("psw_format_test3", @"用户账号由英文+数字+符号组成，最少：6位"),
+                ResultDialog.ShowAsync(LocalizeHelper.GetText("psw_format_test3", @"用户账号由英文+数字+符号组成，最少：6位"),
                     LocalizeHelper.GetText("notice_title", "提示"), MessageButtons.OkCancel, this);
             return;
         }
@@ -82,7 +84,7 @@ public sealed partial class RegisterWindow : Window
         if (!PackageUpdater.ug(strApplyId))
         {
             await
-                ResultDialog.aph(LocalizeHelper.GetText("psw_warn_info3", @"密码为英数组合，8位以上且符合以下规则其中三类：大小写字母、数字、特殊符号!@#$%^&*()+,-./:;<=>?@[\]^_`{|}、汉字、英文，其中至少一个是特殊符号（空格计入特殊符号）。"),
+                ResultDialog.ShowAsync(LocalizeHelper.GetText("psw_warn_info3", @"密码为英数组合，8位以上且符合以下规则其中三类：大小写字母、数字、特殊符号!@#$%^&*()+,-./:;<=>?@[\]^_`{|}、汉字、英文，其中至少一个是特殊符号（空格计入特殊符号）。"),
                     LocalizeHelper.GetText("notice_title", "提示"), MessageButtons.OkCancel, this);
             return;
         }
@@ -90,12 +92,12 @@ public sealed partial class RegisterWindow : Window
         if (newPsw != cfmPsw)
         {
             await
-                ResultDialog.aph(LocalizeHelper.GetText("entry_userpsw_notequal", "用户密码与确认密码不一致！"),
+                ResultDialog.ShowAsync(LocalizeHelper.GetText("entry_userpsw_notequal", "用户密码与确认密码不一致！"),
                     LocalizeHelper.GetText("notice_title", "提示"), MessageButtons.OkCancel, this);
             return;
         }
 
-        string captcha = await CaptchaWindow.cnb(this);
+        string captcha = await CaptchaWindow.ShowAsync(this);
         if (string.IsNullOrEmpty(captcha))
         {
             return;
@@ -106,10 +108,10 @@ public sealed partial class RegisterWindow : Window
             var xRslContent =
                 await ServerGateway.auv(strLoginId, strApplyId, pwd, newPsw, reason, captcha);
 
-            if (xRslContent.C == RslCode.H)
+            if (xRslContent.C == RslCode.Success)
             {
                 await
-                    ResultDialog.aph(
+                    ResultDialog.ShowAsync(
                         LocalizeHelper.GetText(
                             "entry_userpsw_change_suc", "修改用户密码成功，请点击确定关闭本窗口！"),
                         null, MessageButtons.Ok, this);
@@ -118,14 +120,14 @@ public sealed partial class RegisterWindow : Window
             }
 
             await
-                ResultDialog.aph(
+                ResultDialog.ShowAsync(
                     LocalizeHelper.GetText("entry_userpsw_change_fail" + xRslContent.D, "修改用户密码，" + xRslContent.D),
                     null, MessageButtons.Ok, this);
         }
         catch (Exception ex)
         {
             await
-                ResultDialog.aph(
+                ResultDialog.ShowAsync(
                     LocalizeHelper.GetText("entry_userpsw_change_fail" + ex.Message, "修改用户密码" + ex.Message),
                     null, MessageButtons.Ok, this);
         }

@@ -2,7 +2,9 @@ using System;
 using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Threading;
-using WelreTro.Utils;
+using RPSoft.Utils;
+
+namespace BackEnd;
 
 public sealed partial class LoginWindow : Window
 {
@@ -62,7 +64,7 @@ public sealed partial class LoginWindow : Window
     }
     public async Task<(string tempUser, string tempPsw, bool isCancel)> ShowTempUserAsync(Window ownWindow = null)
     {
-        Window parent = ownWindow ?? NotificationWindow2.con;
+        Window parent = ownWindow ?? NotificationWindow2.Current;
         return await Dispatcher.UIThread.InvokeAsync(async () =>
         {
             var dlg = new LoginWindow();
@@ -90,7 +92,7 @@ public sealed partial class LoginWindow : Window
         }
         catch (Exception ex)
         {
-            await ResultDialog.aph("软件目录未指定文件，" + ex.Message, null, MessageButtons.Ok, this);
+            await ResultDialog.ShowAsync("软件目录未指定文件，" + ex.Message, null, MessageButtons.Ok, this);
         }
     }
 }

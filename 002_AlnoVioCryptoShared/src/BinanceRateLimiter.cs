@@ -21,9 +21,8 @@ public static class BinanceRateLimiter
             var now = DateTime.UtcNow;
             if (now < _timeoutUntilUtc)
             {
-                // Cast truncates, so a remaining 0.9 ms reports 0; callers treat 0 as free to
-                // send.
-                return (int)(_timeoutUntilUtc - now).TotalMilliseconds;
+                // Rounded up, so any time left reports at least 1; callers treat 0 as free to send.
+                return (int)Math.Ceiling((_timeoutUntilUtc - now).TotalMilliseconds);
             }
             return 0;
         }
@@ -36,10 +35,11 @@ public static class BinanceRateLimiter
     {
         lock (_lock)
         {
-            // Overwrites any earlier deadline, even a later one, so a shorter Retry-After shortens
-            // the wait. A value of 0 or less ends the timeout at once.
-            _timeoutUntilUtc = DateTime.UtcNow.AddSeconds(retryAfterSeconds);
-            if (DebugHelper.Level != DebugLevel.Zero)
+            // Only a later deadline replaces the current one, so a shorter Retry-After never
+            // shortens the wait.
+            var until = DateTime.UtcNow.AddSeconds(retryAfterSeconds);
+            if (until > _timeoutUntilUtc) _timeoutUntilUtc = until;
+            if (DebugHelper.Level != DebugLevel.None)
             {
                 Log.Write(LogType.Warning, $"{nameof(MarketHistory)}: RATE LIMIT hit! Timeout {retryAfterSeconds}s until {_timeoutUntilUtc.ToLocalTime():HH:mm:ss}");
             }

@@ -121,10 +121,8 @@ public static class DataHelper
 				}
 			}
 		}
-		// Trailing zeros and a left-over separator are trimmed, e.g. "12.50" becomes "12.5".
+		// The optional '#' decimals drop trailing zeros, e.g. 12.50 shows "12.5" and 100 "100".
 		return val.ToString(val >= 100 ? "#,##0.#" : "#,##0.##", LocalizeHelper.CultureInfo)
-					 .TrimEnd('0')
-					 .Trim(LocalizeHelper.GetChar(',', '.'))
 				 + unit;
 	}
 
@@ -150,9 +148,7 @@ public static class DataHelper
 		}
 		return val.ToString(val >= 100
 					 ? "#,##0.#"
-					 : "#,##0.##" + LocalizeHelper.GetText("Tỷ", "B"), LocalizeHelper.CultureInfo)
-					 .TrimEnd('0')
-					 .Trim(LocalizeHelper.GetChar(',', '.'))
+					 : "#,##0.##", LocalizeHelper.CultureInfo)
 				 + unit;
 	}
 

@@ -2,10 +2,11 @@ namespace AlnoVio.Crypto.Shared;
 
 
 /// <summary>
-/// Data granularity, daily or monthly.
+/// Data granularity, daily or monthly, and live quotes.
 /// </summary>
 public enum DataTypeEnum
 {
     Daily = 0,
-    Monthly = 1
+    Monthly = 1,
+    Quote = 2
 }

@@ -1,0 +1,6 @@
+namespace BackEnd;
+
+public enum DisplayMode
+{
+    Normal
+}

@@ -1,0 +1,7 @@
+using AlnoVio.Crypto.Shared;
+
+namespace BackEnd;
+
+internal sealed class QuoteStore : HistoryStore
+{
+}
