@@ -1,5 +1,7 @@
 using System;
 using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Interactivity;
 using RPSoft.Framework.Shared;
 using RPSoft.Utils;
 
@@ -47,5 +49,39 @@ public sealed partial class ActivationWindow : Window
         {
             await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127882576) + ex.Message, LabelCache.Get(1127882595) + ex.Message), null, MessageButtons.None, this);
         }
+    }
+
+    /// <summary>
+    /// Shows the window as a dialog of owner.
+    /// </summary>
+    public static async Task ShowAsync(Window owner)
+    {
+        await new ActivationWindow().ShowDialog(owner);
+    }
+
+    private void HandleLanguageChanged(object? sender, EventArgs e)
+    {
+        UpdateTexts();
+    }
+
+    private void HandleKeyDown(object? sender, KeyEventArgs e)
+    {
+        if (e.Key == Key.Escape)
+        {
+            Close();
+        }
+    }
+
+    private void UpdateTexts()
+    {
+        Title = LocalizeHelper.GetText("Kích hoạt bản quyền", "Licence activation");
+        TitleBar.Title = Title;
+        LicenseKeyLabel.Text = LocalizeHelper.GetText("Mã bản quyền", "Licence key");
+        ActivateButton.Content = LocalizeHelper.GetText("Kích hoạt", "Activate");
+    }
+
+    private void OnActivateClick(object? sender, RoutedEventArgs e)
+    {
+        ActivateFlow();
     }
 }

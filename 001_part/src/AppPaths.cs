@@ -12,4 +12,9 @@ public static class AppPaths
     /// </summary>
     private static readonly string CachePath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "AlnoVio",
         "DataПро Crypto");
+
+    /// <summary>
+    /// The cache folder (the logo is kept here).
+    /// </summary>
+    public static string GetCachePath() => CachePath;
 }

@@ -7,6 +7,7 @@ using Avalonia.Input;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
+using Avalonia.Platform;
 using Avalonia.Threading;
 
 namespace BackEnd;
@@ -169,6 +170,109 @@ public sealed partial class SplashScreen : Window
                 // ShowSplashAsync wait that long.
                 await window.ShowDialog(owner);
             }
+        });
+    }
+
+    /// <summary>
+    /// 初始化显示：创建动画帧的UI更新计时器
+    /// </summary>
+    private void InitializeDisplay()
+    {
+        _currentFrameIndex = 0;
+        _uiUpdateTimer = new DispatcherTimer
+        {
+            Interval = TimeSpan.FromMilliseconds(150)
+        };
+        _uiUpdateTimer.Tick += (_, _) =>
+        {
+            if (_faucetFrames is null || _faucetFrames.Count == 0)
+            {
+                return;
+            }
+
+            _currentFrameIndex = (_currentFrameIndex + 1) % _faucetFrames.Count;
+            frameImage.Source = _faucetFrames[_currentFrameIndex];
+            if (_frameDelays is not null && _uiUpdateTimer is not null)
+            {
+                _uiUpdateTimer.Interval = TimeSpan.FromMilliseconds(_frameDelays[_currentFrameIndex]);
+            }
+        };
+        _uiUpdateTimer.Start();
+    }
+
+    /// <summary>
+    /// 闪烁效果：状态文字在全亮和半亮之间切换
+    /// </summary>
+    private void OnPulsingTimerTick(object? sender, EventArgs e)
+    {
+        statusText.Opacity = statusText.Opacity < 1 ? 1 : 0.5;
+    }
+
+    /// <summary>
+    /// 加载动画帧（占位图片）
+    /// </summary>
+    private void InitializeAnimationResources()
+    {
+        _faucetFrames = new List<Bitmap>();
+        _frameDelays = new List<int>();
+        for (var i = 0; i < 4; i++)
+        {
+            using var stream = AssetLoader.Open(new Uri($"avares://BackEnd/src/Assets/splash_{i}.png"));
+            _faucetFrames.Add(new Bitmap(stream));
+            _frameDelays.Add(150);
+        }
+
+        frameImage.Source = _faucetFrames[0];
+    }
+
+    /// <summary>
+    /// 窗口关闭后重置下载进度的静态状态
+    /// </summary>
+    private void OnSplashClosed(object? sender, EventArgs e)
+    {
+        _currentChar = string.Empty;
+        _previousChar = string.Empty;
+        _charScrollOffset = 0;
+        _scrollDirection = 0;
+        _delaySteps = 0;
+    }
+
+    /// <summary>
+    /// 下载进度（任何线程调用）：在UI线程显示已接收的字节数
+    /// </summary>
+    public static void bdk(long bytesReceived)
+    {
+        Dispatcher.UIThread.Post(() =>
+        {
+            if (NotificationWindow2.Current is not null)
+            {
+                NotificationWindow2.Current.TransferProgressBar.Value = bytesReceived;
+            }
+
+            lock (_lockInstance)
+            {
+                if (_instance is not null)
+                {
+                    _instance.statusText.Text = LocalizeHelper.GetText("Đang tải: ", "Downloading: ") + (bytesReceived / 1024).ToString("N0", LocalizeHelper.CultureInfo) + " KB";
+                }
+            }
+        });
+    }
+
+    /// <summary>
+    /// 关闭启动画面（任何线程调用）
+    /// </summary>
+    public static void csa()
+    {
+        Dispatcher.UIThread.Post(() =>
+        {
+            SplashScreen? window;
+            lock (_lockInstance)
+            {
+                window = _instance;
+            }
+
+            window?.Close();
         });
     }
 }

@@ -5,6 +5,8 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
+using Avalonia.Input;
+using Avalonia.Interactivity;
 using RPSoft.Framework.Shared;
 using RPSoft.Utils;
 
@@ -74,5 +76,51 @@ public sealed partial class ChangePasswordWindow : Avalonia.Controls.Window
 				}
 			}
 		}
+	}
+
+	/// <summary>
+	/// Shows the window as a dialog of owner.
+	/// </summary>
+	public static async Task ShowAsync(Avalonia.Controls.Window owner)
+	{
+		await new ChangePasswordWindow().ShowDialog(owner);
+	}
+
+	private void OnLanguageChanged(object? sender, EventArgs e)
+	{
+		ApplyLanguage();
+	}
+
+	private void OnClosed(object? sender, EventArgs e)
+	{
+		LocalizeHelper.LanguageChanged -= OnLanguageChanged;
+	}
+
+	private void OnKeyDown(object? sender, KeyEventArgs e)
+	{
+		if (e.Key == Key.Escape)
+		{
+			Close();
+		}
+	}
+
+	private void OnBorderPointerPressed(object? sender, PointerPressedEventArgs e)
+	{
+		BeginMoveDrag(e);
+	}
+
+	private void ApplyLanguage()
+	{
+		Title = LocalizeHelper.GetText("Đổi mật khẩu", "Change password");
+		TitleBar.Title = Title;
+		FirstLabel.Text = LocalizeHelper.GetText("Mật khẩu cũ", "Old password");
+		SecondLabel.Text = LocalizeHelper.GetText("Mật khẩu mới", "New password");
+		ThirdLabel.Text = LocalizeHelper.GetText("Xác nhận mật khẩu mới", "Confirm new password");
+		SubmitButton.Content = LocalizeHelper.GetText("Gửi", "Submit");
+	}
+
+	private void OnSubmitClick(object? sender, RoutedEventArgs e)
+	{
+		Submit();
 	}
 }

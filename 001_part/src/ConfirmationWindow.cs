@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using Avalonia.Controls;
+using Avalonia.Input;
 using RPSoft.Utils;
 using RPSoft.Framework.Shared;
 
@@ -125,5 +126,84 @@ public sealed partial class ConfirmationWindow : Window
 
         RestoreValues();
         CloseDialog();
+    }
+
+    /// <summary>
+    /// Shows the window as a dialog of owner.
+    /// </summary>
+    public static async Task ShowAsync(Window owner)
+    {
+        await new ConfirmationWindow().ShowDialog(owner);
+    }
+
+    /// <summary>
+    /// Sets the window title; unless titleOnly, also the texts of the controls, which exist only
+    /// once InitializeLayout has loaded them.
+    /// </summary>
+    private void ReloadTexts(bool titleOnly)
+    {
+        Title = LocalizeHelper.GetText("Xác nhận tài khoản", "Account confirmation");
+        if (titleOnly)
+        {
+            return;
+        }
+
+        TitleBar.Title = Title;
+        SearchLabel.Text = LocalizeHelper.GetText("Tài khoản", "Account");
+        SubmitButton.Content = LocalizeHelper.GetText("Xác nhận", "Confirm");
+        ChangePasswordButton.Content = LocalizeHelper.GetText("Đổi mật khẩu", "Change password");
+        CloseButton.Content = LocalizeHelper.GetText("Đóng", "Close");
+    }
+
+    private void ReloadTexts(object? sender, EventArgs e)
+    {
+        ReloadTexts(false);
+    }
+
+    private void OnWindowKeyDown(object? sender, KeyEventArgs e)
+    {
+        if (e.Key == Key.Escape)
+        {
+            PromptClose();
+        }
+    }
+
+    private void InitializeLayout()
+    {
+        InitializeComponent(true);
+        // Pressing the submit button is the login this window's closing asks about.
+        SubmitButton.Click += (_, _) =>
+        {
+            _pressedLogin = true;
+            Submit();
+        };
+        ChangePasswordButton.Click += (_, _) => ChangePassword();
+        CloseButton.Click += (_, _) => PromptClose();
+        // Once shown, a close that does not come through CloseDialog is the user's.
+        Opened += (_, _) => _closeByUserClick = true;
+        ReloadTexts(false);
+    }
+
+    private void LoadSettings()
+    {
+        _ServerUrlA = DataFolderPicker.GetServerUrl();
+        _UsernameA = ServerGateway.UserName;
+        _haveNotLoggedInB = string.IsNullOrEmpty(_UsernameA);
+    }
+
+    private void RefreshView()
+    {
+        SearchBox.Text = _UsernameA;
+    }
+
+    private void RestoreValues()
+    {
+        RefreshView();
+    }
+
+    private void CloseDialog()
+    {
+        _closeByUserClick = false;
+        Close();
     }
 }

@@ -3,6 +3,10 @@ using Avalonia;
 using System;
 using Avalonia.Media;
 using Avalonia.VisualTree;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using System.Reflection;
+using RPSoft.Utils;
 
 namespace BackEnd;
 
@@ -209,5 +213,125 @@ public sealed partial class TitleBarControl : UserControl
             // dialog closes.
             await LocalizedDialogWindow.ShowWindow(window);
         }
+    }
+
+    /// <summary>
+    /// Rebuilds ButtonPanel from the Enable flags: language, support, reload, minimize,
+    /// maximize/restore, close.
+    /// </summary>
+    private void UpdateButtons()
+    {
+        LogoPanel.Children.Clear();
+        if (LogoIsVisible)
+        {
+            LogoPanel.Children.Add(new CachedImageControl { Width = 24, Height = 24 });
+        }
+
+        ButtonPanel.Children.Clear();
+        if (EnableChangeLanguageButton)
+        {
+            _button.Content = LocalizeHelper.GetText("VI", "EN");
+            _button.Foreground = ButtonForeground;
+            ToolTip.SetTip(_button, LocalizeHelper.GetText("Đổi ngôn ngữ", "Change language"));
+            ButtonPanel.Children.Add(_button);
+        }
+
+        if (EnableSupportButton)
+        {
+            ButtonPanel.Children.Add(CreateButton("?", LocalizeHelper.GetText("Hỗ trợ", "Support"), (_, _) => ShowDialogWindow()));
+        }
+
+        if (EnableReloadButton)
+        {
+            ButtonPanel.Children.Add(CreateButton("⟳", LocalizeHelper.GetText("Tải lại dữ liệu", "Reload data"), (_, _) => MarketDataSync.Reset()));
+        }
+
+        if (EnableMinimizedButton)
+        {
+            ButtonPanel.Children.Add(CreateButton("—", LocalizeHelper.GetText("Thu nhỏ", "Minimize"), (_, _) =>
+            {
+                if (this.GetVisualRoot() is Window window)
+                {
+                    window.WindowState = WindowState.Minimized;
+                }
+            }));
+        }
+
+        if (EnableMaximizedButton)
+        {
+            var maximized = (this.GetVisualRoot() as Window)?.WindowState == WindowState.Maximized;
+            ButtonPanel.Children.Add(CreateButton(maximized ? "❐" : "□",
+                maximized ? LocalizeHelper.GetText("Khôi phục", "Restore") : LocalizeHelper.GetText("Phóng to", "Maximize"), (_, _) =>
+                {
+                    if (this.GetVisualRoot() is Window window)
+                    {
+                        window.WindowState = window.WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
+                        UpdateButtons();
+                    }
+                }));
+        }
+
+        if (EnableCloseButton)
+        {
+            ButtonPanel.Children.Add(CreateButton("✕", LocalizeHelper.GetText("Đóng", "Close"), (_, _) => (this.GetVisualRoot() as Window)?.Close()));
+        }
+    }
+
+    private Button CreateButton(string content, string tip, EventHandler<RoutedEventArgs> click)
+    {
+        var button = new Button { Content = content, Foreground = ButtonForeground };
+        ToolTip.SetTip(button, tip);
+        button.Click += click;
+        return button;
+    }
+
+    /// <summary>
+    /// Dragging the bar moves its window. Presses on the buttons are handled by the buttons.
+    /// </summary>
+    private void OnPointerPressed(object? sender, PointerPressedEventArgs e)
+    {
+        if (e.GetCurrentPoint(this).Properties.IsLeftButtonPressed && this.GetVisualRoot() is Window window)
+        {
+            window.BeginMoveDrag(e);
+        }
+    }
+
+    /// <summary>
+    /// Re-sets the button texts on every language change.
+    /// </summary>
+    private void LocalizationProgram()
+    {
+        _handler = (_, _) => UpdateButtons();
+        LocalizeHelper.LanguageChanged += _handler;
+    }
+
+    /// <summary>
+    /// Fills ButtonPanel for the flags' defaults and wires the language button.
+    /// </summary>
+    private void Filling()
+    {
+        _button.Click += OnLanguageButtonClick;
+        UpdateButtons();
+    }
+
+    /// <summary>
+    /// Shows the program's name and version until a Title is set.
+    /// </summary>
+    private void GetAppInfo()
+    {
+        var name = Assembly.GetEntryAssembly()?.GetName();
+        TitleText.Text = name is null ? string.Empty : $"{name.Name} {name.Version}";
+    }
+
+    /// <summary>
+    /// Switches the language (every open window re-localizes through LanguageChanged), saves it
+    /// and raises cox.
+    /// </summary>
+    private void OnLanguageButtonClick(object? sender, RoutedEventArgs e)
+    {
+        LocalizeHelper.Vietnamese = !LocalizeHelper.Vietnamese;
+        DataFolderPicker.SetVietnamese(LocalizeHelper.Vietnamese);
+        DataFolderPicker.Save();
+        cox?.Invoke(this, EventArgs.Empty);
     }
 }

@@ -5,6 +5,7 @@ using AlnoVio.Crypto.Shared;
 using System.Collections.Generic;
 using System.Linq;
 using Nito.AsyncEx;
+using Microsoft.AspNetCore.SignalR.Client;
 
 namespace BackEnd;
 
@@ -17,6 +18,8 @@ internal partial class DataSyncManager
     Dictionary<string, string> sAddr = new Dictionary<string, string>();
     List<HistoryStore> lC = new List<HistoryStore>();
     readonly AsyncManualResetEvent eventup = new AsyncManualResetEvent();
+    bool bDone;
+    HubConnection hub;
 
     public DataSyncManager(DataTypeEnum akt)
     {
@@ -123,5 +126,66 @@ internal partial class DataSyncManager
     public async Task<List<HistInfo>> GetHistory(int index, string key, int fromId, int toId)
     {
         return await GetWorkers()[index - 1].GetHistory(key, fromId, toId);
+    }
+
+    public int GetPathId() => pId;
+
+    public void SetPathId(int value) => pId = value;
+
+    public void SetAddresses(Dictionary<string, string> addresses) => sAddr = addresses;
+
+    public string GetAddress(int index) => GetAddress(index.ToString());
+
+    /// <summary>
+    /// The address Auth gave for a store index ("1", "2" ...) or for "hub".
+    /// </summary>
+    public string GetAddress(string key) => sAddr[key];
+
+    public int GetConnectionCount() => ConCount;
+
+    public void SetConnectionCount(int value) => ConCount = value;
+
+    public List<HistoryStore> GetWorkers() => lC;
+
+    public AsyncManualResetEvent GetLoadedSignal() => eventup;
+
+    public void SetDone(bool value) => bDone = value;
+
+    public bool IsDone() => bDone;
+
+    public bool IsCancelled() => bDo;
+
+    public DataTypeEnum GetDataType() => DataType;
+
+    /// <summary>
+    /// Joins the hub's group for this data type; each pushed (index, msg) goes to PushMessage.
+    /// </summary>
+    public async Task ConnectHub()
+    {
+        var address = GetAddress("hub");
+        hub = new HubConnectionBuilder()
+            .WithUrl(address + (address.Contains('?') ? "&" : "?") + "type=" + (int)DataType)
+            .Build();
+        hub.On<int, Msg>("Push", (index, msg) => PushMessage(index, msg));
+        await hub.StartAsync();
+    }
+
+    /// <summary>
+    /// Cancels the manager and closes its hub connection; the loaded data stays readable.
+    /// </summary>
+    public async Task StopAsync()
+    {
+        bDo = true;
+        foreach (var store in GetWorkers().ToList())
+        {
+            store.Stop();
+        }
+
+        var connection = hub;
+        hub = null;
+        if (connection != null)
+        {
+            await connection.DisposeAsync();
+        }
     }
 }

@@ -81,10 +81,112 @@ public sealed partial class InstallWindow : Window
             }
         }
     }
+
+    /// <summary>
+    /// Sets the texts of the window in the current language.
+    /// </summary>
+    private void SetLocalize()
+    {
+        Title = LocalizeHelper.GetText("Cài đặt", "Settings");
+        headerText.Text = LocalizeHelper.GetText("Cài đặt", "Settings");
+        languageLabel.Text = LocalizeHelper.GetText("Ngôn ngữ", "Language");
+        portEnabledCheckBox.Content = LocalizeHelper.GetText("Bật cổng HTTP", "Enable HTTP port");
+        folderLabel.Text = LocalizeHelper.GetText("Thư mục dữ liệu", "Data folder");
+        secondaryFolderLabel.Text = LocalizeHelper.GetText("Thư mục dự phòng", "Backup folder");
+        browseFolderButton.Content = LocalizeHelper.GetText("Chọn...", "Browse...");
+        browseBackupFolderButton.Content = LocalizeHelper.GetText("Chọn...", "Browse...");
+        expertModeRadio.Content = LocalizeHelper.GetText("Chế độ chuyên gia", "Expert mode");
+        normalModeRadio.Content = LocalizeHelper.GetText("Chế độ thường", "Normal mode");
+        applyButton.Content = LocalizeHelper.GetText("Áp dụng", "Apply");
+        resetButton.Content = LocalizeHelper.GetText("Đặt lại dữ liệu", "Reset data");
+        shutdownButton.Content = LocalizeHelper.GetText("Dừng dữ liệu", "Shut down data");
+        startButton.Content = LocalizeHelper.GetText("Cập nhật", "Update");
+    }
+
+    /// <summary>
+    /// Shows the saved settings, then marks any later edit as an unsaved change.
+    /// </summary>
+    private void LoadSettings()
+    {
+        languageSelector.SelectedIndex = LocalizeHelper.Vietnamese ? 0 : 1;
+        portEnabledCheckBox.IsChecked = DataFolderPicker.IsPortEnabled();
+        portTextBox.Text = DataFolderPicker.GetPort().ToString(System.Globalization.CultureInfo.InvariantCulture);
+        folderTextBox.Text = DataFolderPicker.GetFolder();
+        secondaryFolderTextBox.Text = DataFolderPicker.GetSecondaryFolder();
+        expertModeRadio.IsChecked = DataFolderPicker.IsExpertMode();
+        normalModeRadio.IsChecked = !DataFolderPicker.IsExpertMode();
+        portEnabledCheckBox.IsCheckedChanged += OnSettingChanged;
+        portTextBox.TextChanged += OnSettingChanged;
+        folderTextBox.TextChanged += OnSettingChanged;
+        secondaryFolderTextBox.TextChanged += OnSettingChanged;
+        expertModeRadio.IsCheckedChanged += OnSettingChanged;
+    }
+
+    /// <summary>
+    /// Creates the set data folders that do not exist yet.
+    /// </summary>
+    private static void CheckAndCreateDirectories()
+    {
+        foreach (var folder in new[] { DataFolderPicker.GetFolder(), DataFolderPicker.GetSecondaryFolder() })
+        {
+            if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder)) Directory.CreateDirectory(folder);
+        }
+    }
+
+    /// <summary>
+    /// Centres the window on its owner.
+    /// </summary>
+    private void SetPosition()
+    {
+        WindowStartupLocation = WindowStartupLocation.CenterOwner;
+    }
+    #endregion
+    #region Public
+
+    /// <summary>
+    /// Opens the settings window over the owner.
+    /// </summary>
+    /// <param name="owner">The owner.</param>
+    public static async Task ShowAsync(Window owner)
+    {
+        await new InstallWindow().ShowDialog(owner);
+    }
     #endregion
     #endregion
 
     #region Events
+
+    private void OnLanguageChanged(object? sender = null, EventArgs? e = null)
+    {
+        SetLocalize();
+    }
+
+    private void OnClosed(object? sender, EventArgs e)
+    {
+        LocalizeHelper.LanguageChanged -= OnLanguageChanged;
+    }
+
+    private void OnKeyDown(object? sender, KeyEventArgs e)
+    {
+        if (e.Key == Key.Escape) Close();
+    }
+
+    private void OnPointerPressed(object? sender, PointerPressedEventArgs e)
+    {
+        BeginMoveDrag(e);
+    }
+
+    private void OnSettingChanged(object? sender, RoutedEventArgs e)
+    {
+        _hasChanges = true;
+    }
+
+    private void OnLanguageSelectorChanged(object? sender, SelectionChangedEventArgs e)
+    {
+        LocalizeHelper.Vietnamese = languageSelector.SelectedIndex == 0;
+        DataFolderPicker.SetVietnamese(LocalizeHelper.Vietnamese);
+        DataFolderPicker.Save();
+    }
 
     private async void OnUpdateBtnClick(object sender, RoutedEventArgs e)
     {

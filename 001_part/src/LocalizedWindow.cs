@@ -1,6 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Interactivity;
 using RPSoft.Utils;
 
 namespace BackEnd;
@@ -27,5 +29,30 @@ public sealed partial class LocalizedWindow : Window
     public static async Task ShowAsync(Window owner)
     {
         await new LocalizedWindow().ShowDialog(owner);
+    }
+
+    /// <summary>
+    /// Shows the texts in the current language.
+    /// </summary>
+    private void Localize(object? sender = null, EventArgs? e = null)
+    {
+        Title = LocalizeHelper.GetText("Ngôn ngữ", "Language");
+        TitleBar.Title = Title;
+        LanguageLabel.Text = LocalizeHelper.GetText("Ngôn ngữ hiện tại:", "Current language:");
+        LanguageText.Text = LocalizeHelper.GetText("Tiếng Việt", "English");
+        CloseButton.Content = LocalizeHelper.GetText("Đóng", "Close");
+    }
+
+    private void OnKeyDown(object? sender, KeyEventArgs e)
+    {
+        if (e.Key == Key.Escape)
+        {
+            Close();
+        }
+    }
+
+    private void CloseButton_Click(object? sender, RoutedEventArgs e)
+    {
+        Close();
     }
 }

@@ -106,4 +106,41 @@ public sealed partial class CachedImageControl : UserControl
             Preview.Source = LogoCached;
         }
     }
+
+    /// <summary>
+    /// Loads the logo file named in the settings from the cache folder, if it is there. A loaded
+    /// file counts as up to date, so the same file is not downloaded again.
+    /// </summary>
+    private static void LoadCachedBitmap()
+    {
+        var filename = DataFolderPicker.GetLogoFileName();
+        if (string.IsNullOrEmpty(filename))
+        {
+            return;
+        }
+
+        var path = GetAbsolutePath(filename);
+        if (!File.Exists(path))
+        {
+            return;
+        }
+
+        try
+        {
+            LogoCached = new Bitmap(path);
+            IsUpdated = true;
+        }
+        catch
+        {
+            //ignored
+        }
+    }
+
+    /// <summary>
+    /// The full path of a logo file in the cache folder.
+    /// </summary>
+    private static string GetAbsolutePath(string filename)
+    {
+        return Path.Combine(AppPaths.GetCachePath(), filename);
+    }
 }

@@ -58,8 +58,32 @@ public sealed partial class MainView : UserControl {
         }
     }
     
+    private void OnLanguageChanged(object? sender, EventArgs e) {
+        UpdateUnreadCount();
+    }
+    
+    private void UpdateUnreadCount() {
+        UnreadCountText.Text = LocalizeHelper.GetText($"Chưa đọc: {unreadCount}", $"Unread: {unreadCount}");
+    }
+    
+    /// <summary>
+    /// The Notification that a row of the recent table (NtfId, Title, TypeCode, CreatedDate,
+    /// IsPinToTop, IsRead) describes.
+    /// </summary>
+    private static Notification ToNotification(DataRowView row) {
+        return new Notification {
+            NtfId = (long)row["NtfId"],
+            Title = (string)row["Title"],
+            TypeCode = (string)row["TypeCode"],
+            CreatedDate = (DateTime)row["CreatedDate"],
+            IsPinToTop = (int)row["IsPinToTop"],
+            IsRead = (int)row["IsRead"]
+        };
+    }
+    
     private async void OnNotificationClicked(object? sender, RoutedEventArgs e) {
-        if (sender is Border border && border.DataContext is Notification notification) {
+        // The recent table's items are DataRowViews; they are read into a Notification.
+        if (sender is Border border && (border.DataContext is DataRowView row ? ToNotification(row) : border.DataContext) is Notification notification) {
             if (TopLevel.GetTopLevel(this) is Window window) {
                 await NotificationWindow.ShowNotification(window, notification);
             }

@@ -19,6 +19,15 @@ public sealed partial class NotificationWindow : Avalonia.Controls.Window
 	{
 		InitializeComponent(true);
 		KeyDown += OnKeyDown;
+		PinnedBadgeText.Text = LocalizeHelper.GetText("Đã ghim", "Pinned");
+	}
+
+	/// <summary>
+	/// Closes the window on Escape.
+	/// </summary>
+	private void OnKeyDown(object? sender, Avalonia.Input.KeyEventArgs e)
+	{
+		if (e.Key == Avalonia.Input.Key.Escape) Close();
 	}
 
 	public static async Task ShowNotification(Avalonia.Controls.Window owner, Notification notification)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using RPSoft.Utils;
@@ -59,5 +60,45 @@ public static class PackageUpdater
         {
             Log.Write(LogType.Error, LabelCache.Get(1127875744) + ex.Message + (DebugHelper.Level != 0 ? LabelCache.Get(1127898432) + ex.StackTrace : string.Empty));
         }
+    }
+
+    /// <summary>
+    /// Colours a price against its reference: green above, red below, yellow when equal.
+    /// </summary>
+    public static Avalonia.Media.IBrush GetPriceBrush(decimal price, decimal reference)
+    {
+        return GetPriceBrush(price - reference);
+    }
+
+    /// <summary>
+    /// Colours by the sign of a change alone.
+    /// </summary>
+    public static Avalonia.Media.IBrush GetPriceBrush(decimal change)
+    {
+        if (change > 0) return Avalonia.Media.Brushes.Green;
+        if (change < 0) return Avalonia.Media.Brushes.Red;
+        return Avalonia.Media.Brushes.Goldenrod;
+    }
+
+    public static string FormatDate(DateTime date)
+    {
+        return date.ToString(LocalizeHelper.CultureInfo);
+    }
+
+    /// <summary>
+    /// A password of 8 or more characters with at least three of: upper-case letters, lower-case
+    /// letters, digits, special symbols; one of them must be a special symbol (space counts).
+    /// </summary>
+    public static bool ug(string password)
+    {
+        if (string.IsNullOrEmpty(password) || password.Length < 8) return false;
+        const string specials = @"!@#$%^&*()+,-./:;<=>?@[\]^_`{|} ";
+        bool special = password.IndexOfAny(specials.ToCharArray()) >= 0;
+        if (!special) return false;
+        int kinds = 1;
+        if (password.Any(char.IsAsciiLetterUpper)) kinds++;
+        if (password.Any(char.IsAsciiLetterLower)) kinds++;
+        if (password.Any(char.IsAsciiDigit)) kinds++;
+        return kinds >= 3;
     }
 }

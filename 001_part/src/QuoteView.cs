@@ -21,6 +21,8 @@ public sealed partial class QuoteView : UserControl
 
     public QuoteView()
     {
+        InitializeComponent();
+        quotesGrid.ItemsSource = displayedQuotes;
         ata(true);
         LocalizeHelper.LanguageChanged += ata;
         cqv();
@@ -108,5 +110,69 @@ public sealed partial class QuoteView : UserControl
     private async void OnRefreshClick(object? sender, RoutedEventArgs e)
     {
         await LoadQuotesAsync();
+    }
+
+    private void ata(bool init)
+    {
+        allCoinsItem.Content = LocalizeHelper.GetText("Tất cả", "All");
+        refreshButton.Content = LocalizeHelper.GetText("Làm mới", "Refresh");
+        autoRefreshCheckBox.Content = LocalizeHelper.GetText("Tự động làm mới", "Auto refresh");
+        headerSymbol.Text = LocalizeHelper.GetText("Mã", "Symbol");
+        headerClose.Text = LocalizeHelper.GetText("Giá", "Price");
+        headerChange.Text = LocalizeHelper.GetText("Thay đổi", "Change");
+        headerChangePercent.Text = "%";
+        headerOpen.Text = LocalizeHelper.GetText("Mở cửa", "Open");
+        headerHigh.Text = LocalizeHelper.GetText("Cao", "High");
+        headerLow.Text = LocalizeHelper.GetText("Thấp", "Low");
+        headerBid.Text = LocalizeHelper.GetText("Mua", "Bid");
+        headerAsk.Text = LocalizeHelper.GetText("Bán", "Ask");
+        headerVol.Text = LocalizeHelper.GetText("Khối lượng", "Volume");
+    }
+
+    private void ata(object? sender, EventArgs e)
+    {
+        ata(false);
+    }
+
+    /// <summary>
+    /// Adds one item per known symbol after the "all" item, whose Tag is null.
+    /// </summary>
+    private void cqv()
+    {
+        foreach (var symbol in MarketDataSync.Quotes.Keys.OrderBy(s => s))
+        {
+            coinComboBox.Items.Add(new ComboBoxItem { Content = symbol, Tag = symbol });
+        }
+    }
+
+    /// <summary>
+    /// Stops the polling loop, so that the next PollQuotesAsync call starts a new one.
+    /// </summary>
+    private void cqw()
+    {
+        pollingCts?.Cancel();
+        pollingCts = null;
+    }
+
+    private void OnCoinDropDownOpened(object? sender, EventArgs e)
+    {
+        // The quotes may not have arrived yet when the view was built.
+        if (coinComboBox.Items.Count == 1)
+        {
+            cqv();
+        }
+    }
+
+    private void OnAutoRefreshChanged(object? sender, RoutedEventArgs e)
+    {
+        autoRefresh = autoRefreshCheckBox.IsChecked == true;
+        if (autoRefresh)
+        {
+            Mics.RunAsync(PollQuotesAsync);
+        }
+        else
+        {
+            cqw();
+        }
     }
 }

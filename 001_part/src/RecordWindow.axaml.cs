@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Avalonia.Animation;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Styling;
 using AlnoVio.Crypto.Shared;
@@ -41,11 +42,73 @@ public sealed partial class RecordWindow : Window
     /// </summary>
     public RecordWindow()
     {
+        // The controls are created first: ard(true) sets their texts.
+        InitializeComponent();
         ard(true);
         LocalizeHelper.LanguageChanged += ard;
         Closed += ard;
         KeyDown += ard;
-        InitializeComponent();
+    }
+
+    /// <summary>
+    /// Sets the texts of the window in the current language.
+    /// </summary>
+    /// <param name="init"><c>true</c> from the constructor, <c>false</c> on a language change.</param>
+    private void ard(bool init)
+    {
+        Title = LocalizeHelper.GetText("Bản ghi", "Record");
+        CodeLabel.Text = LocalizeHelper.GetText("Mã", "Code");
+        ItemLabel.Text = LocalizeHelper.GetText("Gói", "Item");
+        NameLabel.Text = LocalizeHelper.GetText("Tên", "Name");
+        StatusLabel.Text = LocalizeHelper.GetText("Trạng thái", "Status");
+        QuantityLabel.Text = LocalizeHelper.GetText("Số lượng", "Quantity");
+        PriceLabel.Text = LocalizeHelper.GetText("Giá", "Price");
+        TotalLabel.Text = LocalizeHelper.GetText("Tổng", "Total");
+        CreatedLabel.Text = LocalizeHelper.GetText("Ngày tạo", "Created");
+        UpdatedLabel.Text = LocalizeHelper.GetText("Ngày cập nhật", "Updated");
+        ExpiryLabel.Text = LocalizeHelper.GetText("Ngày hết hạn", "Expiry");
+        NoteLabel.Text = LocalizeHelper.GetText("Ghi chú", "Note");
+        ApproveButton.Content = LocalizeHelper.GetText("Kích hoạt", "Activate");
+        NotificationButton.Content = LocalizeHelper.GetText("Thông báo", "Notification");
+    }
+
+    /// <summary>
+    /// Handles LanguageChanged (texts are set again) and Closed (the handlers are detached).
+    /// </summary>
+    /// <param name="sender">The sender: this window for Closed.</param>
+    /// <param name="e">The event arguments.</param>
+    private void ard(object? sender, EventArgs e)
+    {
+        if (sender == this)
+        {
+            LocalizeHelper.LanguageChanged -= ard;
+            Closed -= ard;
+            KeyDown -= ard;
+            return;
+        }
+        ard(false);
+    }
+
+    /// <summary>
+    /// Closes the window on Escape.
+    /// </summary>
+    /// <param name="sender">The sender.</param>
+    /// <param name="e">The key event arguments.</param>
+    private void ard(object? sender, KeyEventArgs e)
+    {
+        if (e.Key == Key.Escape) Close();
+    }
+
+    /// <summary>
+    /// Formats a cell of the record for display.
+    /// </summary>
+    /// <param name="value">The cell value.</param>
+    /// <returns>The text: a date through PackageUpdater.FormatDate, an empty text for DBNull.</returns>
+    public static string ard(object value)
+    {
+        if (value is DateTime date) return PackageUpdater.FormatDate(date);
+        if (value is DBNull) return string.Empty;
+        return Convert.ToString(value, LocalizeHelper.CultureInfo) ?? string.Empty;
     }
 
     /// <summary>

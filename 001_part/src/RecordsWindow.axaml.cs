@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Input;
 using Avalonia.Interactivity;
 using AlnoVio.Crypto.Shared;
 using RPSoft.Framework.Shared;
@@ -13,6 +14,7 @@ public partial class RecordsWindow : Window
 
     public RecordsWindow()
     {
+        InitializeComponent();
         UpdateLocalization(true);
         LocalizeHelper.LanguageChanged += UpdateLocalization;
         Closed += OnClosed;
@@ -25,6 +27,38 @@ public partial class RecordsWindow : Window
     /// Runs from the constructor without being awaited. If the server reports an active record, the
     /// record window replaces this one; otherwise the plan list is loaded.
     /// </summary>
+    /// <summary>
+    /// Opens the subscription window over the owner.
+    /// </summary>
+    /// <param name="owner">The owner.</param>
+    public static async Task ShowAsync(Window owner)
+    {
+        await new RecordsWindow().ShowDialog(owner);
+    }
+
+    /// <summary>
+    /// Sets the texts of the window in the current language.
+    /// </summary>
+    /// <param name="init"><c>true</c> from the constructor, <c>false</c> on a language change or on open.</param>
+    private void UpdateLocalization(bool init)
+    {
+        Title = LocalizeHelper.GetText("Đăng ký", "Subscription");
+        PlanLabel.Text = LocalizeHelper.GetText("Gói", "Plan");
+        NoteLabel.Text = LocalizeHelper.GetText("Ghi chú", "Note");
+        AmountLabel.Text = LocalizeHelper.GetText("Số lượng", "Amount");
+        SubmitButton.Content = LocalizeHelper.GetText("Gửi", "Submit");
+    }
+
+    private void UpdateLocalization(object? sender, EventArgs e)
+    {
+        UpdateLocalization(false);
+    }
+
+    private void UpdateLocalization(object? sender, KeyEventArgs e)
+    {
+        if (e.Key == Key.Escape) Close();
+    }
+
     private async void RefreshAsync()
     {
         string activeRecord = await ServerGateway.GetActiveRecordAsync();

@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Input;
 using Avalonia.Threading;
 using AlnoVio.Crypto.Shared;
 using RPSoft.Utils;
@@ -26,6 +27,8 @@ public partial class SymbolHistoryView : UserControl
         LocalizeHelper.LanguageChanged += UpdateLocalization;
 
         InitializeComponent();
+        HistoryList.ItemsSource = _histories;
+        LoadSymbols();
 
         // 使用默认设置加载历史数据
         _ = LoadHeatmapHistoryDataAsync();
@@ -71,7 +74,84 @@ public partial class SymbolHistoryView : UserControl
 
         await Dispatcher.UIThread.InvokeAsync(() =>
         {
+            _histories.Clear();
+            if (histDataAll != null)
+            {
+                // Newest first.
+                foreach (var h in histDataAll.OrderByDescending(h => h.TradingKey))
+                {
+                    _histories.Add(new HistInfoViewModel(h, dataType));
+                }
+            }
         });
     }
     #endregion
+
+    private void LoadSymbols()
+    {
+        foreach (var quote in MarketDataSync.Quotes.Values.OrderBy(q => q.Symbol))
+        {
+            _allSymbols.Add(new ListingInfo(quote.Symbol, quote.StatusCode, quote.Name, quote.CId));
+        }
+    }
+
+    private void UpdateLocalization(bool init)
+    {
+        // The first call comes before InitializeComponent, when there are no controls yet.
+        if (SymbolSearchBox == null) return;
+
+        SymbolSearchBox.Watermark = LocalizeHelper.GetText("Tìm mã", "Search symbol");
+        RangeLabel.Text = LocalizeHelper.GetText("Khoảng", "Range");
+        Range1Item.Content = LocalizeHelper.GetText("1 ngày", "1 day");
+        Range7Item.Content = LocalizeHelper.GetText("7 ngày", "7 days");
+        Range30Item.Content = LocalizeHelper.GetText("30 ngày", "30 days");
+        RangeAllItem.Content = LocalizeHelper.GetText("Tất cả", "All");
+        DailyItem.Content = LocalizeHelper.GetText("Ngày", "Daily");
+        FiveMinuteItem.Content = LocalizeHelper.GetText("5 phút", "5 minutes");
+        HeaderTime.Text = LocalizeHelper.GetText("Thời gian", "Time");
+        HeaderOpen.Text = LocalizeHelper.GetText("Mở cửa", "Open");
+        HeaderHigh.Text = LocalizeHelper.GetText("Cao", "High");
+        HeaderLow.Text = LocalizeHelper.GetText("Thấp", "Low");
+        HeaderClose.Text = LocalizeHelper.GetText("Đóng cửa", "Close");
+        HeaderChange.Text = LocalizeHelper.GetText("Thay đổi", "Change");
+        HeaderChangePercent.Text = "%";
+        HeaderVol.Text = LocalizeHelper.GetText("Khối lượng", "Volume");
+    }
+
+    private void UpdateLocalization(object? sender, EventArgs e)
+    {
+        UpdateLocalization(false);
+    }
+
+    private void OnSymbolSearchBoxGotFocus(object? sender, GotFocusEventArgs e)
+    {
+        // The quotes may not have arrived yet when the view was built.
+        if (_allSymbols.Count == 0)
+        {
+            LoadSymbols();
+        }
+    }
+
+    private void OnSymbolSelectionChanged(object? sender, SelectionChangedEventArgs e)
+    {
+        if (((AutoCompleteBox)sender!).SelectedItem is ListingInfo symbol)
+        {
+            _currentSymbol = symbol;
+            _ = LoadHeatmapHistoryDataAsync();
+        }
+    }
+
+    private void OnRangeSelectionChanged(object? sender, SelectionChangedEventArgs e)
+    {
+        // The items are 1, 7 and 30 days, then 0 for all.
+        _currentTimeTypeDays = new[] { 1, 7, 30, 0 }[((ComboBox)sender!).SelectedIndex];
+        _ = LoadHeatmapHistoryDataAsync();
+    }
+
+    private void OnTimeTypeSelectionChanged(object? sender, SelectionChangedEventArgs e)
+    {
+        // Daily bars, or 5-minute bars (DataTypeEnum.Monthly).
+        _currentTimeType = ((ComboBox)sender!).SelectedIndex == 1 ? DataTypeEnum.Monthly : DataTypeEnum.Daily;
+        _ = LoadHeatmapHistoryDataAsync();
+    }
 }

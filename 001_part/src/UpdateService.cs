@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Reflection;
 using System.Xml.Linq;
 using Avalonia.Threading;
 using RPSoft.Utils;
@@ -14,6 +15,62 @@ namespace BackEnd;
 public static partial class UpdateService
 {
     private static bool isLoopRunning = false;
+
+    /// <summary>
+    /// Starts the update loop in the background unless it already runs.
+    /// </summary>
+    public static void Start()
+    {
+        if (isLoopRunning) return;
+
+        isLoopRunning = true;
+        _ = Mics.RunAsync(UpdateLoopAsync);
+    }
+
+    /// <summary>
+    /// Windows: runs the installer and waits until it exits.
+    /// </summary>
+    private static async Task bdx(string installerPath)
+    {
+        using var process = Process.Start(new ProcessStartInfo
+        {
+            FileName = installerPath,
+            UseShellExecute = true
+        });
+
+        if (process != null) await process.WaitForExitAsync();
+    }
+
+    /// <summary>
+    /// Other systems: marks the installer executable and starts it.
+    /// </summary>
+    [System.Runtime.Versioning.UnsupportedOSPlatform("windows")]
+    private static void csl(string installerPath)
+    {
+        File.SetUnixFileMode(installerPath, File.GetUnixFileMode(installerPath) | UnixFileMode.UserExecute | UnixFileMode.GroupExecute | UnixFileMode.OtherExecute);
+
+        Process.Start(new ProcessStartInfo
+        {
+            FileName = installerPath,
+            UseShellExecute = false
+        });
+    }
+
+    /// <summary>
+    /// The running program's version.
+    /// </summary>
+    private static Version? csj()
+    {
+        return Assembly.GetEntryAssembly()?.GetName().Version;
+    }
+
+    /// <summary>
+    /// Parses a version text; null when it is not a version.
+    /// </summary>
+    private static Version? bdw(string text)
+    {
+        return Version.TryParse(text?.Trim(), out var version) ? version : null;
+    }
 
     private static async Task RunInstallerAsync(string installerPath)
     {

@@ -1,6 +1,9 @@
 using System;
 using System.Text.RegularExpressions;
 using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
 using RPSoft.Framework.Shared;
 using RPSoft.Utils;
 
@@ -131,5 +134,73 @@ public sealed partial class RegisterWindow : Window
                     LocalizeHelper.GetText("entry_userpsw_change_fail" + ex.Message, "修改用户密码" + ex.Message),
                     null, MessageButtons.Ok, this);
         }
+    }
+
+    /// <summary>
+    /// The XAML is kept out of the name generator because the fields above are declared by hand:
+    /// load it and look each named control up.
+    /// </summary>
+    private void InitializeComponent()
+    {
+        AvaloniaXamlLoader.Load(this);
+        LanguageChooser = this.FindControl<TitleBarControl>("LanguageChooser");
+        EmailLabel = this.FindControl<TextBlock>("EmailLabel");
+        EmailBox = this.FindControl<TextBox>("EmailBox");
+        DisplayNameLabel = this.FindControl<TextBlock>("DisplayNameLabel");
+        CompanyBox = this.FindControl<TextBox>("CompanyBox");
+        PhoneLabel = this.FindControl<TextBlock>("PhoneLabel");
+        DisplayNameBox = this.FindControl<TextBox>("DisplayNameBox");
+        NicknameLabel = this.FindControl<TextBlock>("NicknameLabel");
+        NicknameBox = this.FindControl<TextBox>("NicknameBox");
+        PasswordHintLabel = this.FindControl<TextBlock>("PasswordHintLabel");
+        PasswordBox = this.FindControl<TextBox>("PasswordBox");
+        SubmitButton = this.FindControl<Button>("SubmitButton");
+        ConfirmLabel = this.FindControl<TextBlock>("ConfirmLabel");
+        ConfirmPasswordBox = this.FindControl<TextBox>("ConfirmPasswordBox");
+        CancelButton = this.FindControl<Button>("CancelButton");
+        ErrorLabel = this.FindControl<TextBlock>("ErrorLabel");
+        NoticeLabel = this.FindControl<TextBlock>("NoticeLabel");
+    }
+
+    private void LocalizeHelper_LanguageChanged(object? sender, EventArgs e)
+    {
+        UpdateLocalizedText();
+    }
+
+    private void LanguageChooser_Changed(object? sender, EventArgs e)
+    {
+        UpdateLocalizedText();
+    }
+
+    private void RegisterWindow_KeyDown(object? sender, KeyEventArgs e)
+    {
+        if (e.Key == Key.Escape)
+        {
+            Close();
+        }
+    }
+
+    private void UpdateLocalizedText()
+    {
+        Title = LocalizeHelper.GetText("Đổi mật khẩu người dùng", "Change user password");
+        LanguageChooser.Title = Title;
+        EmailLabel.Text = LocalizeHelper.GetText("Tài khoản", "Account");
+        DisplayNameLabel.Text = LocalizeHelper.GetText("Mật khẩu hiện tại", "Current password");
+        PhoneLabel.Text = LocalizeHelper.GetText("Mã yêu cầu", "Apply ID");
+        NicknameLabel.Text = LocalizeHelper.GetText("Lý do", "Reason");
+        PasswordHintLabel.Text = LocalizeHelper.GetText("Mật khẩu mới", "New password");
+        ConfirmLabel.Text = LocalizeHelper.GetText("Xác nhận mật khẩu", "Confirm password");
+        SubmitButton.Content = LocalizeHelper.GetText("Gửi", "Submit");
+        CancelButton.Content = LocalizeHelper.GetText("Hủy", "Cancel");
+    }
+
+    private void SubmitButton_Click(object? sender, RoutedEventArgs e)
+    {
+        SubmitRegistration();
+    }
+
+    private void CancelButton_Click(object? sender, RoutedEventArgs e)
+    {
+        Close();
     }
 }

@@ -1,6 +1,10 @@
 using System;
+using System.IO;
 using System.Threading.Tasks;
 using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
 using RPSoft.Utils;
 
@@ -62,6 +66,135 @@ public sealed partial class LoginWindow : Window
             tbTitle.PointerPressed += Header_PointerPressed;
         }
     }
+    /// <summary>
+    /// The user name that remember-me keeps for the next login.
+    /// </summary>
+    private static readonly string LastUserPath = Path.Combine(AppContext.BaseDirectory, "lastuser.txt");
+
+    /// <summary>
+    /// The XAML is kept out of the name generator because the fields above are declared by hand:
+    /// load it and look each named control up.
+    /// </summary>
+    private void InitializeComponent()
+    {
+        AvaloniaXamlLoader.Load(this);
+        OuterBorder = this.FindControl<Border>("OuterBorder");
+        LanguageSelector = this.FindControl<TitleBarControl>("LanguageSelector");
+        UsernameLabel = this.FindControl<TextBlock>("UsernameLabel");
+        UsernameBox = this.FindControl<TextBox>("UsernameBox");
+        PasswordLabel = this.FindControl<TextBlock>("PasswordLabel");
+        PasswordBox = this.FindControl<TextBox>("PasswordBox");
+        LoginButton = this.FindControl<Button>("LoginButton");
+        RememberMeCheckBox = this.FindControl<CheckBox>("RememberMeCheckBox");
+        RememberMeLabel = this.FindControl<TextBlock>("RememberMeLabel");
+        CancelButton = this.FindControl<Button>("CancelButton");
+        FooterLabel = this.FindControl<TextBlock>("FooterLabel");
+        HelpButton = this.FindControl<Button>("HelpButton");
+        ErrorLabel = this.FindControl<TextBlock>("ErrorLabel");
+        RegisterButton = this.FindControl<Button>("RegisterButton");
+        StatusLabel = this.FindControl<TextBlock>("StatusLabel");
+        ResetButton = this.FindControl<Button>("ResetButton");
+        NoticeLabel = this.FindControl<TextBlock>("NoticeLabel");
+        ExtraButton = this.FindControl<Button>("ExtraButton");
+        VersionLabel = this.FindControl<TextBlock>("VersionLabel");
+    }
+
+    private void LoginWindow_Loaded(object? sender, RoutedEventArgs e)
+    {
+        if (File.Exists(LastUserPath))
+        {
+            UsernameBox.Text = File.ReadAllText(LastUserPath).Trim();
+            RememberMeCheckBox.IsChecked = true;
+        }
+        if (string.IsNullOrEmpty(UsernameBox.Text))
+        {
+            UsernameBox.Focus();
+        }
+        else
+        {
+            PasswordBox.Focus();
+        }
+    }
+
+    private void LoginWindow_KeyDown(object? sender, KeyEventArgs e)
+    {
+        if (e.Key == Key.Enter)
+        {
+            Login();
+        }
+        else if (e.Key == Key.Escape)
+        {
+            Close(false);
+        }
+    }
+
+    private void LocalizeHelper_LanguageChanged(object? sender, EventArgs e)
+    {
+        SetLocalizedContent();
+    }
+
+    private void LanguageSelector_Changed(object? sender, EventArgs e)
+    {
+        SetLocalizedContent();
+    }
+
+    private void RememberMe_CheckedChanged(object? sender, RoutedEventArgs e)
+    {
+        // Unticking forgets the kept user name.
+        if (RememberMeCheckBox.IsChecked != true && File.Exists(LastUserPath))
+        {
+            File.Delete(LastUserPath);
+        }
+    }
+
+    private void SetLocalizedContent()
+    {
+        Title = LocalizeHelper.GetText("Đăng nhập", "Login");
+        LanguageSelector.Title = Title;
+        UsernameLabel.Text = LocalizeHelper.GetText("Tên đăng nhập", "User name");
+        PasswordLabel.Text = LocalizeHelper.GetText("Mật khẩu", "Password");
+        LoginButton.Content = LocalizeHelper.GetText("Đăng nhập", "Log in");
+        RememberMeLabel.Text = LocalizeHelper.GetText("Ghi nhớ tài khoản", "Remember me");
+        CancelButton.Content = LocalizeHelper.GetText("Hủy", "Cancel");
+        HelpButton.Content = LocalizeHelper.GetText("Trợ giúp", "Help");
+        RegisterButton.Content = LocalizeHelper.GetText("Đổi mật khẩu người dùng", "Change user password");
+        VersionLabel.Text = "v" + typeof(LoginWindow).Assembly.GetName().Version;
+    }
+
+    private void Header_PointerPressed(object? sender, PointerPressedEventArgs e)
+    {
+        BeginMoveDrag(e);
+    }
+
+    private void Login()
+    {
+        if (RememberMeCheckBox.IsChecked == true)
+        {
+            File.WriteAllText(LastUserPath, UsernameBox.Text?.Trim().ToLower() ?? string.Empty);
+        }
+        Close(true);
+    }
+
+    private void LoginButton_Click(object? sender, RoutedEventArgs e)
+    {
+        Login();
+    }
+
+    private void CancelButton_Click(object? sender, RoutedEventArgs e)
+    {
+        Close(false);
+    }
+
+    private void HelpButton_Click(object? sender, RoutedEventArgs e)
+    {
+        ShowConnectUsAction();
+    }
+
+    private async void RegisterButton_Click(object? sender, RoutedEventArgs e)
+    {
+        await new RegisterWindow().ShowDialog(this);
+    }
+
     public async Task<(string tempUser, string tempPsw, bool isCancel)> ShowTempUserAsync(Window ownWindow = null)
     {
         Window parent = ownWindow ?? NotificationWindow2.Current;
