@@ -95,12 +95,14 @@ public sealed partial class ConfirmationWindow : Window
         }
 
         _pressedLogin = false;
-        CloseDialog();
+        // The message is owned by this window, so it is shown before the window closes: a dialog
+        // cannot open over a closed owner.
         await ResultDialog.ShowAsync(
             LocalizeHelper.GetText(LabelCache.Get(1127879687), LabelCache.Get(1127879768)),
             null,
             MessageButtons.Ok,
             this);
+        CloseDialog();
     }
 
     private async void ChangePassword()

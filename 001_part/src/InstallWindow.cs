@@ -115,10 +115,12 @@ public sealed partial class InstallWindow : Window
         secondaryFolderTextBox.Text = DataFolderPicker.GetSecondaryFolder();
         expertModeRadio.IsChecked = DataFolderPicker.IsExpertMode();
         normalModeRadio.IsChecked = !DataFolderPicker.IsExpertMode();
+        // TextChanging is raised at once; TextChanged is raised later and would count the loaded
+        // values as edits.
         portEnabledCheckBox.IsCheckedChanged += OnSettingChanged;
-        portTextBox.TextChanged += OnSettingChanged;
-        folderTextBox.TextChanged += OnSettingChanged;
-        secondaryFolderTextBox.TextChanged += OnSettingChanged;
+        portTextBox.TextChanging += OnSettingChanged;
+        folderTextBox.TextChanging += OnSettingChanged;
+        secondaryFolderTextBox.TextChanging += OnSettingChanged;
         expertModeRadio.IsCheckedChanged += OnSettingChanged;
     }
 

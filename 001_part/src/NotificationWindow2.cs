@@ -87,13 +87,13 @@ public sealed partial class NotificationWindow2 : Window
 
     private async void OnChangeUserPasswordClick(object? sender, RoutedEventArgs e) => await new RegisterWindow().ShowDialog(this);
 
-    private async void OnAccountClick(object? sender, RoutedEventArgs e) => await new ConfirmationWindow().ShowDialog(this);
+    private async void OnAccountClick(object? sender, RoutedEventArgs e) => await ConfirmationWindow.ShowAsync(this);
 
-    private async void OnLicenceClick(object? sender, RoutedEventArgs e) => await new ActivationWindow().ShowDialog(this);
+    private async void OnLicenceClick(object? sender, RoutedEventArgs e) => await ActivationWindow.ShowAsync(this);
 
-    private async void OnSubscriptionClick(object? sender, RoutedEventArgs e) => await new RecordsWindow().ShowDialog(this);
+    private async void OnSubscriptionClick(object? sender, RoutedEventArgs e) => await RecordsWindow.ShowAsync(this);
 
-    private async void OnSettingsClick(object? sender, RoutedEventArgs e) => await new InstallWindow().ShowDialog(this);
+    private async void OnSettingsClick(object? sender, RoutedEventArgs e) => await InstallWindow.ShowAsync(this);
 
     private async void OnLocalizedClick(object? sender, RoutedEventArgs e) => await LocalizedWindow.ShowAsync(this);
 }
