@@ -69,6 +69,17 @@ public static class StandIn
         return url;
     }
 
+    private static Task? _market;
+
+    /// <summary>
+    /// Loads the market data from the stand-in once (MarketDataSync's start), for the tests that read it.
+    /// </summary>
+    public static Task MarketAsync()
+    {
+        _ = Url;
+        return _market ??= MarketDataSync.StartAsync();
+    }
+
     /// <summary>
     /// Pushes a message through the stand-in's publish endpoint.
     /// </summary>
