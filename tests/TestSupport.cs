@@ -69,15 +69,33 @@ public static class StandIn
         return url;
     }
 
-    private static Task? _market;
+    private static Task<NotificationWindow2>? _main;
 
     /// <summary>
-    /// Loads the market data from the stand-in once (MarketDataSync's start), for the tests that read it.
+    /// Windows of each kind seen opening during the program's start.
     /// </summary>
-    public static Task MarketAsync()
+    public static List<Window> SeenAtStart { get; } = new();
+
+    /// <summary>
+    /// Starts the program once as its user does: the main window, the login (typed with spaces and
+    /// capitals), then the data behind the splash. The main window stays open for the whole run:
+    /// closing it stops the program (ShutdownSignal).
+    /// </summary>
+    public static Task<NotificationWindow2> MarketAsync() => _main ??= StartAsync();
+
+    private static async Task<NotificationWindow2> StartAsync()
     {
         _ = Url;
-        return _market ??= MarketDataSync.StartAsync();
+        DataFolderPicker.SetMemberInfoPath(Directory.CreateTempSubdirectory("backend-member").FullName);
+        using var seen = Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => SeenAtStart.Add(w));
+        var main = new NotificationWindow2();
+        main.Show();
+        var login = await Ui.WaitFor<LoginWindow>();
+        login.UsernameBox.Text = " Demo01 ";
+        login.PasswordBox.Text = Password;
+        Ui.Click(login.LoginButton);
+        await Ui.Loaded();
+        return main;
     }
 
     /// <summary>
@@ -137,6 +155,13 @@ public static class Ui
             await Task.Delay(20);
         }
     }
+
+    /// <summary>
+    /// Waits until the quotes and both history types are loaded (after the start or a reset).
+    /// </summary>
+    public static Task Loaded() => Until(() => !MarketDataSync.Quotes.IsEmpty && !_open.OfType<SplashScreen>().Any()
+        && MarketDataSync.GetManager(AlnoVio.Crypto.Shared.DataTypeEnum.Daily).IsDone()
+        && MarketDataSync.GetManager(AlnoVio.Crypto.Shared.DataTypeEnum.Monthly).IsDone(), 30000);
 
     public static bool IsOpen(Window window) => _open.Contains(window);
 

@@ -27,6 +27,10 @@ public partial class SymbolHistoryView : UserControl
         LocalizeHelper.LanguageChanged += UpdateLocalization;
 
         InitializeComponent();
+        // Selected after the items have their texts, so the choosers show them.
+        UpdateLocalization(true);
+        RangeComboBox.SelectedIndex = 1;
+        TimeTypeComboBox.SelectedIndex = 0;
         HistoryList.ItemsSource = _histories;
         LoadSymbols();
 
