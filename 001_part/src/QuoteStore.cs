@@ -16,24 +16,21 @@ internal sealed class QuoteStore : HistoryStore
     {
         foreach (var item in data)
         {
-            foreach (var quote in ParseQuotes(item.Value))
-            {
-                MarketDataSync.Quotes[string.IsNullOrEmpty(quote.Symbol) ? item.Key : quote.Symbol] = quote;
-            }
+            Put(item.Key, item.Value);
         }
     }
 
     public override void Push(Msg message)
     {
-        foreach (var quote in ParseQuotes(message.Data))
-        {
-            MarketDataSync.Quotes[string.IsNullOrEmpty(quote.Symbol) ? message.Topic : quote.Symbol] = quote;
-        }
+        Put(message.Topic, message.Data);
     }
 
-    static List<QuoteInfo> ParseQuotes(string text)
+    /// <summary>
+    /// Parses quote text into MarketDataSync.Quotes, replacing each symbol's quote; a quote without
+    /// a symbol is filed under the key.
+    /// </summary>
+    static void Put(string key, string text)
     {
-        var quotes = new List<QuoteInfo>();
         foreach (var fields in QuoteInfo.Parse(text))
         {
             var quote = new QuoteInfo();
@@ -42,10 +39,8 @@ internal sealed class QuoteStore : HistoryStore
                 typeof(QuoteInfo).GetProperty(field.Name)?.SetValue(quote, field.Value);
             }
 
-            quotes.Add(quote);
+            MarketDataSync.Quotes[string.IsNullOrEmpty(quote.Symbol) ? key : quote.Symbol] = quote;
         }
-
-        return quotes;
     }
 
     public Task<List<QuoteInfo>> GetQuotesAsync(string symbol)
