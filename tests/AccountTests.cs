@@ -78,7 +78,7 @@ public class AccountTests
         _ = StandIn.Url;
         var window = new RegisterWindow();
         var show = window.ShowDialog(Ui.Owner());
-        Fill(window, "Demo01", StandIn.Password, "Apply@2026", "reset", Temp, Temp);
+        Fill(window, "Demo01", StandIn.Password, "REQ-1001", "reset", Temp, Temp);
         ActRsl restored;
         try
         {
@@ -100,7 +100,7 @@ public class AccountTests
         _ = StandIn.Url;
         var window = new RegisterWindow();
         var show = window.ShowDialog(Ui.Owner());
-        string[] valid = ["demo01", "Wrong@2026", "Apply@2026", "reset", Temp, Temp];
+        string[] valid = ["demo01", "Wrong@2026", "REQ-1001", "reset", Temp, Temp];
         async Task<string> Submit(int field, string value)
         {
             var v = (string[])valid.Clone();
@@ -114,8 +114,8 @@ public class AccountTests
             Assert.Equal("修改密码，请完整填写相关内容", await Submit(i, " "));
         foreach (var account in new[] { "abcdef", "123456", "abc12", "demo_01" })
             Assert.StartsWith("用户账号由英文", await Submit(0, account));
-        foreach (var applyId in new[] { "Apply2026", "apply@#$%", "Ap@2026" })
-            Assert.StartsWith("密码为英数组合", await Submit(2, applyId));
+        foreach (var newPassword in new[] { "abc", "Apply2026", "apply@#$%", "Ap@2026" })
+            Assert.StartsWith("密码为英数组合", await Submit(4, newPassword));
         Assert.Equal("用户密码与确认密码不一致！", await Submit(5, "temp@2026"));
 
         // All rules met, but the current password is wrong: the server's reason, window stays.

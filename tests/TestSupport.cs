@@ -87,6 +87,9 @@ public static class StandIn
     {
         _ = Url;
         DataFolderPicker.SetMemberInfoPath(Directory.CreateTempSubdirectory("backend-member").FullName);
+        // The user has read one notification; the program itself starts with no user.
+        await ServerGateway.GetNotificationContentAsync(1001);
+        ServerGateway.UserName = string.Empty;
         using var seen = Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => SeenAtStart.Add(w));
         var main = new NotificationWindow2();
         main.Show();

@@ -36,10 +36,14 @@ public class ViewTests
         Assert.Same(main, NotificationWindow2.Current);
         Assert.Equal(StandIn.User, ServerGateway.UserName);
         Assert.Equal(SharedState.GetConnectionCount(), MarketDataSync.GetManager(DT.Daily).GetWorkers().Count);
-        var parts = main.GetLogicalDescendants().ToList();
-        Assert.True(parts.OfType<TitleBarControl>().Any() && parts.OfType<QuoteView>().Any() && parts.OfType<SymbolHistoryView>().Any());
-        var notes = parts.OfType<MainView>().Single();
-        await Ui.Until(() => notes.ItemsList.ItemCount > 0);
+        await Ui.Until(() => main.HistoryTab.Content is SymbolHistoryView);
+        Assert.Contains(main.GetLogicalDescendants(), p => p is TitleBarControl);
+        var quotes = (ObservableCollection<QuoteViewModel>)((QuoteView)main.QuotesTab.Content!).quotesGrid.ItemsSource!;
+        var notes = (MainView)main.NotificationsHost.Content!;
+        // The user's own list: 1001 was read as the user before the start (StandIn.StartAsync).
+        await Ui.Until(() => quotes.Count == 5 && notes.ItemsList.ItemsSource is System.Data.DataView table
+            && table.Cast<System.Data.DataRowView>().Any(r => (long)r["NtfId"] == 1001 && (int)r["IsRead"] == 1));
+        Assert.Equal(["BNBUSDT", "BTCUSDT", "ETHUSDT", "LTCUSDT", "SOLUSDT"], quotes.Select(q => q.Symbol).Order());
         Ui.Click(main.SettingsButton);
         (await Ui.WaitFor<InstallWindow>()).Close();
     }

@@ -35,7 +35,8 @@ public sealed partial class NotificationWindow2 : Window
     }
 
     /// <summary>
-    /// Member folder, login, then the data behind the splash, the local HTTP port and the update loop.
+    /// Member folder, login, then the data behind the splash, the views that load it, the local HTTP
+    /// port and the update loop.
     /// </summary>
     private async Task StartAsync()
     {
@@ -58,6 +59,10 @@ public sealed partial class NotificationWindow2 : Window
         }
         SplashScreen.csa();
         await splash;
+        // The views do their first load when they are built, so they are built once the user and the data are there.
+        NotificationsHost.Content = new MainView();
+        QuotesTab.Content = new QuoteView();
+        HistoryTab.Content = new SymbolHistoryView();
         if (DataFolderPicker.IsPortEnabled())
         {
             HttpServer.Start();

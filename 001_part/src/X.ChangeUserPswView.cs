@@ -84,7 +84,7 @@ public sealed partial class RegisterWindow : Window
             return;
         }
 
-        if (!PackageUpdater.ug(strApplyId))
+        if (!PackageUpdater.ug(newPsw))
         {
             await
                 ResultDialog.ShowAsync(LocalizeHelper.GetText("psw_warn_info3", @"密码为英数组合，8位以上且符合以下规则其中三类：大小写字母、数字、特殊符号!@#$%^&*()+,-./:;<=>?@[\]^_`{|}、汉字、英文，其中至少一个是特殊符号（空格计入特殊符号）。"),

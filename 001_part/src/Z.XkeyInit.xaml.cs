@@ -214,7 +214,7 @@ public sealed partial class LoginWindow : Window
     {
         try
         {
-            var txtHelp = "\\settings\\help.html";
+            var txtHelp = Path.Combine(AppContext.BaseDirectory, "settings", "help.html");
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
             {
                 //文件名
