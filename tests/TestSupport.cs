@@ -98,6 +98,9 @@ public static class StandIn
         login.PasswordBox.Text = Password;
         Ui.Click(login.LoginButton);
         await Ui.Loaded();
+        // The main window's views load last; other tests change the user or reload only after that.
+        await Ui.Until(() => main.QuotesTab.Content is QuoteView { quotesGrid.ItemsSource: System.Collections.ICollection { Count: > 0 } }
+            && main.NotificationsHost.Content is MainView { ItemsList.ItemsSource: System.Data.DataView });
         return main;
     }
 
