@@ -215,6 +215,16 @@ public class AccountTests
         Ui.Click(window.SubmitButton);
         await Ui.SolveCaptcha();
         Assert.Equal("1127880177Account nobody1 does not exist", await Ui.Answer(0));
+        // The server gone once the captcha is shown: the failure with its reason, the window stays.
+        Ui.Click(window.SubmitButton);
+        var captcha = await Ui.WaitFor<CaptchaWindow>();
+        await Ui.Until(() => !string.IsNullOrEmpty(captcha.CaptchaText.Text));
+        await StandIn.ServerDownAsync(async () =>
+        {
+            await Ui.SolveCaptcha();
+            Assert.StartsWith("1127880177Connection refused", await Ui.Answer(0));
+        });
+        Assert.True(Ui.IsOpen(window));
 
         // After a login attempt both the close button and the window's close ask first.
         Ui.Click(window.CloseButton);

@@ -89,6 +89,16 @@ public class BillingTests
         Assert.StartsWith("1127927891Quantity must be", message);
         Assert.True(Ui.IsOpen(window));
         window.Close();
+
+        // The server down while the window opens: the reason is shown, the window opens without plans.
+        await StandIn.ServerDownAsync(async () =>
+        {
+            _ = RecordsWindow.ShowAsync(Ui.Owner());
+            Assert.StartsWith("1127882595Connection refused", await Ui.Answer(0));
+        });
+        window = await Ui.WaitFor<RecordsWindow>();
+        Assert.Equal(0, window.RecordComboBox.ItemCount);
+        window.Close();
     }
 
     [AvaloniaFact]

@@ -153,11 +153,12 @@ public class MarketDataTests
         var zip = Path.Combine(Path.GetTempPath(), name + ".zip");
         var inside = Path.Combine(MarketDataSync.GetAppDirectory(), name + ".txt");
         var outside = Path.GetFullPath(Path.Combine(MarketDataSync.GetAppDirectory(), "..", name + ".txt"));
+        var folder = Path.Combine(MarketDataSync.GetAppDirectory(), name);
         try
         {
             using (var archive = new ZipArchive(File.Create(zip), ZipArchiveMode.Create))
             {
-                foreach (var entry in new[] { name + ".txt", "../" + name + ".txt" })
+                foreach (var entry in new[] { name + "/sub/inner.txt", name + ".txt", "../" + name + ".txt" })
                 {
                     using var writer = new StreamWriter(archive.CreateEntry(entry).Open());
                     writer.Write(entry);
@@ -166,6 +167,7 @@ public class MarketDataTests
 
             await PackageUpdater.ExtractFlow(zip, false);
             Assert.Equal(name + ".txt", File.ReadAllText(inside));
+            Assert.Equal(name + "/sub/inner.txt", File.ReadAllText(Path.Combine(folder, "sub", "inner.txt")));
             Assert.False(File.Exists(outside));
             Assert.True(File.Exists(zip));
             await PackageUpdater.ExtractFlow(zip);
@@ -180,6 +182,7 @@ public class MarketDataTests
             File.Delete(zip);
             File.Delete(inside);
             File.Delete(outside);
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
         }
     }
 

@@ -105,6 +105,27 @@ public static class StandIn
     }
 
     /// <summary>
+    /// Runs the work with the program's settings pointed at a port where nothing listens, as when the
+    /// server is down, then puts the settings back as they were.
+    /// </summary>
+    public static async Task ServerDownAsync(Func<Task> work)
+    {
+        DataFolderPicker.Save();
+        var saved = File.ReadAllText(DataFolderPicker.SettingsPath);
+        File.WriteAllText(DataFolderPicker.SettingsPath, saved.Replace(Url, "http://127.0.0.1:" + FreePort()));
+        DataFolderPicker.Initialize();
+        try
+        {
+            await work();
+        }
+        finally
+        {
+            File.WriteAllText(DataFolderPicker.SettingsPath, saved);
+            DataFolderPicker.Initialize();
+        }
+    }
+
+    /// <summary>
     /// Pushes a message through the stand-in's publish endpoint.
     /// </summary>
     public static async Task PublishAsync(int type, int index, string topic, string data)

@@ -58,10 +58,12 @@ public sealed partial class SplashScreen : Window
         statusText.Text = LocalizeHelper.GetText(LabelCache.Get(1127924296), LabelCache.Get(1127924319));
 
         // 添加语言切换事件监听
-        LocalizeHelper.LanguageChanged += ( _, _ ) => {
+        EventHandler onLanguageChanged = ( _, _ ) => {
             titleText.Text = LocalizeHelper.GetText(LabelCache.Get(1127924258), LabelCache.Get(1127924287));
             statusText.Text = LocalizeHelper.GetText(LabelCache.Get(1127924296), LabelCache.Get(1127924319));
         };
+        LocalizeHelper.LanguageChanged += onLanguageChanged;
+        this.Closed += ( _, _ ) => LocalizeHelper.LanguageChanged -= onLanguageChanged;
 
         // 添加关闭事件
         this.Closed += OnSplashClosed;

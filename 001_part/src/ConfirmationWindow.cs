@@ -81,7 +81,16 @@ public sealed partial class ConfirmationWindow : Window
             return;
         }
 
-        ActRsl result = await ServerGateway.VerifyAsync(SearchBox.Text, captcha);
+        ActRsl result;
+        try
+        {
+            result = await ServerGateway.VerifyAsync(SearchBox.Text, captcha);
+        }
+        catch (Exception ex)
+        {
+            // A call that fails (server or network down) is a failure with the error as its detail.
+            result = new ActRsl { C = RslCode.Failed, D = ex.Message };
+        }
         // Any code other than the default value is a failure, and its D detail is appended to the
         // message.
         if (result.C != default(RslCode))

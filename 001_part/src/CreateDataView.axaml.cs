@@ -20,7 +20,9 @@ public sealed partial class DataTypeDialog : Window
     {
         InitializeComponent(true);
 
-        LocalizeHelper.LanguageChanged += (_, _) => UpdateUIText();
+        EventHandler onLanguageChanged = (_, _) => UpdateUIText();
+        LocalizeHelper.LanguageChanged += onLanguageChanged;
+        Closed += (_, _) => LocalizeHelper.LanguageChanged -= onLanguageChanged;
 
         // Sets the texts once for the current language; the handler above covers only later
         // changes.

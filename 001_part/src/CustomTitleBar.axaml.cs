@@ -132,6 +132,8 @@ public sealed partial class TitleBarControl : UserControl
         set { SetValue(TitleProperty, value); }
     }
 
+    private static bool _classHandlersAdded;
+
     /// <summary>
     /// Class-wide handlers: a change to any listed property on any TitleBarControl re-runs
     /// UpdateButtons on that control.
@@ -146,50 +148,55 @@ public sealed partial class TitleBarControl : UserControl
             return;
         }
 
-        EnableCloseButtonProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
+        // Class-wide handlers, so only the first control adds them.
+        if (!_classHandlersAdded)
         {
-            c.UpdateButtons();
-        });
+            _classHandlersAdded = true;
+            EnableCloseButtonProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
+            {
+                c.UpdateButtons();
+            });
 
 
-        EnableMinimizedButtonProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
-        {
-            c.UpdateButtons();
-        });
+            EnableMinimizedButtonProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
+            {
+                c.UpdateButtons();
+            });
 
-        EnableMaximizedButtonProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
-        {
-            c.UpdateButtons();
-        });
+            EnableMaximizedButtonProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
+            {
+                c.UpdateButtons();
+            });
 
-        EnableReloadButtonProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
-        {
-            c.UpdateButtons();
-        });
+            EnableReloadButtonProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
+            {
+                c.UpdateButtons();
+            });
 
-        LogoIsVisibleProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
-        {
-            c.UpdateButtons();
-        });
+            LogoIsVisibleProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
+            {
+                c.UpdateButtons();
+            });
 
-        EnableChangeLanguageButtonProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
-        {
-            c.UpdateButtons();
-        });
+            EnableChangeLanguageButtonProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
+            {
+                c.UpdateButtons();
+            });
 
-        EnableSupportButtonProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
-        {
-            c.UpdateButtons();
-        });
+            EnableSupportButtonProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
+            {
+                c.UpdateButtons();
+            });
 
-        ButtonForegroundProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
-        {
-            c.UpdateButtons();
-        });
+            ButtonForegroundProperty.Changed.AddClassHandler<TitleBarControl>((c, _) =>
+            {
+                c.UpdateButtons();
+            });
 
-        // Title reaches TitleText only on a change. Setting it to the empty default fires no
-        // change and copies nothing.
-        TitleProperty.Changed.AddClassHandler<TitleBarControl>((c, _) => { c.TitleText.Text = c.Title; });
+            // Title reaches TitleText only on a change. Setting it to the empty default fires no
+            // change and copies nothing.
+            TitleProperty.Changed.AddClassHandler<TitleBarControl>((c, _) => { c.TitleText.Text = c.Title; });
+        }
 
         PointerPressed += OnPointerPressed;
         LocalizationProgram();

@@ -49,6 +49,7 @@ public static class PackageUpdater
                 var outputPath = Path.GetFullPath(Path.Combine(baseFull, entry.Name));
                 var comparison = OperatingSystem.IsWindows() || OperatingSystem.IsMacOS() ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
                 if (!outputPath.StartsWith(basePrefix, comparison)) continue;
+                Directory.CreateDirectory(Path.GetDirectoryName(outputPath)!);
                 using var output = File.Create(outputPath);
                 var buffer = new byte[20480];
                 int read;
@@ -59,6 +60,8 @@ public static class PackageUpdater
         catch (Exception ex)
         {
             Log.Write(LogType.Error, LabelCache.Get(1127875744) + ex.Message + (DebugHelper.Level != 0 ? LabelCache.Get(1127898432) + ex.StackTrace : string.Empty));
+            // The caller must not go on as if the package were in place.
+            throw;
         }
     }
 

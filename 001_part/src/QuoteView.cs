@@ -101,8 +101,10 @@ public sealed partial class QuoteView : UserControl
                 await Task.Delay(1000, token);
             }
         }
-        catch
+        catch (Exception ex)
         {
+            // A failed load also ends the loop; unlike a cancellation it is logged.
+            if (ex is not OperationCanceledException) Log.Write(LogType.Error, "Quotes: " + ex.Message);
             cqw();
         }
     }

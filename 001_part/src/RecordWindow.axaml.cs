@@ -155,7 +155,7 @@ public sealed partial class RecordWindow : Window
         }
         catch (Exception ex)
         {
-            _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127882576) + ex.Message, LabelCache.Get(1127882595) + ex.Message), null, MessageButtons.Ok, this);
+            _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127882576) + ex.Message, LabelCache.Get(1127882595) + ex.Message), null, MessageButtons.Ok, IsVisible ? this : NotificationWindow2.Current);
             return false;
         }
     }

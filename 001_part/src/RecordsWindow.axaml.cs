@@ -24,10 +24,6 @@ public partial class RecordsWindow : Window
     }
 
     /// <summary>
-    /// Runs from the constructor without being awaited. If the server reports an active record, the
-    /// record window replaces this one; otherwise the plan list is loaded.
-    /// </summary>
-    /// <summary>
     /// Opens the subscription window over the owner.
     /// </summary>
     /// <param name="owner">The owner.</param>
@@ -59,9 +55,29 @@ public partial class RecordsWindow : Window
         if (e.Key == Key.Escape) Close();
     }
 
+    /// <summary>
+    /// Runs from the constructor without being awaited. If the server reports an active record, the
+    /// record window replaces this one; otherwise the plan list is loaded. A failed call shows its
+    /// reason and leaves the window without plans.
+    /// </summary>
     private async void RefreshAsync()
     {
-        string activeRecord = await ServerGateway.GetActiveRecordAsync();
+        string activeRecord;
+        try
+        {
+            activeRecord = await ServerGateway.GetActiveRecordAsync();
+        }
+        catch (Exception ex)
+        {
+            await ResultDialog.ShowAsync(
+                LocalizeHelper.GetText(
+                    $"{LabelCache.Get(1127882576)}{ex.Message}",
+                    $"{LabelCache.Get(1127882595)}{ex.Message}"),
+                null,
+                MessageButtons.Ok,
+                this);
+            return;
+        }
 
         if (!string.IsNullOrEmpty(activeRecord))
         {

@@ -121,6 +121,8 @@ public static partial class UpdateService
                 }
 
                 SplashScreen.csa();
+                // A download cut short by shutdown leaves a partial installer, which is not run.
+                if (ShutdownSignal.NeedToStop) return;
                 MarketDataSync.bgq(false);
 
                 await ServerGateway.crl();
