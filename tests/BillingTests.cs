@@ -175,6 +175,13 @@ public class BillingTests
         Assert.False(note.PinnedBadge.IsVisible);
         Assert.DoesNotContain("class=", note.ContentPanel.Text);
         note.Close();
+
+        // The server down when an item is clicked: the reason instead of the notification.
+        await StandIn.ServerDownAsync(async () =>
+        {
+            Click(window, view, list[0]);
+            Assert.StartsWith("Opening the notification failed: Connection refused", await Ui.Answer(0));
+        });
         window.Close();
     }
 
@@ -183,11 +190,16 @@ public class BillingTests
     /// </summary>
     private static async Task<NotificationWindow> ClickAsync(Window window, MainView view, object item)
     {
+        Click(window, view, item);
+        return await Ui.WaitFor<NotificationWindow>();
+    }
+
+    private static void Click(Window window, MainView view, object item)
+    {
         window.UpdateLayout();
         var row = view.ItemsList.ContainerFromItem(item)!;
         var point = row.TranslatePoint(new Point(row.Bounds.Width / 2, row.Bounds.Height / 2), window)!.Value;
         window.MouseDown(point, MouseButton.Left);
         window.MouseUp(point, MouseButton.Left);
-        return await Ui.WaitFor<NotificationWindow>();
     }
 }

@@ -85,7 +85,11 @@ public sealed partial class MainView : UserControl {
         // The recent table's items are DataRowViews; they are read into a Notification.
         if (sender is Border border && (border.DataContext is DataRowView row ? ToNotification(row) : border.DataContext) is Notification notification) {
             if (TopLevel.GetTopLevel(this) is Window window) {
-                await NotificationWindow.ShowNotification(window, notification);
+                try {
+                    await NotificationWindow.ShowNotification(window, notification);
+                } catch (Exception ex) {
+                    await ResultDialog.ShowAsync(LocalizeHelper.GetText("Không mở được thông báo: ", "Opening the notification failed: ") + ex.Message, null, MessageButtons.OK_Error, window);
+                }
             }
         }
     }
