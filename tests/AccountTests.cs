@@ -31,15 +31,15 @@ public class AccountTests
     // Account, current password, apply id, reason, new password, confirmation.
     private static void Fill(RegisterWindow w, params string[] v)
     {
-        TextBox[] boxes = [w.EmailBox, w.CompanyBox, w.DisplayNameBox, w.NicknameBox, w.PasswordBox, w.ConfirmPasswordBox];
+        TextBox[] boxes = [w.AccountBox, w.CurrentPasswordBox, w.ApplyIdBox, w.ReasonBox, w.NewPasswordBox, w.ConfirmPasswordBox];
         for (var i = 0; i < boxes.Length; i++) boxes[i].Text = v[i];
     }
 
-    private static void Fill(ChangePasswordWindow w, string first, string second, string third)
+    private static void Fill(ChangePasswordWindow w, string oldPassword, string newPassword, string confirmPassword)
     {
-        w.FirstInput.Text = first;
-        w.SecondInput.Text = second;
-        w.ThirdInput.Text = third;
+        w.OldPasswordInput.Text = oldPassword;
+        w.NewPasswordInput.Text = newPassword;
+        w.ConfirmPasswordInput.Text = confirmPassword;
     }
 
     [AvaloniaFact]

@@ -61,7 +61,7 @@ public class BillingTests
         Ui.Click(prompt.OkButton);
         await Ui.Until(() => !Ui.IsOpen(window));
         var code = await ServerGateway.GetActiveRecordAsync();
-        var record = (await ServerGateway.cru(code))!.Rows[0];
+        var record = (await ServerGateway.GetRecordAsync(code))!.Rows[0];
         Assert.Equal("1127890408", record["1127889646"]);
         Assert.Equal("Unpaid", record["1127890226"]);
         // RecordWindow opens over NotificationWindow2.Current, the started program's main window.

@@ -58,14 +58,14 @@ public class ViewTests
         var other = new LocalizedDialogWindow();
         other.Show();
         Button B(int i) => (Button)bar.ButtonPanel.Children[i];
-        var cox = 0;
-        bar.cox += (_, _) => cox++;
+        var switched = 0;
+        bar.LanguageSwitched += (_, _) => switched++;
         try
         {
             Ui.Click(B(0));
-            Assert.Equal((1, true, "VI", "Hỗ trợ"), (cox, LocalizeHelper.Vietnamese && DataFolderPicker.IsVietnamese(), (string?)B(0).Content, other.HeaderText.Text));
+            Assert.Equal((1, true, "VI", "Hỗ trợ"), (switched, LocalizeHelper.Vietnamese && DataFolderPicker.IsVietnamese(), (string?)B(0).Content, other.HeaderText.Text));
             Ui.Click(B(0));
-            Assert.Equal((2, "EN", "Support"), (cox, (string?)B(0).Content, other.HeaderText.Text));
+            Assert.Equal((2, "EN", "Support"), (switched, (string?)B(0).Content, other.HeaderText.Text));
         }
         finally
         {
@@ -243,9 +243,9 @@ public class ViewTests
         var show = SplashScreen.ShowSplashAsync(Ui.Owner());
         var splash = await Ui.WaitFor<SplashScreen>();
         Assert.Equal("1127924319", splash.statusText.Text);
-        SplashScreen.bdk(2048 * 1024);
+        SplashScreen.ShowProgress(2048 * 1024);
         await Ui.Until(() => splash.statusText.Text == "Downloading: 2,048 KB");
-        SplashScreen.csa();
+        SplashScreen.CloseSplash();
         await Ui.Until(() => show.IsCompleted && !Ui.IsOpen(splash));
     }
 

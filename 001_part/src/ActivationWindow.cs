@@ -34,7 +34,7 @@ public sealed partial class ActivationWindow : Window
 
         try
         {
-            var result = await ServerGateway.auw(licenseKey, captcha);
+            var result = await ServerGateway.ActivateLicenceAsync(licenseKey, captcha);
 
             if (result.C != RslCode.Success)
             {

@@ -242,7 +242,7 @@ public sealed partial class SplashScreen : Window
     /// <summary>
     /// 下载进度（任何线程调用）：在UI线程显示已接收的字节数
     /// </summary>
-    public static void bdk(long bytesReceived)
+    public static void ShowProgress(long bytesReceived)
     {
         Dispatcher.UIThread.Post(() =>
         {
@@ -264,7 +264,7 @@ public sealed partial class SplashScreen : Window
     /// <summary>
     /// 关闭启动画面（任何线程调用）
     /// </summary>
-    public static void csa()
+    public static void CloseSplash()
     {
         Dispatcher.UIThread.Post(() =>
         {

@@ -30,34 +30,33 @@ public sealed partial class ChangePasswordWindow : Avalonia.Controls.Window
 
 	private async void Submit()
 	{
-		string first;
-		string second;
-		string third;
-		if (string.IsNullOrWhiteSpace(first = FirstInput.Text))
+		string oldPassword;
+		string newPassword;
+		string confirmPassword;
+		if (string.IsNullOrWhiteSpace(oldPassword = OldPasswordInput.Text))
 		{
 			await ResultDialog.ShowAsync(LocalizeHelper.GetText("往来单位确认", "Confirm Contact Unit"), null, MessageButtons.Ok, this);
 		}
-		else if (string.IsNullOrWhiteSpace(second = SecondInput.Text))
+		else if (string.IsNullOrWhiteSpace(newPassword = NewPasswordInput.Text))
 		{
 			await ResultDialog.ShowAsync(LocalizeHelper.GetText("请输入名称", "Please enter a name"), null, MessageButtons.Ok, this);
 		}
-		else if (second != (third = ThirdInput.Text))
+		else if (newPassword != (confirmPassword = ConfirmPasswordInput.Text))
 		{
 			// The comparison is exact, so entries differing only in whitespace or case are
-			// rejected. The third needs no blank check, since it must equal the non-blank second.
+			// rejected. The confirmation needs no blank check, since it must equal the non-blank new password.
 			await ResultDialog.ShowAsync(LocalizeHelper.GetText("两次输入的相应不一致", "The corresponding inputs are inconsistent"), null, MessageButtons.Ok, this);
 		}
 		else
 		{
-			string text = await CaptchaWindow.ShowAsync(this);
-			string pwd = text;
+			string captcha = await CaptchaWindow.ShowAsync(this);
 			// A null or empty code from the prompt ends the submit with no dialog and no server
 			// call.
-			if (!string.IsNullOrEmpty(pwd))
+			if (!string.IsNullOrEmpty(captcha))
 			{
 				try
 				{
-					ActRsl result = await ServerGateway.ChangePasswordAsync(first, second, pwd);
+					ActRsl result = await ServerGateway.ChangePasswordAsync(oldPassword, newPassword, captcha);
 					// Any code other than the default RslCode counts as failure, and D is appended
 					// to the shown message.
 					if (result.C != default(RslCode))
@@ -113,9 +112,9 @@ public sealed partial class ChangePasswordWindow : Avalonia.Controls.Window
 	{
 		Title = LocalizeHelper.GetText("Đổi mật khẩu", "Change password");
 		TitleBar.Title = Title;
-		FirstLabel.Text = LocalizeHelper.GetText("Mật khẩu cũ", "Old password");
-		SecondLabel.Text = LocalizeHelper.GetText("Mật khẩu mới", "New password");
-		ThirdLabel.Text = LocalizeHelper.GetText("Xác nhận mật khẩu mới", "Confirm new password");
+		OldPasswordLabel.Text = LocalizeHelper.GetText("Mật khẩu cũ", "Old password");
+		NewPasswordLabel.Text = LocalizeHelper.GetText("Mật khẩu mới", "New password");
+		ConfirmPasswordLabel.Text = LocalizeHelper.GetText("Xác nhận mật khẩu mới", "Confirm new password");
 		SubmitButton.Content = LocalizeHelper.GetText("Gửi", "Submit");
 	}
 

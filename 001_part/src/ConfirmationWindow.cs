@@ -11,10 +11,10 @@ public sealed partial class ConfirmationWindow : Window
 {
     private bool _closeByUserClick = false;
     private bool _pressedLogin = false;
-    private bool _haveNotLoggedInB;
+    private bool _haveNotLoggedIn;
 
-    private string _ServerUrlA = string.Empty;
-    private string _UsernameA = string.Empty;
+    private string _serverUrl = string.Empty;
+    private string _username = string.Empty;
     private string _PasswordConfirmA = string.Empty;
     private string _PasswordConfirmB = string.Empty;
 
@@ -46,12 +46,12 @@ public sealed partial class ConfirmationWindow : Window
             // Prevent the default closing behavior
             e.Cancel = true;
 
-            var btnU = await ResultDialog.ShowAsync(
+            var answer = await ResultDialog.ShowAsync(
                 LocalizeHelper.GetText(LabelCache.Get(1127879648), LabelCache.Get(1127879267)),
                 LocalizeHelper.GetText(LabelCache.Get(1127879334), LabelCache.Get(1127879359)),
                 MessageButtons.YesNo,
                 this);
-            if (btnU == DialogResult.Yes)
+            if (answer == DialogResult.Yes)
             {
                 // Cleared before Close so the re-raised Closing event passes through instead of
                 // asking again.
@@ -124,12 +124,12 @@ public sealed partial class ConfirmationWindow : Window
         // When _pressedLogin is false the dialog closes without asking.
         if (_pressedLogin)
         {
-            var btnU = await ResultDialog.ShowAsync(
+            var answer = await ResultDialog.ShowAsync(
                 LocalizeHelper.GetText(LabelCache.Get(1127879373), LabelCache.Get(1127879968)),
                 LocalizeHelper.GetText(LabelCache.Get(1127879334), LabelCache.Get(1127879359)),
                 MessageButtons.YesNo,
                 this);
-            if (btnU != DialogResult.Yes)
+            if (answer != DialogResult.Yes)
             {
                 return;
             }
@@ -197,14 +197,14 @@ public sealed partial class ConfirmationWindow : Window
 
     private void LoadSettings()
     {
-        _ServerUrlA = DataFolderPicker.GetServerUrl();
-        _UsernameA = ServerGateway.UserName;
-        _haveNotLoggedInB = string.IsNullOrEmpty(_UsernameA);
+        _serverUrl = DataFolderPicker.GetServerUrl();
+        _username = ServerGateway.UserName;
+        _haveNotLoggedIn = string.IsNullOrEmpty(_username);
     }
 
     private void RefreshView()
     {
-        SearchBox.Text = _UsernameA;
+        SearchBox.Text = _username;
     }
 
     private void RestoreValues()

@@ -63,14 +63,14 @@ public sealed partial class TitleBarControl : UserControl
     public static readonly StyledProperty<string> TitleProperty = AvaloniaProperty.Register<TitleBarControl, string>(
         nameof(Title), string.Empty);
 
-    private EventHandler? _handler;
+    private EventHandler? _languageHandler;
 
     /// <summary>
     /// Raised after the language button switched the language.
     /// </summary>
-    public event EventHandler? cox;
+    public event EventHandler? LanguageSwitched;
 
-    private Button _button = new Button();
+    private Button _languageButton = new Button();
 
     /// <summary>
     /// Brush кнопки
@@ -199,9 +199,9 @@ public sealed partial class TitleBarControl : UserControl
         }
 
         PointerPressed += OnPointerPressed;
-        LocalizationProgram();
-        Filling();
-        GetAppInfo();
+        SubscribeLanguageChanged();
+        FillButtons();
+        ShowAppInfo();
     }
 
     private async void ShowDialogWindow()
@@ -237,10 +237,10 @@ public sealed partial class TitleBarControl : UserControl
         ButtonPanel.Children.Clear();
         if (EnableChangeLanguageButton)
         {
-            _button.Content = LocalizeHelper.GetText("VI", "EN");
-            _button.Foreground = ButtonForeground;
-            ToolTip.SetTip(_button, LocalizeHelper.GetText("Đổi ngôn ngữ", "Change language"));
-            ButtonPanel.Children.Add(_button);
+            _languageButton.Content = LocalizeHelper.GetText("VI", "EN");
+            _languageButton.Foreground = ButtonForeground;
+            ToolTip.SetTip(_languageButton, LocalizeHelper.GetText("Đổi ngôn ngữ", "Change language"));
+            ButtonPanel.Children.Add(_languageButton);
         }
 
         if (EnableSupportButton)
@@ -306,25 +306,25 @@ public sealed partial class TitleBarControl : UserControl
     /// <summary>
     /// Re-sets the button texts on every language change.
     /// </summary>
-    private void LocalizationProgram()
+    private void SubscribeLanguageChanged()
     {
-        _handler = (_, _) => UpdateButtons();
-        LocalizeHelper.LanguageChanged += _handler;
+        _languageHandler = (_, _) => UpdateButtons();
+        LocalizeHelper.LanguageChanged += _languageHandler;
     }
 
     /// <summary>
     /// Fills ButtonPanel for the flags' defaults and wires the language button.
     /// </summary>
-    private void Filling()
+    private void FillButtons()
     {
-        _button.Click += OnLanguageButtonClick;
+        _languageButton.Click += OnLanguageButtonClick;
         UpdateButtons();
     }
 
     /// <summary>
     /// Shows the program's name and version until a Title is set.
     /// </summary>
-    private void GetAppInfo()
+    private void ShowAppInfo()
     {
         var name = Assembly.GetEntryAssembly()?.GetName();
         TitleText.Text = name is null ? string.Empty : $"{name.Name} {name.Version}";
@@ -332,13 +332,13 @@ public sealed partial class TitleBarControl : UserControl
 
     /// <summary>
     /// Switches the language (every open window re-localizes through LanguageChanged), saves it
-    /// and raises cox.
+    /// and raises LanguageSwitched.
     /// </summary>
     private void OnLanguageButtonClick(object? sender, RoutedEventArgs e)
     {
         LocalizeHelper.Vietnamese = !LocalizeHelper.Vietnamese;
         DataFolderPicker.SetVietnamese(LocalizeHelper.Vietnamese);
         DataFolderPicker.Save();
-        cox?.Invoke(this, EventArgs.Empty);
+        LanguageSwitched?.Invoke(this, EventArgs.Empty);
     }
 }

@@ -12,18 +12,18 @@ namespace BackEnd;
 internal partial class DataSyncManager
 {
     readonly DataTypeEnum DataType;
-    int ConCount, pId;
+    int connectionCount, pathId;
 
-    bool bDo;
-    Dictionary<string, string> sAddr = new Dictionary<string, string>();
-    List<HistoryStore> lC = new List<HistoryStore>();
-    readonly AsyncManualResetEvent eventup = new AsyncManualResetEvent();
-    bool bDone;
+    bool cancelled;
+    Dictionary<string, string> storeAddresses = new Dictionary<string, string>();
+    List<HistoryStore> workers = new List<HistoryStore>();
+    readonly AsyncManualResetEvent loadedSignal = new AsyncManualResetEvent();
+    bool done;
     HubConnection hub;
 
-    public DataSyncManager(DataTypeEnum akt)
+    public DataSyncManager(DataTypeEnum type)
     {
-        DataType = akt;
+        DataType = type;
     }
 
     /// <summary>
@@ -115,9 +115,9 @@ internal partial class DataSyncManager
 
     public async Task<long> GetQuoteId(string key)
     {
-        if (MarketDataSync.Quotes.TryGetValue(key, out var specifiedC))
+        if (MarketDataSync.Quotes.TryGetValue(key, out var quote))
         {
-            return await GetWorkers()[(int)specifiedC.CId - 1].GetQuoteId(key);
+            return await GetWorkers()[(int)quote.CId - 1].GetQuoteId(key);
         }
 
         return -1;
@@ -128,32 +128,32 @@ internal partial class DataSyncManager
         return await GetWorkers()[index - 1].GetHistory(key, fromId, toId);
     }
 
-    public int GetPathId() => pId;
+    public int GetPathId() => pathId;
 
-    public void SetPathId(int value) => pId = value;
+    public void SetPathId(int value) => pathId = value;
 
-    public void SetAddresses(Dictionary<string, string> addresses) => sAddr = addresses;
+    public void SetAddresses(Dictionary<string, string> addresses) => storeAddresses = addresses;
 
     public string GetAddress(int index) => GetAddress(index.ToString());
 
     /// <summary>
     /// The address Auth gave for a store index ("1", "2" ...) or for "hub".
     /// </summary>
-    public string GetAddress(string key) => sAddr[key];
+    public string GetAddress(string key) => storeAddresses[key];
 
-    public int GetConnectionCount() => ConCount;
+    public int GetConnectionCount() => connectionCount;
 
-    public void SetConnectionCount(int value) => ConCount = value;
+    public void SetConnectionCount(int value) => connectionCount = value;
 
-    public List<HistoryStore> GetWorkers() => lC;
+    public List<HistoryStore> GetWorkers() => workers;
 
-    public AsyncManualResetEvent GetLoadedSignal() => eventup;
+    public AsyncManualResetEvent GetLoadedSignal() => loadedSignal;
 
-    public void SetDone(bool value) => bDone = value;
+    public void SetDone(bool value) => done = value;
 
-    public bool IsDone() => bDone;
+    public bool IsDone() => done;
 
-    public bool IsCancelled() => bDo;
+    public bool IsCancelled() => cancelled;
 
     public DataTypeEnum GetDataType() => DataType;
 
@@ -175,7 +175,7 @@ internal partial class DataSyncManager
     /// </summary>
     public async Task StopAsync()
     {
-        bDo = true;
+        cancelled = true;
         foreach (var store in GetWorkers().ToList())
         {
             store.Stop();

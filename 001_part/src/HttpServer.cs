@@ -162,7 +162,7 @@ internal static class HttpServer
             }
             case "/quotes":
             {
-                var quotes = await MarketDataSync.css(symbol);
+                var quotes = await MarketDataSync.GetQuotesAsync(symbol);
                 return (200, string.Join("#", quotes.Select(x => x.Encode())));
             }
         }

@@ -33,7 +33,7 @@ public sealed partial class CachedImageControl : UserControl
             {
                 try
                 {
-                    url = await ServerGateway.Url_Get();
+                    url = await ServerGateway.GetLogoUrlAsync();
                 }
                 catch
                 {

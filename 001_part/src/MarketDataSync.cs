@@ -47,7 +47,7 @@ internal static class MarketDataSync
         await manager.SyncAll();
     }
 
-    public static Task<List<QuoteInfo>> css(string? symbol) => quoteService.FetchQuotesAsync(symbol);
+    public static Task<List<QuoteInfo>> GetQuotesAsync(string? symbol) => quoteService.FetchQuotesAsync(symbol);
 
     public static Task<List<HistInfo>> GetHistoricDataAsync(DataTypeEnum type, int cid, string symbol, int fromKey)
         => managers[type].GetHistory(cid, symbol, fromKey, int.MaxValue);
@@ -57,7 +57,7 @@ internal static class MarketDataSync
     /// <summary>
     /// With keepRunning false, stops the data sync and the local HTTP server (before the installer runs).
     /// </summary>
-    public static void bgq(bool keepRunning)
+    public static void StopBeforeInstall(bool keepRunning)
     {
         if (keepRunning) { return; }
 

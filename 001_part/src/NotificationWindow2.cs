@@ -54,10 +54,10 @@ public sealed partial class NotificationWindow2 : Window
         catch (Exception ex)
         {
             Log.Write(LogType.Error, "Start: " + ex.Message);
-            SplashScreen.csa();
+            SplashScreen.CloseSplash();
             await ResultDialog.ShowAsync(LocalizeHelper.GetText("Không tải được dữ liệu: ", "Loading the data failed: ") + ex.Message, null, MessageButtons.OK_Error, this);
         }
-        SplashScreen.csa();
+        SplashScreen.CloseSplash();
         await splash;
         // The views do their first load when they are built, so they are built once the user and the data are there.
         NotificationsHost.Content = new MainView();

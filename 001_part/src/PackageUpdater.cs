@@ -15,7 +15,7 @@ public static class PackageUpdater
     {
         if (File.Exists(destinationPath)) File.Delete(destinationPath);
 
-        using var client = new HttpClient(new HttpClientHandler { Proxy = ServerGateway.crg(), UseProxy = true })
+        using var client = new HttpClient(new HttpClientHandler { Proxy = ServerGateway.GetProxy(), UseProxy = true })
         {
             Timeout = TimeSpan.FromSeconds(30)
         };
@@ -92,7 +92,7 @@ public static class PackageUpdater
     /// A password of 8 or more characters with at least three of: upper-case letters, lower-case
     /// letters, digits, special symbols; one of them must be a special symbol (space counts).
     /// </summary>
-    public static bool ug(string password)
+    public static bool IsStrongPassword(string password)
     {
         if (string.IsNullOrEmpty(password) || password.Length < 8) return false;
         const string specials = @"!@#$%^&*()+,-./:;<=>?@[\]^_`{|} ";

@@ -23,9 +23,9 @@ public sealed partial class QuoteView : UserControl
     {
         InitializeComponent();
         quotesGrid.ItemsSource = displayedQuotes;
-        ata(true);
-        LocalizeHelper.LanguageChanged += ata;
-        cqv();
+        UpdateTexts(true);
+        LocalizeHelper.LanguageChanged += UpdateTexts;
+        AddCoinItems();
 
         // No coin is chosen yet, so this first fetch uses a null symbol.
         Mics.RunAsync(LoadQuotesAsync);
@@ -37,7 +37,7 @@ public sealed partial class QuoteView : UserControl
         if (sender is ComboBox { SelectedItem: ComboBoxItem selectedItem })
         {
             selectedSymbol = selectedItem.Tag?.ToString();
-            cqw();
+            StopPolling();
 
             // Old rows are cleared first so the previous coin's prices don't stay visible while
             // the new load awaits.
@@ -56,7 +56,7 @@ public sealed partial class QuoteView : UserControl
 
     private async Task LoadQuotesAsync()
     {
-        List<QuoteInfo> quotes = await MarketDataSync.css(selectedSymbol);
+        List<QuoteInfo> quotes = await MarketDataSync.GetQuotesAsync(selectedSymbol);
 
         // The list is only changed on the UI thread.
         await Dispatcher.UIThread.InvokeAsync(delegate
@@ -105,7 +105,7 @@ public sealed partial class QuoteView : UserControl
         {
             // A failed load also ends the loop; unlike a cancellation it is logged.
             if (ex is not OperationCanceledException) Log.Write(LogType.Error, "Quotes: " + ex.Message);
-            cqw();
+            StopPolling();
         }
     }
 
@@ -114,7 +114,7 @@ public sealed partial class QuoteView : UserControl
         await LoadQuotesAsync();
     }
 
-    private void ata(bool init)
+    private void UpdateTexts(bool init)
     {
         allCoinsItem.Content = LocalizeHelper.GetText("Tất cả", "All");
         refreshButton.Content = LocalizeHelper.GetText("Làm mới", "Refresh");
@@ -131,15 +131,15 @@ public sealed partial class QuoteView : UserControl
         headerVol.Text = LocalizeHelper.GetText("Khối lượng", "Volume");
     }
 
-    private void ata(object? sender, EventArgs e)
+    private void UpdateTexts(object? sender, EventArgs e)
     {
-        ata(false);
+        UpdateTexts(false);
     }
 
     /// <summary>
     /// Adds one item per known symbol after the "all" item, whose Tag is null.
     /// </summary>
-    private void cqv()
+    private void AddCoinItems()
     {
         foreach (var symbol in MarketDataSync.Quotes.Keys.OrderBy(s => s))
         {
@@ -150,7 +150,7 @@ public sealed partial class QuoteView : UserControl
     /// <summary>
     /// Stops the polling loop, so that the next PollQuotesAsync call starts a new one.
     /// </summary>
-    private void cqw()
+    private void StopPolling()
     {
         pollingCts?.Cancel();
         pollingCts = null;
@@ -161,7 +161,7 @@ public sealed partial class QuoteView : UserControl
         // The quotes may not have arrived yet when the view was built.
         if (coinComboBox.Items.Count == 1)
         {
-            cqv();
+            AddCoinItems();
         }
     }
 
@@ -174,7 +174,7 @@ public sealed partial class QuoteView : UserControl
         }
         else
         {
-            cqw();
+            StopPolling();
         }
     }
 }

@@ -42,19 +42,19 @@ public sealed partial class RecordWindow : Window
     /// </summary>
     public RecordWindow()
     {
-        // The controls are created first: ard(true) sets their texts.
+        // The controls are created first: UpdateTexts(true) sets their texts.
         InitializeComponent();
-        ard(true);
-        LocalizeHelper.LanguageChanged += ard;
-        Closed += ard;
-        KeyDown += ard;
+        UpdateTexts(true);
+        LocalizeHelper.LanguageChanged += OnLanguageChangedOrClosed;
+        Closed += OnLanguageChangedOrClosed;
+        KeyDown += OnKeyDown;
     }
 
     /// <summary>
     /// Sets the texts of the window in the current language.
     /// </summary>
     /// <param name="init"><c>true</c> from the constructor, <c>false</c> on a language change.</param>
-    private void ard(bool init)
+    private void UpdateTexts(bool init)
     {
         Title = LocalizeHelper.GetText("Bản ghi", "Record");
         CodeLabel.Text = LocalizeHelper.GetText("Mã", "Code");
@@ -77,16 +77,16 @@ public sealed partial class RecordWindow : Window
     /// </summary>
     /// <param name="sender">The sender: this window for Closed.</param>
     /// <param name="e">The event arguments.</param>
-    private void ard(object? sender, EventArgs e)
+    private void OnLanguageChangedOrClosed(object? sender, EventArgs e)
     {
         if (sender == this)
         {
-            LocalizeHelper.LanguageChanged -= ard;
-            Closed -= ard;
-            KeyDown -= ard;
+            LocalizeHelper.LanguageChanged -= OnLanguageChangedOrClosed;
+            Closed -= OnLanguageChangedOrClosed;
+            KeyDown -= OnKeyDown;
             return;
         }
-        ard(false);
+        UpdateTexts(false);
     }
 
     /// <summary>
@@ -94,7 +94,7 @@ public sealed partial class RecordWindow : Window
     /// </summary>
     /// <param name="sender">The sender.</param>
     /// <param name="e">The key event arguments.</param>
-    private void ard(object? sender, KeyEventArgs e)
+    private void OnKeyDown(object? sender, KeyEventArgs e)
     {
         if (e.Key == Key.Escape) Close();
     }
@@ -104,7 +104,7 @@ public sealed partial class RecordWindow : Window
     /// </summary>
     /// <param name="value">The cell value.</param>
     /// <returns>The text: a date through PackageUpdater.FormatDate, an empty text for DBNull.</returns>
-    public static string ard(object value)
+    public static string FormatCell(object value)
     {
         if (value is DateTime date) return PackageUpdater.FormatDate(date);
         if (value is DBNull) return string.Empty;
@@ -121,7 +121,7 @@ public sealed partial class RecordWindow : Window
     {
         try
         {
-            DataTable? data = await ServerGateway.cru(recordCode);
+            DataTable? data = await ServerGateway.GetRecordAsync(recordCode);
             // A null table and a table with no rows are both treated as "not found".
             if (data is not { Rows.Count: > 0 })
             {
@@ -141,13 +141,13 @@ public sealed partial class RecordWindow : Window
             StatusValue.Text = row[LabelCache.Get(1127890226)]?.ToString() ?? string.Empty;
             // A value that does not parse leaves the field's text unchanged rather than clearing
             // it.
-            if (int.TryParse(row[LabelCache.Get(1127890249)]?.ToString(), out int maxServer)) QuantityValue.Text = maxServer.ToString(LabelCache.Get(1127888204), LocalizeHelper.CultureInfo);
-            if (decimal.TryParse(row[LabelCache.Get(1127890264)]?.ToString(), out decimal cost)) PriceValue.Text = cost.ToString(LabelCache.Get(1127888204), LocalizeHelper.CultureInfo);
-            if (decimal.TryParse(row[LabelCache.Get(1127890282)]?.ToString(), out decimal renewalCost)) TotalValue.Text = renewalCost.ToString(LabelCache.Get(1127888204), LocalizeHelper.CultureInfo);
-            CreatedValue.Text = RecordWindow.ard(row[LabelCache.Get(1127890304)]);
-            UpdatedValue.Text = RecordWindow.ard(row[LabelCache.Get(1127890324)]);
-            ExpiryValue.Text = RecordWindow.ard(row[LabelCache.Get(1127890345)]);
-            NoteValue.Text = RecordWindow.ard(row[LabelCache.Get(1127890370)]);
+            if (int.TryParse(row[LabelCache.Get(1127890249)]?.ToString(), out int quantity)) QuantityValue.Text = quantity.ToString(LabelCache.Get(1127888204), LocalizeHelper.CultureInfo);
+            if (decimal.TryParse(row[LabelCache.Get(1127890264)]?.ToString(), out decimal price)) PriceValue.Text = price.ToString(LabelCache.Get(1127888204), LocalizeHelper.CultureInfo);
+            if (decimal.TryParse(row[LabelCache.Get(1127890282)]?.ToString(), out decimal total)) TotalValue.Text = total.ToString(LabelCache.Get(1127888204), LocalizeHelper.CultureInfo);
+            CreatedValue.Text = FormatCell(row[LabelCache.Get(1127890304)]);
+            UpdatedValue.Text = FormatCell(row[LabelCache.Get(1127890324)]);
+            ExpiryValue.Text = FormatCell(row[LabelCache.Get(1127890345)]);
+            NoteValue.Text = FormatCell(row[LabelCache.Get(1127890370)]);
             // Activation is offered only for these two item codes; any other code hides the
             // button.
             ApproveButton.IsVisible = itemCode == LabelCache.Get(1127890394) || itemCode == LabelCache.Get(1127890408);
@@ -172,7 +172,7 @@ public sealed partial class RecordWindow : Window
         if (await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127889685), LabelCache.Get(1127889758)), LocalizeHelper.GetText(LabelCache.Get(1127879334), LabelCache.Get(1127879359)), MessageButtons.YesNo, this) != DialogResult.Yes) return;
         try
         {
-            ActRsl result = await ServerGateway.crt(recordCode);
+            ActRsl result = await ServerGateway.ActivateRecordAsync(recordCode);
             // Any code other than the default counts as failure, and the server's text in D is
             // appended to the message.
             if (result.C != default(RslCode))
@@ -199,12 +199,12 @@ public sealed partial class RecordWindow : Window
     {
         try
         {
-            int notificationId = await ServerGateway.auv(recordCode);
+            int notificationId = await ServerGateway.GetRecordNotificationIdAsync(recordCode);
             // An id of zero or less means there is no notification, and it falls through to the
             // "not found" message.
             if (notificationId > 0)
             {
-                Notification? notification = await ServerGateway.crp(notificationId);
+                Notification? notification = await ServerGateway.GetNotificationAsync(notificationId);
                 if (notification is not null)
                 {
                     await NotificationWindow.ShowNotification(this, notification);

@@ -18,7 +18,7 @@ public partial class RecordsWindow : Window
         UpdateLocalization(true);
         LocalizeHelper.LanguageChanged += UpdateLocalization;
         Closed += OnClosed;
-        KeyDown += UpdateLocalization;
+        KeyDown += OnKeyDown;
         Opened += UpdateLocalization;
         RefreshAsync();
     }
@@ -50,7 +50,7 @@ public partial class RecordsWindow : Window
         UpdateLocalization(false);
     }
 
-    private void UpdateLocalization(object? sender, KeyEventArgs e)
+    private void OnKeyDown(object? sender, KeyEventArgs e)
     {
         if (e.Key == Key.Escape) Close();
     }
@@ -119,7 +119,7 @@ public partial class RecordsWindow : Window
         }
     }
 
-    private async void _Submit_OnClick(object? sender, RoutedEventArgs e)
+    private async void OnSubmitClick(object? sender, RoutedEventArgs e)
     {
         // Null when loading failed or has not finished. An empty table is not null, but it leaves
         // the combo box without items, and the next check catches that.
@@ -156,14 +156,14 @@ public partial class RecordsWindow : Window
 
         try
         {
-            ActRsl? rslAct = await ServerGateway.GetCryptoSubAsync(subCode, NoteTextBox.Text ?? string.Empty, AmountTextBox.Text ?? string.Empty, email);
+            ActRsl? result = await ServerGateway.GetCryptoSubAsync(subCode, NoteTextBox.Text ?? string.Empty, AmountTextBox.Text ?? string.Empty, email);
 
-            if (rslAct!.C != RslCode.Success)
+            if (result!.C != RslCode.Success)
             {
                 _ = await ResultDialog.ShowAsync(
                     LocalizeHelper.GetText(
-                        $"{LabelCache.Get(1127927836)}{rslAct.D}",
-                        $"{LabelCache.Get(1127927891)}{rslAct.D}"),
+                        $"{LabelCache.Get(1127927836)}{result.D}",
+                        $"{LabelCache.Get(1127927891)}{result.D}"),
                     null,
                     MessageButtons.Ok,
                     this);
@@ -171,7 +171,7 @@ public partial class RecordsWindow : Window
             }
 
             // On success, D holds the title for the record window.
-            await ReopenAsync(rslAct.D);
+            await ReopenAsync(result.D);
         }
         catch (Exception ex)
         {
@@ -185,12 +185,12 @@ public partial class RecordsWindow : Window
         }
     }
 
-    private async Task ReopenAsync(string windowTitle)
+    private async Task ReopenAsync(string recordCode)
     {
         // This window closes first, which runs OnClosed. The record window is then shown over
         // NotificationWindow2.Current, not over this one.
         Close();
-        await RecordWindow.OpenRecordAsync(windowTitle, NotificationWindow2.Current);
+        await RecordWindow.OpenRecordAsync(recordCode, NotificationWindow2.Current);
     }
 
     private void OnClosed(object? sender, EventArgs e)
@@ -199,7 +199,7 @@ public partial class RecordsWindow : Window
         // after close.
         LocalizeHelper.LanguageChanged -= UpdateLocalization;
         Closed -= OnClosed;
-        KeyDown -= UpdateLocalization;
+        KeyDown -= OnKeyDown;
         Opened -= UpdateLocalization;
     }
 

@@ -21,7 +21,7 @@ public static class ServerGateway
     private sealed record Captcha(string Id, string Text);
     private sealed record NotificationPage(List<Notification>? Items, int Unread);
 
-    private static string U(string path) => DataFolderPicker.GetServerUrl().TrimEnd('/') + path;
+    private static string Url(string path) => DataFolderPicker.GetServerUrl().TrimEnd('/') + path;
     private static string User => Uri.EscapeDataString(UserName);
 
     /// <summary>
@@ -29,7 +29,7 @@ public static class ServerGateway
     /// </summary>
     private static async Task<T?> Get<T>(string path)
     {
-        using var response = await Client.GetAsync(U(path));
+        using var response = await Client.GetAsync(Url(path));
         if (response.StatusCode == HttpStatusCode.NotFound) return default;
         response.EnsureSuccessStatusCode();
         return await response.Content.ReadFromJsonAsync<T>();
@@ -37,7 +37,7 @@ public static class ServerGateway
 
     private static async Task<ActRsl> Post(string path, object body)
     {
-        using var response = await Client.PostAsJsonAsync(U(path), body);
+        using var response = await Client.PostAsJsonAsync(Url(path), body);
         response.EnsureSuccessStatusCode();
         return (await response.Content.ReadFromJsonAsync<ActRsl>())!;
     }
@@ -64,22 +64,22 @@ public static class ServerGateway
 
     public static async Task Init()
     {
-        using var response = await Client.GetAsync(U("/api/init"));
+        using var response = await Client.GetAsync(Url("/api/init"));
         response.EnsureSuccessStatusCode();
     }
 
     public static async Task<Dictionary<string, string>> Auth(int pathId)
     {
-        using var response = await Client.PostAsJsonAsync(U("/api/auth"), new { user = UserName, password = Password, pathId });
+        using var response = await Client.PostAsJsonAsync(Url("/api/auth"), new { user = UserName, password = Password, pathId });
         response.EnsureSuccessStatusCode();
         return (await response.Content.ReadFromJsonAsync<Dictionary<string, string>>())!;
     }
 
     public static async Task<int> GetPath(int pathId) => await Get<int>($"/api/path?pathId={pathId}&user={User}");
 
-    public static async Task<string> Url_Get() => await Get<string>("/api/logo-url") ?? string.Empty;
+    public static async Task<string> GetLogoUrlAsync() => await Get<string>("/api/logo-url") ?? string.Empty;
 
-    public static IWebProxy? crg() => null;
+    public static IWebProxy? GetProxy() => null;
 
     public static async Task<DataTable?> GetRecentNotifs()
     {
@@ -104,16 +104,16 @@ public static class ServerGateway
 
     public static Task<string?> GetNotificationContentAsync(long id) => Get<string>($"/api/notifications/{id}/content?user={User}");
 
-    public static Task<Notification?> crp(int id) => Get<Notification>($"/api/notifications/{id}?user={User}");
+    public static Task<Notification?> GetNotificationAsync(int id) => Get<Notification>($"/api/notifications/{id}?user={User}");
 
-    public static async Task<int> auv(string recordCode) => await Get<int>($"/api/records/{Uri.EscapeDataString(recordCode)}/notification");
+    public static async Task<int> GetRecordNotificationIdAsync(string recordCode) => await Get<int>($"/api/records/{Uri.EscapeDataString(recordCode)}/notification");
 
-    public static Task<ActRsl> auv(string loginId, string applyId, string pwd, string newPsw, string reason, string captcha) =>
+    public static Task<ActRsl> ChangeUserPasswordAsync(string loginId, string applyId, string pwd, string newPsw, string reason, string captcha) =>
         Post("/api/account/user-password", new { loginId, applyId, pwd, newPsw, reason, captchaId, captcha });
 
-    public static async Task<DataTable?> cru(string code) => Table(await Get<List<Dictionary<string, JsonElement>>>($"/api/records/{Uri.EscapeDataString(code)}"));
+    public static async Task<DataTable?> GetRecordAsync(string code) => Table(await Get<List<Dictionary<string, JsonElement>>>($"/api/records/{Uri.EscapeDataString(code)}"));
 
-    public static Task<ActRsl> crt(string code) => Post($"/api/records/{Uri.EscapeDataString(code)}/activate", new { user = UserName });
+    public static Task<ActRsl> ActivateRecordAsync(string code) => Post($"/api/records/{Uri.EscapeDataString(code)}/activate", new { user = UserName });
 
     public static async Task<string> GetActiveRecordAsync() => await Get<string>($"/api/records/active?user={User}") ?? string.Empty;
 
@@ -122,21 +122,21 @@ public static class ServerGateway
     public static Task<ActRsl> GetCryptoSubAsync(string subCode, string note, string amount, string email) =>
         Post("/api/orders", new { subCode, note, amount, email, user = UserName });
 
-    public static Task<ActRsl> auw(string licenseKey, string captcha) => Post("/api/licence/activate", new { licenseKey, captchaId, captcha });
+    public static Task<ActRsl> ActivateLicenceAsync(string licenseKey, string captcha) => Post("/api/licence/activate", new { licenseKey, captchaId, captcha });
 
-    public static async Task<ActRsl> ChangePasswordAsync(string first, string second, string captcha)
+    public static async Task<ActRsl> ChangePasswordAsync(string oldPassword, string newPassword, string captcha)
     {
-        ActRsl result = await Post("/api/account/password", new { user = UserName, oldPassword = first, newPassword = second, captchaId, captcha });
+        ActRsl result = await Post("/api/account/password", new { user = UserName, oldPassword, newPassword, captchaId, captcha });
         // The next Auth signs in with the new password.
-        if (result.C == RslCode.Success) Password = second;
+        if (result.C == RslCode.Success) Password = newPassword;
         return result;
     }
 
     public static Task<ActRsl> VerifyAsync(string account, string captcha) => Post("/api/account/verify", new { account, captchaId, captcha });
 
-    public static async Task crl()
+    public static async Task LogoutAsync()
     {
-        using var response = await Client.PostAsJsonAsync(U("/api/logout"), new { user = UserName });
+        using var response = await Client.PostAsJsonAsync(Url("/api/logout"), new { user = UserName });
         response.EnsureSuccessStatusCode();
     }
 

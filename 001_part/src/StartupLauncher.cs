@@ -15,23 +15,23 @@ public sealed class TextHolder
     /// <summary>
     /// The offered version.
     /// </summary>
-    public string aia() => _version;
+    public string Version() => _version;
 
-    public void aia(string value) => _version = value;
+    public void Version(string value) => _version = value;
 
     /// <summary>
     /// The installer's download address.
     /// </summary>
-    public string aib() => _downloadUrl;
+    public string DownloadUrl() => _downloadUrl;
 
-    public void aib(string value) => _downloadUrl = value;
+    public void DownloadUrl(string value) => _downloadUrl = value;
 
     /// <summary>
     /// The release notes.
     /// </summary>
-    public string aic() => _notes;
+    public string Notes() => _notes;
 
-    public void aic(string value) => _notes = value;
+    public void Notes(string value) => _notes = value;
 }
 
 public static class AppStrings

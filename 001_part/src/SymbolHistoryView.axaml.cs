@@ -35,7 +35,7 @@ public partial class SymbolHistoryView : UserControl
         LoadSymbols();
 
         // 使用默认设置加载历史数据
-        _ = LoadHeatmapHistoryDataAsync();
+        _ = LoadHistoryDataAsync();
 
         // Ensure localization applies after the template is applied
         SymbolSearchBox.TemplateApplied += UpdateLocalization;
@@ -54,7 +54,7 @@ public partial class SymbolHistoryView : UserControl
     #endregion
 
     #region 数据加载
-    private async Task LoadHeatmapHistoryDataAsync()
+    private async Task LoadHistoryDataAsync()
     {
         // Nothing is selected yet when the constructor calls this, so that first call returns
         // without loading.
@@ -141,7 +141,7 @@ public partial class SymbolHistoryView : UserControl
         if (((AutoCompleteBox)sender!).SelectedItem is ListingInfo symbol)
         {
             _currentSymbol = symbol;
-            _ = LoadHeatmapHistoryDataAsync();
+            _ = LoadHistoryDataAsync();
         }
     }
 
@@ -149,13 +149,13 @@ public partial class SymbolHistoryView : UserControl
     {
         // The items are 1, 7 and 30 days, then 0 for all.
         _currentTimeTypeDays = new[] { 1, 7, 30, 0 }[((ComboBox)sender!).SelectedIndex];
-        _ = LoadHeatmapHistoryDataAsync();
+        _ = LoadHistoryDataAsync();
     }
 
     private void OnTimeTypeSelectionChanged(object? sender, SelectionChangedEventArgs e)
     {
         // Daily bars, or 5-minute bars (DataTypeEnum.Monthly).
         _currentTimeType = ((ComboBox)sender!).SelectedIndex == 1 ? DataTypeEnum.Monthly : DataTypeEnum.Daily;
-        _ = LoadHeatmapHistoryDataAsync();
+        _ = LoadHistoryDataAsync();
     }
 }

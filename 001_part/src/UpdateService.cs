@@ -30,7 +30,7 @@ public static partial class UpdateService
     /// <summary>
     /// Windows: runs the installer and waits until it exits.
     /// </summary>
-    private static async Task bdx(string installerPath)
+    private static async Task RunInstallerAndWaitAsync(string installerPath)
     {
         using var process = Process.Start(new ProcessStartInfo
         {
@@ -45,7 +45,7 @@ public static partial class UpdateService
     /// Other systems: marks the installer executable and starts it.
     /// </summary>
     [System.Runtime.Versioning.UnsupportedOSPlatform("windows")]
-    private static void csl(string installerPath)
+    private static void MarkExecutableAndStart(string installerPath)
     {
         File.SetUnixFileMode(installerPath, File.GetUnixFileMode(installerPath) | UnixFileMode.UserExecute | UnixFileMode.GroupExecute | UnixFileMode.OtherExecute);
 
@@ -59,7 +59,7 @@ public static partial class UpdateService
     /// <summary>
     /// The running program's version.
     /// </summary>
-    private static Version? csj()
+    private static Version? GetCurrentVersion()
     {
         return Assembly.GetEntryAssembly()?.GetName().Version;
     }
@@ -67,7 +67,7 @@ public static partial class UpdateService
     /// <summary>
     /// Parses a version text; null when it is not a version.
     /// </summary>
-    private static Version? bdw(string text)
+    private static Version? ParseVersion(string text)
     {
         return Version.TryParse(text?.Trim(), out var version) ? version : null;
     }
@@ -75,8 +75,8 @@ public static partial class UpdateService
     private static async Task RunInstallerAsync(string installerPath)
     {
         if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
-            await bdx(installerPath);
-        else csl(installerPath);
+            await RunInstallerAndWaitAsync(installerPath);
+        else MarkExecutableAndStart(installerPath);
     }
 
     private static async Task DownloadAndInstallAsync(string downloadUrl)
@@ -111,7 +111,7 @@ public static partial class UpdateService
                         {
                             await fileStream.WriteAsync(buffer, 0, bytesRead);
                             bytesReceived += bytesRead;
-                            SplashScreen.bdk(bytesReceived);
+                            SplashScreen.ShowProgress(bytesReceived);
                         }
                     }
                 }
@@ -120,12 +120,12 @@ public static partial class UpdateService
                     stream.Dispose();
                 }
 
-                SplashScreen.csa();
+                SplashScreen.CloseSplash();
                 // A download cut short by shutdown leaves a partial installer, which is not run.
                 if (ShutdownSignal.NeedToStop) return;
-                MarketDataSync.bgq(false);
+                MarketDataSync.StopBeforeInstall(false);
 
-                await ServerGateway.crl();
+                await ServerGateway.LogoutAsync();
 
                 Process.Start(new ProcessStartInfo
                 {
@@ -147,7 +147,7 @@ public static partial class UpdateService
         {
             Log.Write(LogType.Error, LabelCache.Get(1127874740) + ex.Message);
 
-            SplashScreen.csa();
+            SplashScreen.CloseSplash();
 
             await Dispatcher.UIThread.InvokeAsync(async () =>
             {
@@ -160,14 +160,14 @@ public static partial class UpdateService
 
     public static async Task PromptUpdateAsync(TextHolder info)
     {
-        var message = LocalizeHelper.GetText(LabelCache.Get(1127875451) + info.aia() + LabelCache.Get(1127875484) + info.aic() + LabelCache.Get(1127875519),
-            LabelCache.Get(1127875096) + info.aia() + LabelCache.Get(1127875117) + info.aic() + LabelCache.Get(1127875138));
+        var message = LocalizeHelper.GetText(LabelCache.Get(1127875451) + info.Version() + LabelCache.Get(1127875484) + info.Notes() + LabelCache.Get(1127875519),
+            LabelCache.Get(1127875096) + info.Version() + LabelCache.Get(1127875117) + info.Notes() + LabelCache.Get(1127875138));
         var title = LocalizeHelper.GetText(LabelCache.Get(1127875175), LabelCache.Get(1127875214));
 
         var result = await ResultDialog.ShowAsync(message, title, MessageButtons.YesNo, NotificationWindow2.Current);
 
         if (result == DialogResult.Yes)
-            await DownloadAndInstallAsync(info.aib());
+            await DownloadAndInstallAsync(info.DownloadUrl());
     }
 
     public static async Task<bool> IsUpdateAvailableAsync()
@@ -177,8 +177,8 @@ public static partial class UpdateService
         if (info == null)
             return false;
 
-        var currentVersion = csj();
-        var latestVersion = bdw(info.aia());
+        var currentVersion = GetCurrentVersion();
+        var latestVersion = ParseVersion(info.Version());
 
         if (latestVersion is not null && currentVersion is not null && latestVersion > currentVersion)
         {
@@ -222,9 +222,9 @@ public static partial class UpdateService
                 return null;
 
             var info = new TextHolder();
-            info.aia(root.Element(LabelCache.Get(1127898312))?.Value ?? string.Empty);
-            info.aib(root.Element(LabelCache.Get(1127875364))?.Value ?? string.Empty);
-            info.aic(root.Element(LabelCache.Get(1127875381))?.Value ?? string.Empty);
+            info.Version(root.Element(LabelCache.Get(1127898312))?.Value ?? string.Empty);
+            info.DownloadUrl(root.Element(LabelCache.Get(1127875364))?.Value ?? string.Empty);
+            info.Notes(root.Element(LabelCache.Get(1127875381))?.Value ?? string.Empty);
 
             return info;
         }

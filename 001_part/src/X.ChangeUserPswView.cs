@@ -12,27 +12,27 @@ namespace BackEnd;
 public sealed partial class RegisterWindow : Window
 {
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
-    internal TitleBarControl LanguageChooser;
+    internal TitleBarControl TitleBar;
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
-    internal Avalonia.Controls.TextBlock EmailLabel;
+    internal Avalonia.Controls.TextBlock AccountLabel;
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
-    internal Avalonia.Controls.TextBox EmailBox;
+    internal Avalonia.Controls.TextBox AccountBox;
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
-    internal Avalonia.Controls.TextBlock DisplayNameLabel;
+    internal Avalonia.Controls.TextBlock CurrentPasswordLabel;
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
-    internal Avalonia.Controls.TextBox CompanyBox;
+    internal Avalonia.Controls.TextBox CurrentPasswordBox;
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
-    internal Avalonia.Controls.TextBlock PhoneLabel;
+    internal Avalonia.Controls.TextBlock ApplyIdLabel;
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
-    internal Avalonia.Controls.TextBox DisplayNameBox;
+    internal Avalonia.Controls.TextBox ApplyIdBox;
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
-    internal Avalonia.Controls.TextBlock NicknameLabel;
+    internal Avalonia.Controls.TextBlock ReasonLabel;
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
-    internal Avalonia.Controls.TextBox NicknameBox;
+    internal Avalonia.Controls.TextBox ReasonBox;
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
-    internal Avalonia.Controls.TextBlock PasswordHintLabel;
+    internal Avalonia.Controls.TextBlock NewPasswordLabel;
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
-    internal Avalonia.Controls.TextBox PasswordBox;
+    internal Avalonia.Controls.TextBox NewPasswordBox;
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
     internal Avalonia.Controls.Button SubmitButton;
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
@@ -52,31 +52,31 @@ public sealed partial class RegisterWindow : Window
 
         LocalizeHelper.LanguageChanged += LocalizeHelper_LanguageChanged;
         KeyDown += RegisterWindow_KeyDown;
-        LanguageChooser.cox += LanguageChooser_Changed;
+        TitleBar.LanguageSwitched += TitleBar_LanguageSwitched;
         UpdateLocalizedText();
     }
 
-    private async void SubmitRegistration()
+    private async void SubmitPasswordChange()
     {
-        string strLoginId = EmailBox.Text;
-        string strApplyId = DisplayNameBox.Text;
-        string reason = NicknameBox.Text;
-        var pwd = CompanyBox.Text;
-        string newPsw = PasswordBox.Text;
-        string cfmPsw = ConfirmPasswordBox.Text;
+        string loginId = AccountBox.Text;
+        string applyId = ApplyIdBox.Text;
+        string reason = ReasonBox.Text;
+        var currentPassword = CurrentPasswordBox.Text;
+        string newPassword = NewPasswordBox.Text;
+        string confirmPassword = ConfirmPasswordBox.Text;
 
-        if (string.IsNullOrWhiteSpace(strLoginId) || string.IsNullOrWhiteSpace(strApplyId)
-                                                  || string.IsNullOrWhiteSpace(reason) || string.IsNullOrWhiteSpace(pwd)
-                                                  || string.IsNullOrWhiteSpace(newPsw) || string.IsNullOrWhiteSpace(cfmPsw))
+        if (string.IsNullOrWhiteSpace(loginId) || string.IsNullOrWhiteSpace(applyId)
+                                               || string.IsNullOrWhiteSpace(reason) || string.IsNullOrWhiteSpace(currentPassword)
+                                               || string.IsNullOrWhiteSpace(newPassword) || string.IsNullOrWhiteSpace(confirmPassword))
         {
             await
                 ResultDialog.ShowAsync(LocalizeHelper.GetText("change_psw_warn", "修改密码，请完整填写相关内容"),
                     LocalizeHelper.GetText("notice_title", "提示"), MessageButtons.OkCancel, this);
             return;
         }
-        strLoginId = strLoginId.ToLowerInvariant();
+        loginId = loginId.ToLowerInvariant();
         // 验证账号
-        if (!Regex.IsMatch(strLoginId, @"^(?=.*?[a-z])(?=.*?[0-9])[a-z0-9]{6,}$"))
+        if (!Regex.IsMatch(loginId, @"^(?=.*?[a-z])(?=.*?[0-9])[a-z0-9]{6,}$"))
         {
             await
                 ResultDialog.ShowAsync(LocalizeHelper.GetText("psw_format_test3", @"用户账号由英文+数字+符号组成，最少：6位"),
@@ -84,7 +84,7 @@ public sealed partial class RegisterWindow : Window
             return;
         }
 
-        if (!PackageUpdater.ug(newPsw))
+        if (!PackageUpdater.IsStrongPassword(newPassword))
         {
             await
                 ResultDialog.ShowAsync(LocalizeHelper.GetText("psw_warn_info3", @"密码为英数组合，8位以上且符合以下规则其中三类：大小写字母、数字、特殊符号!@#$%^&*()+,-./:;<=>?@[\]^_`{|}、汉字、英文，其中至少一个是特殊符号（空格计入特殊符号）。"),
@@ -92,7 +92,7 @@ public sealed partial class RegisterWindow : Window
             return;
         }
 
-        if (newPsw != cfmPsw)
+        if (newPassword != confirmPassword)
         {
             await
                 ResultDialog.ShowAsync(LocalizeHelper.GetText("entry_userpsw_notequal", "用户密码与确认密码不一致！"),
@@ -108,10 +108,10 @@ public sealed partial class RegisterWindow : Window
 
         try
         {
-            var xRslContent =
-                await ServerGateway.auv(strLoginId, strApplyId, pwd, newPsw, reason, captcha);
+            var result =
+                await ServerGateway.ChangeUserPasswordAsync(loginId, applyId, currentPassword, newPassword, reason, captcha);
 
-            if (xRslContent.C == RslCode.Success)
+            if (result.C == RslCode.Success)
             {
                 await
                     ResultDialog.ShowAsync(
@@ -124,7 +124,7 @@ public sealed partial class RegisterWindow : Window
 
             await
                 ResultDialog.ShowAsync(
-                    LocalizeHelper.GetText("entry_userpsw_change_fail" + xRslContent.D, "修改用户密码，" + xRslContent.D),
+                    LocalizeHelper.GetText("entry_userpsw_change_fail" + result.D, "修改用户密码，" + result.D),
                     null, MessageButtons.Ok, this);
         }
         catch (Exception ex)
@@ -143,17 +143,17 @@ public sealed partial class RegisterWindow : Window
     private void InitializeComponent()
     {
         AvaloniaXamlLoader.Load(this);
-        LanguageChooser = this.FindControl<TitleBarControl>("LanguageChooser");
-        EmailLabel = this.FindControl<TextBlock>("EmailLabel");
-        EmailBox = this.FindControl<TextBox>("EmailBox");
-        DisplayNameLabel = this.FindControl<TextBlock>("DisplayNameLabel");
-        CompanyBox = this.FindControl<TextBox>("CompanyBox");
-        PhoneLabel = this.FindControl<TextBlock>("PhoneLabel");
-        DisplayNameBox = this.FindControl<TextBox>("DisplayNameBox");
-        NicknameLabel = this.FindControl<TextBlock>("NicknameLabel");
-        NicknameBox = this.FindControl<TextBox>("NicknameBox");
-        PasswordHintLabel = this.FindControl<TextBlock>("PasswordHintLabel");
-        PasswordBox = this.FindControl<TextBox>("PasswordBox");
+        TitleBar = this.FindControl<TitleBarControl>("TitleBar");
+        AccountLabel = this.FindControl<TextBlock>("AccountLabel");
+        AccountBox = this.FindControl<TextBox>("AccountBox");
+        CurrentPasswordLabel = this.FindControl<TextBlock>("CurrentPasswordLabel");
+        CurrentPasswordBox = this.FindControl<TextBox>("CurrentPasswordBox");
+        ApplyIdLabel = this.FindControl<TextBlock>("ApplyIdLabel");
+        ApplyIdBox = this.FindControl<TextBox>("ApplyIdBox");
+        ReasonLabel = this.FindControl<TextBlock>("ReasonLabel");
+        ReasonBox = this.FindControl<TextBox>("ReasonBox");
+        NewPasswordLabel = this.FindControl<TextBlock>("NewPasswordLabel");
+        NewPasswordBox = this.FindControl<TextBox>("NewPasswordBox");
         SubmitButton = this.FindControl<Button>("SubmitButton");
         ConfirmLabel = this.FindControl<TextBlock>("ConfirmLabel");
         ConfirmPasswordBox = this.FindControl<TextBox>("ConfirmPasswordBox");
@@ -167,7 +167,7 @@ public sealed partial class RegisterWindow : Window
         UpdateLocalizedText();
     }
 
-    private void LanguageChooser_Changed(object? sender, EventArgs e)
+    private void TitleBar_LanguageSwitched(object? sender, EventArgs e)
     {
         UpdateLocalizedText();
     }
@@ -183,12 +183,12 @@ public sealed partial class RegisterWindow : Window
     private void UpdateLocalizedText()
     {
         Title = LocalizeHelper.GetText("Đổi mật khẩu người dùng", "Change user password");
-        LanguageChooser.Title = Title;
-        EmailLabel.Text = LocalizeHelper.GetText("Tài khoản", "Account");
-        DisplayNameLabel.Text = LocalizeHelper.GetText("Mật khẩu hiện tại", "Current password");
-        PhoneLabel.Text = LocalizeHelper.GetText("Mã yêu cầu", "Apply ID");
-        NicknameLabel.Text = LocalizeHelper.GetText("Lý do", "Reason");
-        PasswordHintLabel.Text = LocalizeHelper.GetText("Mật khẩu mới", "New password");
+        TitleBar.Title = Title;
+        AccountLabel.Text = LocalizeHelper.GetText("Tài khoản", "Account");
+        CurrentPasswordLabel.Text = LocalizeHelper.GetText("Mật khẩu hiện tại", "Current password");
+        ApplyIdLabel.Text = LocalizeHelper.GetText("Mã yêu cầu", "Apply ID");
+        ReasonLabel.Text = LocalizeHelper.GetText("Lý do", "Reason");
+        NewPasswordLabel.Text = LocalizeHelper.GetText("Mật khẩu mới", "New password");
         ConfirmLabel.Text = LocalizeHelper.GetText("Xác nhận mật khẩu", "Confirm password");
         SubmitButton.Content = LocalizeHelper.GetText("Gửi", "Submit");
         CancelButton.Content = LocalizeHelper.GetText("Hủy", "Cancel");
@@ -196,7 +196,7 @@ public sealed partial class RegisterWindow : Window
 
     private void SubmitButton_Click(object? sender, RoutedEventArgs e)
     {
-        SubmitRegistration();
+        SubmitPasswordChange();
     }
 
     private void CancelButton_Click(object? sender, RoutedEventArgs e)

@@ -15,7 +15,7 @@ public sealed partial class LoginWindow : Window
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
     internal Avalonia.Controls.Border OuterBorder;
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
-    internal TitleBarControl LanguageSelector;
+    internal TitleBarControl TitleBar;
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
     internal Avalonia.Controls.TextBlock UsernameLabel;
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.8.0")]
@@ -57,7 +57,7 @@ public sealed partial class LoginWindow : Window
         base.Loaded += LoginWindow_Loaded;
         base.KeyDown += LoginWindow_KeyDown;
         LocalizeHelper.LanguageChanged += LocalizeHelper_LanguageChanged;
-        LanguageSelector.cox += LanguageSelector_Changed;
+        TitleBar.LanguageSwitched += TitleBar_LanguageSwitched;
         RememberMeCheckBox.IsCheckedChanged += RememberMe_CheckedChanged;
         SetLocalizedContent();
         Border tbTitle = this.FindControl<Border>("tbTitle");
@@ -79,7 +79,7 @@ public sealed partial class LoginWindow : Window
     {
         AvaloniaXamlLoader.Load(this);
         OuterBorder = this.FindControl<Border>("OuterBorder");
-        LanguageSelector = this.FindControl<TitleBarControl>("LanguageSelector");
+        TitleBar = this.FindControl<TitleBarControl>("TitleBar");
         UsernameLabel = this.FindControl<TextBlock>("UsernameLabel");
         UsernameBox = this.FindControl<TextBox>("UsernameBox");
         PasswordLabel = this.FindControl<TextBlock>("PasswordLabel");
@@ -133,7 +133,7 @@ public sealed partial class LoginWindow : Window
         SetLocalizedContent();
     }
 
-    private void LanguageSelector_Changed(object? sender, EventArgs e)
+    private void TitleBar_LanguageSwitched(object? sender, EventArgs e)
     {
         SetLocalizedContent();
     }
@@ -150,7 +150,7 @@ public sealed partial class LoginWindow : Window
     private void SetLocalizedContent()
     {
         Title = LocalizeHelper.GetText("Đăng nhập", "Login");
-        LanguageSelector.Title = Title;
+        TitleBar.Title = Title;
         UsernameLabel.Text = LocalizeHelper.GetText("Tên đăng nhập", "User name");
         PasswordLabel.Text = LocalizeHelper.GetText("Mật khẩu", "Password");
         LoginButton.Content = LocalizeHelper.GetText("Đăng nhập", "Log in");
@@ -214,11 +214,11 @@ public sealed partial class LoginWindow : Window
     {
         try
         {
-            var txtHelp = Path.Combine(AppContext.BaseDirectory, "settings", "help.html");
+            var helpPath = Path.Combine(AppContext.BaseDirectory, "settings", "help.html");
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
             {
                 //文件名
-                FileName = txtHelp,
+                FileName = helpPath,
                 //操作系统去打开
                 UseShellExecute = true
             });
