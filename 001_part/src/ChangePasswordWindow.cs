@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
+using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using RPSoft.Framework.Shared;
@@ -20,7 +21,7 @@ public sealed partial class ChangePasswordWindow : Avalonia.Controls.Window
 		LocalizeHelper.LanguageChanged += OnLanguageChanged;
 		Closed += OnClosed;
 		KeyDown += OnKeyDown;
-		Avalonia.Controls.Border border = Avalonia.Controls.ControlExtensions.FindControl<Avalonia.Controls.Border>(this, LabelCache.Get(1127882609));
+		Avalonia.Controls.Border border = this.FindControl<Avalonia.Controls.Border>(LabelCache.Get(1127882609));
 		if (border != null)
 		{
 			border.PointerPressed += OnBorderPointerPressed;
@@ -57,9 +58,9 @@ public sealed partial class ChangePasswordWindow : Avalonia.Controls.Window
 				try
 				{
 					ActRsl result = await ServerGateway.ChangePasswordAsync(oldPassword, newPassword, captcha);
-					// Any code other than the default RslCode counts as failure, and D is appended
+					// Any code other than Success counts as failure, and D is appended
 					// to the shown message.
-					if (result.C != default(RslCode))
+					if (result.C != RslCode.Success)
 					{
 						await ResultDialog.ShowAsync(LocalizeHelper.GetText("提交失败！" + result.D, "Submission failed!" + result.D), null, MessageButtons.Ok, this);
 					}

@@ -14,7 +14,6 @@ public sealed partial class ResultDialog : Window
         InitializeComponent(true);
         LocalizeHelper.LanguageChanged += OnLanguageChanged;
         KeyDown += OnWindowKeyDown;
-        InitializeComponent();        
     }
 
     /// <summary>

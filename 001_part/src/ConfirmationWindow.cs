@@ -91,9 +91,9 @@ public sealed partial class ConfirmationWindow : Window
             // A call that fails (server or network down) is a failure with the error as its detail.
             result = new ActRsl { C = RslCode.Failed, D = ex.Message };
         }
-        // Any code other than the default value is a failure, and its D detail is appended to the
+        // Any code other than Success is a failure, and its D detail is appended to the
         // message.
-        if (result.C != default(RslCode))
+        if (result.C != RslCode.Success)
         {
             await ResultDialog.ShowAsync(
                 LocalizeHelper.GetText(LabelCache.Get(1127880130) + result.D, LabelCache.Get(1127880177) + result.D),

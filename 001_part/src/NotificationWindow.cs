@@ -47,7 +47,7 @@ public sealed partial class NotificationWindow : Avalonia.Controls.Window
 				// Removes class attributes whose value starts with layui, in any case, so
 				// class="layui-card" is removed whole. If setting the text throws, the fallback
 				// below is used.
-				string text = (window.ContentPanel.Text = Regex.Replace(content, "CLASS=\"layui[^\"]*\"", "", RegexOptions.IgnoreCase));
+				window.ContentPanel.Text = Regex.Replace(content, "CLASS=\"layui[^\"]*\"", "", RegexOptions.IgnoreCase);
 			}
 			catch
 			{

@@ -31,7 +31,7 @@ public static class PackageUpdater
         await using var target = File.Create(destinationPath);
         var buffer = new byte[10240];
         int read;
-        while ((read = await source.ReadAsync(buffer, 0, 10240)) > 0) await target.WriteAsync(buffer, 0, read);
+        while ((read = await source.ReadAsync(buffer, 0, buffer.Length)) > 0) await target.WriteAsync(buffer, 0, read);
     }
 
     public static async Task ExtractFlow(string archivePath, bool deleteAfterExtract = true)
@@ -59,7 +59,7 @@ public static class PackageUpdater
         }
         catch (Exception ex)
         {
-            Log.Write(LogType.Error, LabelCache.Get(1127875744) + ex.Message + (DebugHelper.Level != 0 ? LabelCache.Get(1127898432) + ex.StackTrace : string.Empty));
+            Log.Write(LogType.Error, LabelCache.Get(1127875744) + ex.Message + (DebugHelper.Level != DebugLevel.None ? LabelCache.Get(1127898432) + ex.StackTrace : string.Empty));
             // The caller must not go on as if the package were in place.
             throw;
         }

@@ -73,7 +73,7 @@ public sealed partial class QuoteView : UserControl
 
                 if (statusText != null)
                 {
-                    statusText.Text = ((Func<QuoteViewModel, string>)((QuoteViewModel a) => LocalizeHelper.GetText("뫘劤다narket鑒앴", "뫘劤다narket鑒앴")))(displayedQuotes.FirstOrDefault());
+                    statusText.Text = LocalizeHelper.GetText("뫘劤다narket鑒앴", "뫘劤다narket鑒앴");
                 }
             }
         });

@@ -173,9 +173,9 @@ public sealed partial class RecordWindow : Window
         try
         {
             ActRsl result = await ServerGateway.ActivateRecordAsync(recordCode);
-            // Any code other than the default counts as failure, and the server's text in D is
+            // Any code other than Success counts as failure, and the server's text in D is
             // appended to the message.
-            if (result.C != default(RslCode))
+            if (result.C != RslCode.Success)
             {
                 _ = await ResultDialog.ShowAsync(LocalizeHelper.GetText(LabelCache.Get(1127889808) + result.D, LabelCache.Get(1127889863) + result.D), null, MessageButtons.Ok, this);
                 return;

@@ -126,7 +126,7 @@ public partial class RecordsWindow : Window
         if (_subscriptionData == null)
         {
             await ResultDialog.ShowAsync(
-                LocalizeHelper.GetText($"{LabelCache.Get(1127928233)}", LabelCache.Get(1127928290)),
+                LocalizeHelper.GetText(LabelCache.Get(1127928233), LabelCache.Get(1127928290)),
                 null,
                 MessageButtons.Ok,
                 this);
@@ -136,7 +136,7 @@ public partial class RecordsWindow : Window
         if (RecordComboBox.SelectedItem is not RecordItem selectedOrder)
         {
             await ResultDialog.ShowAsync(
-                LocalizeHelper.GetText($"{LabelCache.Get(1127928233)}", LabelCache.Get(1127928290)),
+                LocalizeHelper.GetText(LabelCache.Get(1127928233), LabelCache.Get(1127928290)),
                 null,
                 MessageButtons.Ok,
                 this);
@@ -170,7 +170,7 @@ public partial class RecordsWindow : Window
                 return;
             }
 
-            // On success, D holds the title for the record window.
+            // On success, D holds the code of the new record.
             await ReopenAsync(result.D);
         }
         catch (Exception ex)

@@ -17,7 +17,7 @@ internal sealed class TypeListPair<T0, T1>
     public override bool Equals(object obj)
     {
         var other = obj as TypeListPair<T0, T1>;
-        return (object)this == other || other != null &&
+        return this == other || other != null &&
             EqualityComparer<T0>.Default.Equals(Key, other.Key) &&
             EqualityComparer<T1>.Default.Equals(Items, other.Items);
     }

@@ -107,7 +107,7 @@ public static partial class UpdateService
                 {
                     using (var fileStream = new FileStream(installerPath, FileMode.Create, FileAccess.Write, FileShare.None))
                     {
-                        while (!ShutdownSignal.NeedToStop && (bytesRead = await stream.ReadAsync(buffer, 0, 32768)) > 0)
+                        while (!ShutdownSignal.NeedToStop && (bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
                         {
                             await fileStream.WriteAsync(buffer, 0, bytesRead);
                             bytesReceived += bytesRead;
