@@ -11,7 +11,7 @@ public sealed class OneToTrueConverter : IValueConverter
     public object Convert(object value, Type targetType, object? parameter, CultureInfo culture)
     {
         // Only a boxed int equal to 1 gives true; a long 1, null or a string gives false.
-        return value is int si && si == 1;
+        return value is int intValue && intValue == 1;
     }
 
     public object ConvertBack(object value, Type targetType, object? parameter, CultureInfo culture)

@@ -22,9 +22,9 @@ public sealed class OpacityConverter : IValueConverter
 {
     public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
     {
-        if(value is int x)
+        if(value is int intValue)
         {
-            return x == 1 ? 0.5 : 1;
+            return intValue == 1 ? 0.5 : 1;
         }
         return 1d;
     }

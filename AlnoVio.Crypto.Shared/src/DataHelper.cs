@@ -9,18 +9,18 @@ public static class DataHelper
 	{
 		// Monthly keys count 1/288 of a day, i.e. 5-minute steps; other types count whole days.
 		// Example: Monthly key 288 is D0 plus one day.
-		var timeTo0 = type == DataTypeEnum.Monthly ? 12 * 24 : 1;
+		var keysPerDay = type == DataTypeEnum.Monthly ? 12 * 24 : 1;
 
-		return DataParserHelper.D0.AddDays((double)tradingKey / timeTo0);
+		return DataParserHelper.D0.AddDays((double)tradingKey / keysPerDay);
 	}
 
 	public static int EncryptDate(DateTime tradingTime, DataTypeEnum type)
 	{
-		var timeTo0 = type == DataTypeEnum.Monthly ? 12 * 24 : 1;
+		var keysPerDay = type == DataTypeEnum.Monthly ? 12 * 24 : 1;
 
 		// Rounds to the nearest step, so 2.6 minutes past a 5-minute mark maps to that mark's key
 		// plus one.
-		return (int)Math.Round((tradingTime - DataParserHelper.D0).TotalDays * timeTo0);
+		return (int)Math.Round((tradingTime - DataParserHelper.D0).TotalDays * keysPerDay);
 	}
 
 	public static long EpochSecondToTradingKey(long epochSeconds, DataTypeEnum type)
