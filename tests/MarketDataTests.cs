@@ -201,7 +201,7 @@ public class MarketDataTests
         Assert.Equal(new long[] { 9, 10, 12, 13, 14 }, all.Select(x => x.TradingKey));
         Assert.Equal(new[] { 99m, 100m, 90.5m, 95m, 104m }, all.Select(x => x.ClosePx));
         Assert.Equal(new long[] { 10, 12, 13 }, HistInfo.Parse(await store.FetchValue("X", 10, 13)).Select(x => x.TradingKey));
-        Assert.Equal(14L, await store.GetQuoteId("X"));
+        Assert.Equal(14L, await store.GetLastKey("X"));
         Assert.Contains(("X", 5L), await store.GetCounts());
     }
 

@@ -113,11 +113,11 @@ internal partial class DataSyncManager
         GetWorkers()[index - 1].Push(message);
     }
 
-    public async Task<long> GetQuoteId(string key)
+    public async Task<long> GetLastKey(string key)
     {
         if (MarketDataSync.Quotes.TryGetValue(key, out var quote))
         {
-            return await GetWorkers()[(int)quote.CId - 1].GetQuoteId(key);
+            return await GetWorkers()[(int)quote.CId - 1].GetLastKey(key);
         }
 
         return -1;

@@ -142,7 +142,7 @@ internal class HistoryStore
         return Task.FromResult(GetList(key).Where(x => x.TradingKey >= fromId && x.TradingKey <= toId).ToList());
     }
 
-    public virtual Task<long> GetQuoteId(string key)
+    public virtual Task<long> GetLastKey(string key)
     {
         var list = GetList(key);
         return Task.FromResult(list.Count > 0 ? list[list.Count - 1].TradingKey : -1L);

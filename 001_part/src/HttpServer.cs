@@ -151,7 +151,7 @@ internal static class HttpServer
             {
                 if (!TryGetHistoryType(query["type"], out var type) || string.IsNullOrEmpty(symbol)) return (400, string.Empty);
 
-                return (200, (await MarketDataSync.GetManager(type).GetQuoteId(symbol)).ToString());
+                return (200, (await MarketDataSync.GetManager(type).GetLastKey(symbol)).ToString());
             }
             case "/counts":
             {

@@ -27,7 +27,7 @@ internal sealed class QuoteService : DataSyncManager
         Store.Push(message);
     }
 
-    public async Task<string> FetchPriceAsync(string key, long start, long end)
+    public async Task<string> FetchValueAsync(string key, long start, long end)
     {
         return await Store.FetchValue(key, start, end);
     }
@@ -50,14 +50,14 @@ internal sealed class QuoteService : DataSyncManager
         return await Store.GetQuotesAsync(symbol);
     }
 
-    public async Task<long> FetchVolumeAsync(string key)
+    public async Task<long> FetchLastKeyAsync(string key)
     {
         // -1 marks a key absent from MarketDataSync.Quotes; the store is not queried.
         if (!MarketDataSync.Quotes.TryGetValue(key, out _))
         {
             return -1;
         }
-        return await Store.GetQuoteId(key);
+        return await Store.GetLastKey(key);
     }
 
     public async Task<List<(string, long)>> FetchCountsAsync()
@@ -65,9 +65,9 @@ internal sealed class QuoteService : DataSyncManager
         return await Store.GetCounts();
     }
 
-    public async Task<List<HistInfo>> FetchHistoryAsync(string symbol, int from, int count)
+    public async Task<List<HistInfo>> FetchHistoryAsync(string symbol, int from, int to)
     {
-        return await Store.GetHistory(symbol, from, count);
+        return await Store.GetHistory(symbol, from, to);
     }
 
     public async Task<string> FetchNameAsync(string key)
