@@ -186,7 +186,7 @@ public class AccountTests
         ServerGateway.UserName = StandIn.User;
         var show = ConfirmationWindow.ShowAsync(Ui.Owner());
         var window = await Ui.WaitFor<ConfirmationWindow>();
-        Assert.Equal(StandIn.User, window.SearchBox.Text);
+        Assert.Equal(StandIn.User, window.AccountBox.Text);
         Ui.Click(window.SubmitButton);
         await Ui.SolveCaptcha();
         Assert.Equal("1127879768", await Ui.Answer(0));
@@ -204,11 +204,11 @@ public class AccountTests
         var change = await Ui.WaitFor<ChangePasswordWindow>();
         change.Close();
 
-        window.SearchBox.Text = "  ";
+        window.AccountBox.Text = "  ";
         Ui.Click(window.SubmitButton);
         Assert.Equal("1127880072", await Ui.Answer(0));
 
-        window.SearchBox.Text = "nobody1";
+        window.AccountBox.Text = "nobody1";
         Ui.Click(window.SubmitButton);
         await Ui.SolveCaptcha("WRONG");
         Assert.Equal("1127880177Wrong or expired captcha", await Ui.Answer(0));

@@ -198,7 +198,7 @@ public class ViewTests
             Assert.Equal("1127929377", await Ui.Answer(0));
         }
         Assert.False(DataFolderPicker.IsPortEnabled());
-        Ui.Click(w.startButton);
+        Ui.Click(w.updateButton);
         Assert.StartsWith("1127930878", await Ui.Answer(0));
         w.Close();
         Assert.Equal("1127879267", await Ui.Answer(1));

@@ -64,7 +64,7 @@ public sealed partial class ConfirmationWindow : Window
     private async void Submit()
     {
         // Blank or whitespace-only input stops here, before any captcha is requested.
-        if (string.IsNullOrWhiteSpace(SearchBox.Text))
+        if (string.IsNullOrWhiteSpace(AccountBox.Text))
         {
             await ResultDialog.ShowAsync(
                 LocalizeHelper.GetText(LabelCache.Get(1127880021), LabelCache.Get(1127880072)),
@@ -84,7 +84,7 @@ public sealed partial class ConfirmationWindow : Window
         ActRsl result;
         try
         {
-            result = await ServerGateway.VerifyAsync(SearchBox.Text, captcha);
+            result = await ServerGateway.VerifyAsync(AccountBox.Text, captcha);
         }
         catch (Exception ex)
         {
@@ -160,7 +160,7 @@ public sealed partial class ConfirmationWindow : Window
         }
 
         TitleBar.Title = Title;
-        SearchLabel.Text = LocalizeHelper.GetText("Tài khoản", "Account");
+        AccountLabel.Text = LocalizeHelper.GetText("Tài khoản", "Account");
         SubmitButton.Content = LocalizeHelper.GetText("Xác nhận", "Confirm");
         ChangePasswordButton.Content = LocalizeHelper.GetText("Đổi mật khẩu", "Change password");
         CloseButton.Content = LocalizeHelper.GetText("Đóng", "Close");
@@ -204,7 +204,7 @@ public sealed partial class ConfirmationWindow : Window
 
     private void RefreshView()
     {
-        SearchBox.Text = _username;
+        AccountBox.Text = _username;
     }
 
     private void RestoreValues()

@@ -53,7 +53,7 @@ public sealed partial class InstallWindow : Window
         languageSelector.SelectionChanged += OnLanguageSelectorChanged;
         OnLanguageChanged();
         SetPosition();
-        startButton.IsEnabled = DataFolderPicker.IsDesktop();
+        updateButton.IsEnabled = DataFolderPicker.IsDesktop();
     }
     #endregion
     #region Methods
@@ -100,7 +100,7 @@ public sealed partial class InstallWindow : Window
         applyButton.Content = LocalizeHelper.GetText("Áp dụng", "Apply");
         resetButton.Content = LocalizeHelper.GetText("Đặt lại dữ liệu", "Reset data");
         shutdownButton.Content = LocalizeHelper.GetText("Dừng dữ liệu", "Shut down data");
-        startButton.Content = LocalizeHelper.GetText("Cập nhật", "Update");
+        updateButton.Content = LocalizeHelper.GetText("Cập nhật", "Update");
     }
 
     /// <summary>

@@ -37,7 +37,7 @@ public sealed partial class NotificationWindow : Avalonia.Controls.Window
 		if (content != null)
 		{
 			NotificationWindow window = new NotificationWindow();
-			window.Dialog.Title = LocalizeHelper.GetText("查看通知消息", "View notification message");
+			window.TitleBar.Title = LocalizeHelper.GetText("查看通知消息", "View notification message");
 			window.TypeLabel.Text = notification.TypeCode;
 			window.PinnedBadge.IsVisible = notification.IsPinToTop == 1;
 			window.TitleLabel.Text = notification.Title;

@@ -11,7 +11,7 @@ public partial class SymbolHistoryView : UserControl
 {
     private ListingInfo? _currentSymbol;
     private DataTypeEnum _currentTimeType;
-    private int _currentTimeTypeDays = 7; // Default to 7 days
+    private int _currentRangeDays = 7; // Default to 7 days
     /// <summary>
     /// Fixed at construction to today's date without the time; it does not move forward while the
     /// view stays open.
@@ -61,8 +61,8 @@ public partial class SymbolHistoryView : UserControl
         if (_currentSymbol == null) return;
 
         // 根据设置计算开始日期
-        DateTime startDate = _currentTimeTypeDays > 0
-            ? _toDate.AddDays(-_currentTimeTypeDays)
+        DateTime startDate = _currentRangeDays > 0
+            ? _toDate.AddDays(-_currentRangeDays)
             : DateTime.MinValue;
 
         DataTypeEnum dataType = _currentTimeType;
@@ -148,7 +148,7 @@ public partial class SymbolHistoryView : UserControl
     private void OnRangeSelectionChanged(object? sender, SelectionChangedEventArgs e)
     {
         // The items are 1, 7 and 30 days, then 0 for all.
-        _currentTimeTypeDays = new[] { 1, 7, 30, 0 }[((ComboBox)sender!).SelectedIndex];
+        _currentRangeDays = new[] { 1, 7, 30, 0 }[((ComboBox)sender!).SelectedIndex];
         _ = LoadHistoryDataAsync();
     }
 
