@@ -34,19 +34,18 @@ public static class DataHelper
 		return epochSeconds / (24 * 3600);
 	}
 
-	public static string TradingKeyToStringDateTime(long epochSeconds, DataTypeEnum type)
+	public static string TradingKeyToStringDateTime(long tradingKey, DataTypeEnum type)
 	{
 		if (type == DataTypeEnum.Monthly)
 		{
-			var result = DateTimeOffset.FromUnixTimeSeconds(epochSeconds * 300).DateTime;
+			var result = DateTimeOffset.FromUnixTimeSeconds(tradingKey * 300).DateTime;
 			return result.ToString(LocalizeHelper.Vietnamese
 				? "dd/MM/yyyy HH:mm"
 				: "dd/MMM/yyyy HH:mm");
 		}
 		{
-			// Non-Monthly keys here are taken as day counts from D0, not epoch seconds despite the
-			// parameter name.
-			var date = DataParserHelper.D0.AddDays(epochSeconds);
+			// Non-Monthly keys are day counts from D0.
+			var date = DataParserHelper.D0.AddDays(tradingKey);
 			return date.ToString(LocalizeHelper.Vietnamese
 				? "dd/MM/yyyy(dddd)"
 				: "dd/MMM/yyyy(dddd)");

@@ -169,7 +169,6 @@ namespace AlnoVio.Crypto.Shared
                         .Append(CId).Append("|")
                         .Append(Name)
                         .Replace("^", "%5E")
-                        .Replace("^", "%5E")
                         .ToString();
 
 
