@@ -59,8 +59,8 @@ public sealed partial class CachedImageControl : UserControl
 
                 using var httpClient = new HttpClient();
                 var bytes = await httpClient.GetByteArrayAsync(url);
-                var tempFilePath = GetAbsolutePath(filename);
-                var directory = Path.GetDirectoryName(tempFilePath);
+                var filePath = GetAbsolutePath(filename);
+                var directory = Path.GetDirectoryName(filePath);
                 if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                 {
                     Directory.CreateDirectory(directory);
@@ -68,7 +68,7 @@ public sealed partial class CachedImageControl : UserControl
 
                 // The new file is written before the old one is deleted. A same-named file is
                 // overwritten in place.
-                await File.WriteAllBytesAsync(tempFilePath, bytes);
+                await File.WriteAllBytesAsync(filePath, bytes);
                 if (!string.IsNullOrEmpty(DataFolderPicker.GetLogoFileName()) && DataFolderPicker.GetLogoFileName() != filename)
                 {
                     var oldFilePath = GetAbsolutePath(DataFolderPicker.GetLogoFileName());
@@ -88,7 +88,7 @@ public sealed partial class CachedImageControl : UserControl
                 DataFolderPicker.SetLogoFileName(filename);
                 // Only controls built after this point see the new bitmap. Existing ones keep
                 // their Source.
-                LogoCached = new Bitmap(tempFilePath);
+                LogoCached = new Bitmap(filePath);
                 IsUpdated = true;
             }
             catch

@@ -160,12 +160,12 @@ public static partial class DataFolderPicker
         };
 
         // 打開資料夾選擇視窗
-        var files = await provider.OpenFolderPickerAsync(options);
+        var folders = await provider.OpenFolderPickerAsync(options);
         // When nothing is picked, such as on cancel, the path stays unset and false is returned.
-        if (files.Count > 0)
+        if (folders.Count > 0)
         {
             // 取出選擇的路徑
-            var folder = files[0];
+            var folder = folders[0];
             DataFolderPicker.SetMemberInfoPath(folder.Path.LocalPath);
 
             // 檢查是否存在，存在則代表路徑正確設定完成可以等待進入下一步
