@@ -110,7 +110,7 @@ public class BillingTests
         Assert.Equal("1127889625", await Ui.Answer(0));
         await Ui.Until(() => missing.IsCompleted);
 
-        var code = (await ServerGateway.GetCryptoSubAsync("1127890394", "note 1", "3", "demo01@example.com")).D;
+        var code = (await ServerGateway.CreateCryptoSubAsync("1127890394", "note 1", "3", "demo01@example.com")).D;
         var show = RecordWindow.OpenRecordAsync(code, owner);
         var window = await Ui.WaitFor<RecordWindow>();
         Assert.Equal(code, window.CodeValue.Text);

@@ -156,7 +156,7 @@ public partial class RecordsWindow : Window
 
         try
         {
-            ActRsl? result = await ServerGateway.GetCryptoSubAsync(subCode, NoteTextBox.Text ?? string.Empty, AmountTextBox.Text ?? string.Empty, email);
+            ActRsl? result = await ServerGateway.CreateCryptoSubAsync(subCode, NoteTextBox.Text ?? string.Empty, AmountTextBox.Text ?? string.Empty, email);
 
             if (result!.C != RslCode.Success)
             {

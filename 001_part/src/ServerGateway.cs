@@ -119,7 +119,7 @@ public static class ServerGateway
 
     public static async Task<DataTable?> GetSubscribeInfoAsync() => Table(await Get<List<Dictionary<string, JsonElement>>>("/api/plans"));
 
-    public static Task<ActRsl> GetCryptoSubAsync(string subCode, string note, string amount, string email) =>
+    public static Task<ActRsl> CreateCryptoSubAsync(string subCode, string note, string amount, string email) =>
         Post("/api/orders", new { subCode, note, amount, email, user = UserName });
 
     public static Task<ActRsl> ActivateLicenceAsync(string licenseKey, string captcha) => Post("/api/licence/activate", new { licenseKey, captchaId, captcha });
